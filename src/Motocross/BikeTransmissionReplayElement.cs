@@ -1,0 +1,14 @@
+using Okay;
+using Okay.Replays;
+using UnityEngine;
+
+namespace Motocross
+{
+    /// <summary>
+    /// Has no members; adding it to an object only gives it this type.
+    /// </summary>
+    public class BikeTransmissionReplayElement : MonoBehaviour
+    {
+
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Okay
+{
+    public static class OnlyOneInstance
+    {
+        public static void Check(MonoBehaviour monoBehaviour)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Okay
+{
+/// <summary>
+/// This component holds no fields or behaviour.
+/// </summary>
+public class PhysXConfigurableFeedbackCurves : MonoBehaviour
+{
+}
+}

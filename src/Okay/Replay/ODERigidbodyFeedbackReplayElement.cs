@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Okay.Replay
+{
+	/// <summary>
+	/// Empty component with no behaviour yet.
+	/// </summary>
+	public class ODERigidbodyFeedbackReplayElement : MonoBehaviour
+	{
+	}
+}
