@@ -83,3 +83,30 @@ namespace Okay
         void OnSceneLoaded(Scene arg0, LoadSceneMode arg1);
     }
 }
+
+namespace Okay
+{
+    /// <summary>Marks components whose data is handled when the scene is saved (editor).</summary>
+    public interface ISaving
+    {
+    }
+
+    /// <summary>Marks components told when play mode starts or stops (editor).</summary>
+    public interface IPlayModeStateChanged
+    {
+    }
+
+    /// <summary>Marks components told when the preferences change (editor).</summary>
+    public interface IPreferencesChanged
+    {
+    }
+
+    /// <summary>Marks objects that create assets (editor).</summary>
+    public interface ICreateAssets
+    {
+    }
+}
+
+namespace OkayMathematics
+{
+}

@@ -105,7 +105,7 @@ namespace Okay
             }
         }
 
-        public CO[] GetColliders(Transform t, bool includeTriggers)
+        public CO[] GetColliders(Transform t, bool includeTriggers = false)
         {
             var colliders = new List<CO>();
             addCollider(t, colliders, true, includeTriggers);

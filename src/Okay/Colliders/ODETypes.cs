@@ -93,6 +93,26 @@ namespace Okay.Colliders
         const float EPSILON = math.EPSILON;
 
         /// <summary>
+        /// Appends the slots that hold a contact (depth &gt; 0) to the list, merging duplicates when
+        /// checkForDuplicate is set, up to maxContacts in the list (0: no limit).
+        /// </summary>
+        public void Execute()
+        {
+            for (int i = 0; i < contactGeomsParallelArray.Length; i++)
+            {
+                if (maxContacts > 0 && list.Length >= maxContacts)
+                    break;
+                ODEContactGeom contactGeom = contactGeomsParallelArray[i];
+                if (contactGeom.depth <= 0)
+                    continue;
+                if (checkForDuplicate)
+                    TryAdd(list, contactGeom);
+                else
+                    list.Add(contactGeom);
+            }
+        }
+
+        /// <summary>
         /// Two contacts count as duplicates when their squared distance is under EPSILON and their
         /// normals are parallel or opposite (1 - |dot| &lt; EPSILON). The kept entry takes the
         /// larger depth but keeps its own position and normal.

@@ -250,8 +250,7 @@ namespace Okay.Joints {
             // Presets load only when the type changes, so repeated validation keeps hand edits.
             if (jointType != _previousJointType) {
                 switch (jointType) {
-                    case ODEConfigurableJoint.JointType.None:
-                    case ODEConfigurableJoint.JointType.Configurable: {
+                    default: {
 
                             // Loads a Resources asset named "Joints/" plus the enum name; a
                             // missing asset leaves the motors unchanged.

@@ -74,10 +74,10 @@ namespace Okay.Joints
 			if (node0.bodyIsSet)
 			{
 				body0.Attach(node1);
-				body0.SetIsAwake(isAwake: true);
+				body0.SetIsAwake(inIsAwake: true, resetCountDown: true);
 			}
 			body1.Attach(node0);
-			body1.SetIsAwake(isAwake: true);
+			body1.SetIsAwake(inIsAwake: true, resetCountDown: true);
 			_attached = true;
 		}
 

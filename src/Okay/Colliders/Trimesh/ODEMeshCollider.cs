@@ -98,7 +98,7 @@ namespace Okay.Colliders.Trimesh
             {
                 data = ScriptableObject.CreateInstance<ODEMeshData>();
                 data.mesh = gameObject.GetComponent<MeshFilter>().sharedMesh;
-                data.CreateFromMesh();
+                data.CreateFromMesh(null);
             }
         }
 

@@ -1,0 +1,114 @@
+// The scenes, built in code as Unity would load them: each builder creates the objects and sets
+// the serialized fields that the scene's components read.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Okay;
+using Okay.Colliders;
+using Okay.Demos;
+using UnityEngine;
+
+public static class Scenes
+{
+    public const int SleepingLayer = 8;
+
+    static readonly Dictionary<string, Action> s_builders = new Dictionary<string, Action>
+    {
+        ["Profile"] = Profile,
+        ["Friction"] = Friction,
+        ["Chain"] = Chain,
+    };
+
+    public static IEnumerable<string> Names => s_builders.Keys;
+
+    public static void Register()
+    {
+        // The project's layer and collision settings.
+        LayerMask.SetLayerName(SleepingLayer, "Sleeping");
+        Physics.IgnoreLayerCollision(SleepingLayer, SleepingLayer);
+        foreach (var (name, build) in s_builders)
+            Host.RegisterScene(name, build);
+    }
+
+    /// <summary>Builds the named scene's objects (its builder, as SceneManager.LoadScene runs it).</summary>
+    public static void Build(string name) => s_builders[name]();
+
+    /// <summary>Presses the on-screen button of that name, as a player's click would.</summary>
+    public static void Click(string button)
+    {
+        var b = UnityEngine.Object.FindObjectsByType<UnityEngine.UI.Button>(FindObjectsSortMode.None).FirstOrDefault(x => x.name == button);
+        if (b == null)
+            Console.WriteLine($"   no button {button}");
+        else
+            b.onClick.Invoke();
+    }
+
+    /// <summary>The engine with its contact pool, default surface parameters, layers and time settings.</summary>
+    public static ODEEngine Engine()
+    {
+        var go = new GameObject("ODEEngine");
+        go.AddComponent<ODEContactPool>();
+        var engine = go.AddComponent<ODEEngine>();
+        engine.surfaceParameters = ScriptableObject.CreateInstance<ODESurfaceParameters>();
+        engine.surfaceParameters.OnValidate();
+        go.AddComponent<ODELayerManager>();
+        go.AddComponent<ODETimeSceneSettings>();
+        return engine;
+    }
+
+    /// <summary>A plane at y = 0: a BoxCollider under it for the trigger pass, and ODEPlaneCollider.</summary>
+    public static GameObject Ground()
+    {
+        var go = new GameObject("Ground");
+        var box = go.AddComponent<BoxCollider>();
+        box.center = new Vector3(0, -0.5f, 0);
+        box.size = new Vector3(1000, 1, 1000);
+        go.AddComponent<ODEPlaneCollider>();
+        return go;
+    }
+
+    /// <summary>A body prefab: collider, kinematic Rigidbody for the trigger pass, ODE collider, body and mass.</summary>
+    public static GameObject BodyPrefab<TCollider, TODECollider>(string name, Action<TCollider> shape)
+        where TCollider : Collider where TODECollider : ODECollider
+    {
+        var go = Host.NewPrefab(name);
+        shape(go.AddComponent<TCollider>());
+        go.AddComponent<Rigidbody>();
+        go.AddComponent<ODEResetScale>();
+        go.AddComponent<TODECollider>();
+        go.AddComponent<ODERigidbody>();
+        go.AddComponent<MassBehaviourODE>();
+        return go;
+    }
+
+    public static GameObject BoxPrefab(Vector3 size) => BodyPrefab<BoxCollider, ODEBoxCollider>("Box", c => c.size = size);
+
+    public static GameObject SpherePrefab(float radius) => BodyPrefab<SphereCollider, ODESphereCollider>("Sphere", c => c.radius = radius);
+
+    static void Profile()
+    {
+        Engine();
+        Ground();
+        var profile = new GameObject("Profile").AddComponent<Profile>();
+        profile.boxPrefab = BoxPrefab(Vector3.one);
+    }
+
+    static void Friction()
+    {
+        Engine();
+        Ground();
+        var root = new GameObject("Friction");
+        root.AddComponent<FrictionProxy>();
+        var demo = new GameObject("Demo_Friction").AddComponent<Demo_Friction>();
+        demo.transform.SetParent(root.transform, false);
+        demo.boxFrictionPrefab = BoxPrefab(new Vector3(0.2f, 0.05f, 0.2f));
+    }
+
+    static void Chain()
+    {
+        Engine();
+        Ground();
+        var chain = new GameObject("Chain").AddComponent<ConstructChain>();
+        chain.spherePrefab = SpherePrefab(0.5f);
+    }
+}

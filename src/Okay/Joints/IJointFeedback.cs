@@ -1,0 +1,82 @@
+using UnityEngine;
+
+namespace Okay.Joints
+{
+    /// <summary>
+    /// Reads the solved rows of a joint after each step (forces and torques per line, clamped or
+    /// not), and tells when the joint should break.
+    /// </summary>
+    public interface IJointFeedback
+    {
+        /// <summary>Index of the joint in its island for the current step.</summary>
+        int index { get; set; }
+
+        void Reset0();
+
+        void Compute(ODEArraySegment<ODEJoint.Constraint> J);
+
+        State GetState();
+
+        ODEJoint GetJoint();
+
+        enum BreakReason
+        {
+            ForceClamped,
+            TorqueClamped,
+        }
+
+        /// <summary>
+        /// Per line (0..2 linear, 3..5 angular): the solved lambda, the unclamped one and whether it
+        /// was clamped, for the rows the joint used this step.
+        /// </summary>
+        [System.Serializable]
+        class State
+        {
+            public const int Lines = 6;
+            public Vector3 position;
+            public readonly float[] lambda = new float[Lines];
+            public readonly float[] unclampedLambda = new float[Lines];
+            public readonly bool[] clamped = new bool[Lines];
+            public readonly bool[] valid = new bool[Lines];
+
+            public State(bool isValid)
+            {
+                for (int i = 0; i < Lines; i++)
+                    valid[i] = isValid;
+            }
+
+            public bool IsPartlyValid => System.Array.IndexOf(valid, true) >= 0;
+
+            public void Reset0(Vector3 inPosition)
+            {
+                position = inPosition;
+                for (int i = 0; i < Lines; i++)
+                {
+                    lambda[i] = unclampedLambda[i] = 0;
+                    clamped[i] = valid[i] = false;
+                }
+            }
+
+            /// <summary>
+            /// Returns -1, or the BreakReason of the first row clamped at a non-zero bound (its
+            /// maximum force or torque) when breakWhenClamped is set.
+            /// </summary>
+            public unsafe int Compute(ODEArraySegment<ODEJoint.Constraint> J, Vector3 inPosition, bool breakWhenClamped)
+            {
+                position = inPosition;
+                int reason = -1;
+                for (int k = 0; k < J.Count; k++)
+                {
+                    int line = J.Array[k].line;
+                    lambda[line] = J.Array[k].lambda;
+                    unclampedLambda[line] = J.Array[k].unclampedLambda;
+                    clamped[line] = J.Array[k].clamped;
+                    valid[line] = true;
+                    if (breakWhenClamped && reason < 0 && clamped[line] && lambda[line] != 0)
+                        reason = (int)(line < 3 ? BreakReason.ForceClamped : BreakReason.TorqueClamped);
+                }
+                return reason;
+            }
+        }
+    }
+}

@@ -1,0 +1,65 @@
+// Stand-in for UnityEngine.UI (Unity is not on this machine): the components hold their values; nothing is drawn.
+using System;
+using UnityEngine.Events;
+
+namespace UnityEngine.UI
+{
+    public abstract class Graphic : MonoBehaviour
+    {
+        [SerializeField] Color m_Color = Color.white;
+        public virtual Color color { get => m_Color; set => m_Color = value; }
+    }
+
+    public class Image : Graphic { }
+
+    public class Selectable : MonoBehaviour
+    {
+        [SerializeField] bool m_Interactable = true;
+        public bool interactable { get => m_Interactable; set => m_Interactable = value; }
+    }
+
+    // The host presses a button with button.onClick.Invoke().
+    public class Button : Selectable
+    {
+        [Serializable] public class ButtonClickedEvent : UnityEvent { }
+        [NonSerialized] ButtonClickedEvent _onClick;
+        public ButtonClickedEvent onClick { get => _onClick ??= new ButtonClickedEvent(); set => _onClick = value; }
+    }
+
+    public class Toggle : Selectable
+    {
+        [Serializable] public class ToggleEvent : UnityEvent<bool> { }
+        [SerializeField] bool m_IsOn;
+        [NonSerialized] ToggleEvent _onValueChanged;
+        public ToggleEvent onValueChanged { get => _onValueChanged ??= new ToggleEvent(); set => _onValueChanged = value; }
+        public bool isOn
+        {
+            get => m_IsOn;
+            set { if (m_IsOn == value) return; m_IsOn = value; onValueChanged.Invoke(value); }
+        }
+    }
+
+    // value stays within [minValue, maxValue] (rounded when wholeNumbers); a change calls onValueChanged.
+    public class Slider : Selectable
+    {
+        [Serializable] public class SliderEvent : UnityEvent<float> { }
+        [SerializeField] float m_MinValue, m_MaxValue = 1, m_Value;
+        [SerializeField] bool m_WholeNumbers;
+        [NonSerialized] SliderEvent _onValueChanged;
+        public SliderEvent onValueChanged { get => _onValueChanged ??= new SliderEvent(); set => _onValueChanged = value; }
+        public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value); } }
+        public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value); } }
+        public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value); } }
+        public float value { get => m_WholeNumbers ? MathF.Round(m_Value) : m_Value; set => Set(value); }
+        void Set(float v)
+        {
+            v = Math.Clamp(v, Math.Min(m_MinValue, m_MaxValue), Math.Max(m_MinValue, m_MaxValue));
+            if (m_WholeNumbers) v = MathF.Round(v);
+            if (v == m_Value) return;
+            m_Value = v;
+            onValueChanged.Invoke(v);
+        }
+    }
+
+    public class GridLayoutGroup : MonoBehaviour { }
+}

@@ -1,0 +1,53 @@
+using UnityEngine;
+using Xunit;
+
+namespace Okay.Tests
+{
+    public class MassTests
+    {
+        [Fact]
+        public void ShapesFollowTheirFormulas()
+        {
+            var m = new ODEMass();
+            m.SetBox(2, new Vector3(1, 2, 3));
+            Assert.Equal(12, m.mass, 4);
+            Assert.Equal(12 / 12f * (4 + 9), m.I[0, 0], 4);
+            Assert.Equal(12 / 12f * (1 + 4), m.I[2, 2], 4);
+
+            m.SetSphere(1, 0.5f);
+            Assert.Equal(4f / 3f * Mathf.PI * 0.125f, m.mass, 4);
+            Assert.Equal(0.4f * m.mass * 0.25f, m.I[1, 1], 5);
+
+            m.SetCapsulePhysXTotal(3, 0.5f, 3);
+            Assert.Equal(3, m.mass, 4);
+            Assert.True(m.I[1, 1] < m.I[0, 0]);
+            Assert.True(m.IsValid());
+        }
+
+        [Fact]
+        public void TranslateAddsTheParallelAxisTerm()
+        {
+            var m = new ODEMass();
+            m.SetBoxTotal(2, Vector3.one);
+            float i0 = m.I[1, 1];
+            m.Translate(new Vector3(3, 0, 0));
+            Assert.Equal(new Vector3(3, 0, 0), m.cog);
+            Assert.Equal(i0 + 2 * 9, m.I[1, 1], 3);
+            Assert.Equal(i0, m.I[0, 0], 4);
+        }
+
+        [Fact]
+        public void AddedMassesShareTheirCentre()
+        {
+            var a = new ODEMass();
+            a.SetBoxTotal(1, Vector3.one);
+            var b = new ODEMass();
+            b.SetBoxTotal(3, Vector3.one);
+            b.Translate(new Vector3(0, 0, 4));
+            a.Add(b);
+            Assert.Equal(4, a.mass, 4);
+            Assert.Equal(3, a.cog.z, 4);
+            Assert.True(a.IsValid());
+        }
+    }
+}
