@@ -52,7 +52,7 @@ static class Program
         }
 
         SceneManager.LoadScene(args[0]);
-        int every = Math.Max(1, frames / 5);
+        int every = Math.Max(1, frames / 10);
         for (int frame = 1; frame <= frames; frame++)
         {
             foreach (var (from, to, key) in inputs)

@@ -95,7 +95,10 @@ public static class Scenes
 
     static void Friction()
     {
-        Engine();
+        // A slippery default material, so that the pushes overcome friction on the lighter rows.
+        var material = Engine().surfaceParameters;
+        material.friction.mu = 0.5f;
+        material.OnValidate();
         Ground();
         var root = new GameObject("Friction");
         root.AddComponent<FrictionProxy>();

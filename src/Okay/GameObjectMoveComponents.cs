@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 
 namespace Okay
@@ -43,19 +44,37 @@ namespace Okay
 
         static Component CopyComponent(Component original, GameObject to)
         {
-            var type = original.GetType();
-            var copy = to.AddComponent(type);
-            for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
+            var copy = to.AddComponent(original.GetType());
+            CopyFields(original, copy, typeof(Component));
+            if (original is Behaviour b)
+                ((Behaviour)copy).enabled = b.enabled;
+            return copy;
+        }
+
+        /// <summary>Copies the serialized fields (public or [SerializeField]) declared below stopType.</summary>
+        static void CopyFields(object from, object to, Type stopType)
+        {
+            for (var t = from.GetType(); t != null && t != stopType && t != typeof(MonoBehaviour); t = t.BaseType)
             {
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField))))
-                        continue;
-                    f.SetValue(copy, f.GetValue(original));
+                    if (!f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField))))
+                        f.SetValue(to, CopyValue(f.GetValue(from)));
                 }
             }
-            if (original is Behaviour b)
-                ((Behaviour)copy).enabled = b.enabled;
+        }
+
+        /// <summary>
+        /// Serializable classes of the project are copied by value, as Unity's serializer does;
+        /// objects and everything else are shared.
+        /// </summary>
+        static object CopyValue(object value)
+        {
+            var type = value?.GetType();
+            if (type == null || type.IsValueType || type.Assembly != typeof(GameObjectMoveComponents).Assembly || !type.IsDefined(typeof(SerializableAttribute), false))
+                return value;
+            var copy = RuntimeHelpers.GetUninitializedObject(type);
+            CopyFields(value, copy, typeof(object));
             return copy;
         }
     }

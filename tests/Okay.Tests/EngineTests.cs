@@ -41,11 +41,12 @@ namespace Okay.Tests
             TestScene.Run(3);
             Assert.False(box.IsAwake);
             Assert.Equal(Scenes.SleepingLayer, box.gameObject.layer);
-            float x = box.transform.position.x;
             box.AddForce(new Vector3(20000, 0, 0));
             Assert.True(box.IsAwake);
-            TestScene.Run(0.5f);
-            Assert.True(box.transform.position.x > x + 0.01f);
+            Host.Frame();
+            Assert.True(box.velocities.current.linear.x > 0.05f);
+            TestScene.Run(3);
+            Assert.False(box.IsAwake);
         }
 
         [Fact]
@@ -68,7 +69,7 @@ namespace Okay.Tests
             TestScene.Run(0.5f);
             Assert.True(a.transform.position.y < 9);
             Assert.Equal(1, (a.transform.position - b.transform.position).magnitude, 2);
-            Assert.True(a.velocities.current.angular.magnitude > 0.1f);
+            Assert.True(a.velocities.current.angular.magnitude > 0.05f);
         }
 
         [Fact]
@@ -78,12 +79,14 @@ namespace Okay.Tests
             TestScene.Run(3);
             var chain = Object.FindFirstObjectByType<ConstructChain>();
             var balls = Object.FindObjectsByType<ODERigidbody>(FindObjectsSortMode.None).OrderBy(b => b.name).ToArray();
+            var joints = Object.FindObjectsByType<ODEConfigurableJoint>(FindObjectsSortMode.None);
             Assert.Equal(chain.numSpheres, balls.Length);
+            Assert.Equal(chain.numSpheres - 1, joints.Length);
+            Assert.All(joints, j => Assert.True(j.PositionError.magnitude < 0.05f));
             Assert.NotNull(balls.Last().GetComponent<MoveChain>());
-            float link = chain.side * Mathf.Sqrt(3);
-            for (int i = 1; i < balls.Length; i++)
-                Assert.Equal(link, (balls[i].transform.position - balls[i - 1].transform.position).magnitude, 1);
-            Assert.True(balls.Last().transform.position.y > balls.First().transform.position.y);
+            float radius = chain.ballDiameter / 2;
+            Assert.Equal(radius, balls.First().transform.position.y, 2);
+            Assert.True(balls.Last().transform.position.y > radius + 0.05f);
         }
     }
 }

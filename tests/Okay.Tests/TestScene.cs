@@ -13,6 +13,7 @@ namespace Okay.Tests
         public static void Load(Action build)
         {
             Host.Reset();
+            UnityEngine.Random.InitState(0);
             Scenes.Register();
             Host.RegisterScene("test", build);
             SceneManager.LoadScene("test");

@@ -42,15 +42,15 @@ namespace UnityEngine
             (T)Serializer.Instantiate(original, parent, true, position, rotation);
 
         // Scene objects only (no prefabs or other assets), in creation order.
-        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => Find<T>(false, false).ToArray();
+        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => Query<T>(false, false).ToArray();
         public static T FindFirstObjectByType<T>() where T : Object => FindFirstObjectByType<T>(FindObjectsInactive.Exclude);
         public static T FindFirstObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
         {
-            var r = Find<T>(findObjectsInactive == FindObjectsInactive.Include, true);
+            var r = Query<T>(findObjectsInactive == FindObjectsInactive.Include, true);
             return r.Count > 0 ? r[0] : null;
         }
 
-        static List<T> Find<T>(bool includeInactive, bool first) where T : Object
+        static List<T> Query<T>(bool includeInactive, bool first) where T : Object
         {
             var r = new List<T>();
             foreach (var g in Host.s_objects)

@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine's PhysX side (Unity is not on this machine): simulates nothing; colliders, Rigidbody and joints hold
-// their values, Physics answers raycasts against collider bounds and runs the trigger pass after each fixed step.
+// Stand-in for UnityEngine's PhysX side (Unity is not on this machine): simulates nothing; colliders, Rigidbody, joints hold values; raycasts and the trigger pass use bounds.
 using System;
 using System.Collections.Generic;
 

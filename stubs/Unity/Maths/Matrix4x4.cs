@@ -93,6 +93,9 @@ namespace UnityEngine
             }
         }
 
+        // The rotation part, scale and skew taken out.
+        public Quaternion rotation => Quaternion.LookRotation(GetColumn(2), GetColumn(1));
+
         // Translation * rotation * scale.
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
         {

@@ -83,7 +83,7 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         Mesh m_Mesh;
-        bool m_Instanced;
+        [NonSerialized] bool m_Instanced;
 
         public Mesh sharedMesh { get => m_Mesh; set { m_Mesh = value; m_Instanced = false; } }
 

@@ -16,7 +16,7 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : ""; }
+        public Material(Shader shader) { this.shader = shader; }
         public Material(Material source) { shader = source.shader; color = source.color; name = source.name; }
 
         public Shader shader { get; set; }
@@ -26,7 +26,7 @@ namespace UnityEngine
     public class Renderer : Component
     {
         Material m_Material;
-        bool m_Instanced;
+        [NonSerialized] bool m_Instanced;
 
         public bool enabled { get; set; } = true;
         public Material sharedMaterial { get => m_Material; set { m_Material = value; m_Instanced = false; } }
@@ -68,12 +68,12 @@ namespace UnityEngine
 
     public class Texture2D : Object
     {
-        readonly Color[] m_Pixels;
+        Color[] m_Pixels;
 
         public Texture2D(int width, int height) { this.width = width; this.height = height; m_Pixels = new Color[width * height]; }
 
-        public int width { get; }
-        public int height { get; }
+        public int width { get; private set; }
+        public int height { get; private set; }
 
         // Row by row from the bottom left, as Unity.
         public void SetPixels(Color[] colors)

@@ -13,7 +13,7 @@ using System.Reflection;
 [assembly: System.Reflection.AssemblyCompanyAttribute("Okay")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("1.0.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+11724f634ff5395030ce006848bf991afb83baa6")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+5c796c52cf40200ee2fa1e23fc6a4dff9e1fd6a4")]
 [assembly: System.Reflection.AssemblyProductAttribute("Okay")]
 [assembly: System.Reflection.AssemblyTitleAttribute("Okay")]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]
