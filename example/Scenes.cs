@@ -8,7 +8,7 @@ using Okay.Colliders;
 using Okay.Demos;
 using UnityEngine;
 
-public static class Scenes
+public static partial class Scenes
 {
     public const int SleepingLayer = 8;
 
