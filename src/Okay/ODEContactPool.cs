@@ -13,6 +13,8 @@ namespace Okay
                 // "d03" zero-pads, so 7 gives "Contact 007".
                 GameObject go = new GameObject("Contact " + Count.ToString("d03")) {transform = {parent = parent}};
                 ODEContact contact = go.AddComponent<ODEContact>();
+                // The contact count reads each contact's feedback state.
+                contact.feedback = go.AddComponent<ODEJointFeedback>();
                 return contact;
             }
 
