@@ -46,38 +46,26 @@ namespace Okay.Tests
         }
 
         [Fact]
-        public void SliderStopsAtItsLowStop()
+        public void SliderStopsAtItsLowStopSoftlyWithASpring()
         {
-            ODERigidbody body = null;
+            ODERigidbody hard = null, soft = null;
             TestScene.Load(() =>
             {
                 Scenes.Engine();
-                body = Body(new Vector3(0, 2, 0));
-                var slider = Joint<ODEConfigurableJoint>(new Vector3(0, 2, 0), ODEConfigurableJoint.JointType.SliderY, null, body);
-                slider.posY.clearance = 1;
-            });
-            TestScene.Run(0.3f);
-            Assert.True(body.transform.position.y < 1.9f);
-            TestScene.Run(1.5f);
-            Assert.Equal(1.5f, body.transform.position.y, 2);
-            Assert.Equal(0, body.transform.position.x, 3);
-        }
-
-        [Fact]
-        public void SoftStopGivesAsASpring()
-        {
-            ODERigidbody body = null;
-            TestScene.Load(() =>
-            {
-                Scenes.Engine();
-                body = Body(new Vector3(0, 2, 0));
-                var slider = Joint<ODEConfigurableJoint>(new Vector3(0, 2, 0), ODEConfigurableJoint.JointType.SliderY, null, body);
+                hard = Body(new Vector3(0, 2, 0));
+                soft = Body(new Vector3(2, 2, 0));
+                Joint<ODEConfigurableJoint>(new Vector3(0, 2, 0), ODEConfigurableJoint.JointType.SliderY, null, hard).posY.clearance = 1;
+                var slider = Joint<ODEConfigurableJoint>(new Vector3(2, 2, 0), ODEConfigurableJoint.JointType.SliderY, null, soft);
                 slider.posY.clearance = 1;
                 (slider.posY.springAndDamping.spring, slider.posY.springAndDamping.damping) = ODESpringAndDamping.GetSoft();
             });
+            TestScene.Run(0.3f);
+            Assert.True(hard.transform.position.y < 1.9f);
             TestScene.Run(3);
-            float sag = body.Mass.mass * 9.81f / ODESpringAndDamping.SOFT_SPRING;
-            Assert.Equal(1.5f - sag, body.transform.position.y, 2);
+            Assert.Equal(1.5f, hard.transform.position.y, 2);
+            Assert.Equal(0, hard.transform.position.x, 3);
+            float sag = soft.Mass.mass * 9.81f / ODESpringAndDamping.SOFT_SPRING;
+            Assert.Equal(1.5f - sag, soft.transform.position.y, 2);
         }
 
         [Fact]
