@@ -47,9 +47,8 @@ namespace Okay
 
         void Update()
         {
-            // isPressed is true on every frame the key is held, so holding it flips pause once per
-            // frame.
-            if (Keyboard.current != null && Keyboard.current[pauseKey].isPressed)
+            // Each press flips pause once, however long the key is held.
+            if (Keyboard.current != null && Keyboard.current[pauseKey].wasPressedThisFrame)
             {
                 _paused = !_paused;
                 // Unpausing restores the configured timeScale, not 1.

@@ -88,5 +88,83 @@ namespace Okay.Tests
             Assert.Equal(radius, balls.First().transform.position.y, 2);
             Assert.True(balls.Last().transform.position.y > radius + 0.05f);
         }
+
+        static float Angle(Quaternion q) => 2 * (float)System.Math.Acos(System.Math.Min(1, System.Math.Abs(q.w))) * Mathf.Rad2Deg;
+
+        class StepCounter : MonoBehaviour
+        {
+            public int steps;
+            void FixedUpdate() => steps++;
+        }
+
+        [Fact]
+        public void DampingKinematicForcesAtAPointAndFiniteRotationFollowTheirRules()
+        {
+            ODERigidbody damped = null, kinematic = null, pushed = null, finite = null, infinitesimal = null;
+            StepCounter counter = null;
+            TestScene.Load(() =>
+            {
+                Scenes.Engine();
+                counter = new GameObject("Counter").AddComponent<StepCounter>();
+                ODERigidbody Floating(float x)
+                {
+                    var body = Body(Scenes.SpherePrefab(0.5f), new Vector3(x, 5, 0));
+                    body.noGravity = true;
+                    body.sleeping.enabled = false;
+                    return body;
+                }
+                damped = Floating(0);
+                damped.damping.linear = 0.5f;
+                kinematic = Body(Scenes.SpherePrefab(0.5f), new Vector3(2, 5, 0));
+                kinematic.isKinematic = true;
+                pushed = Floating(4);
+                finite = Floating(6);
+                finite.gameObject.AddComponent<ODEFiniteRotation>().axisDescription = new AxisDescription { transform_ = finite.transform, axis = Axis.X };
+                infinitesimal = Floating(8);
+            });
+            TestScene.Run(0.1f);
+            damped.velocities.current.linear = new Vector3(1, 0, 0);
+            finite.velocities.current.angular = infinitesimal.velocities.current.angular = new Vector3(50, 0, 0);
+            pushed.AddForceAtPosition(new Vector3(0, 0, 1000), pushed.transform.position + Vector3.up);
+            int steps = counter.steps;
+            TestScene.Run(0.1f);
+            steps = counter.steps - steps;
+            Assert.Equal(Mathf.Pow(0.5f, steps), damped.velocities.current.linear.x, 3);
+            Assert.Equal(5, kinematic.transform.position.y);
+            Assert.True(pushed.velocities.current.linear.z > 0);
+            Assert.True(pushed.velocities.current.angular.x > 0);
+            float turned = 50 * 0.01f * steps * Mathf.Rad2Deg % 360;
+            float expected = turned > 180 ? 360 - turned : turned;
+            Assert.Equal(expected, Angle(finite.transform.rotation), 0);
+            Assert.True(Mathf.Abs(expected - Angle(infinitesimal.transform.rotation)) > 1);
+        }
+
+        [Fact]
+        public void TimeSettingsSetTheStepAndEachPressOfTheKeyTogglesPause()
+        {
+            ODERigidbody sphere = null;
+            TestScene.Load(() =>
+            {
+                Scenes.Engine();
+                sphere = Body(Scenes.SpherePrefab(0.5f), new Vector3(0, 5, 0));
+            });
+            Host.Run(2);
+            Assert.Equal(0.01f, Time.fixedDeltaTime);
+            Assert.Equal(Scenes.SleepingLayer, ODELayerManager.LayerSleeping);
+            UnityEngine.InputSystem.Keyboard.current.SetKey(UnityEngine.InputSystem.Key.P, true);
+            Host.Run(3);
+            UnityEngine.InputSystem.Keyboard.current.SetKey(UnityEngine.InputSystem.Key.P, false);
+            Host.Run(1);
+            Assert.Equal(0, Time.timeScale);
+            float y = sphere.transform.position.y;
+            Host.Run(10);
+            Assert.Equal(y, sphere.transform.position.y);
+            UnityEngine.InputSystem.Keyboard.current.SetKey(UnityEngine.InputSystem.Key.P, true);
+            Host.Run(2);
+            UnityEngine.InputSystem.Keyboard.current.SetKey(UnityEngine.InputSystem.Key.P, false);
+            Assert.Equal(1, Time.timeScale);
+            Host.Run(10);
+            Assert.True(sphere.transform.position.y < y);
+        }
     }
 }
