@@ -32,8 +32,6 @@ namespace UnityEngine
             get => (Keyframe[])_keys.Clone();
             set => _keys = (value ?? Array.Empty<Keyframe>()).OrderBy(k => k.time).ToArray();
         }
-        public int length => _keys.Length;
-        public Keyframe this[int index] => _keys[index];
 
         public float Evaluate(float time)
         {

@@ -13,10 +13,8 @@ namespace Unity.Mathematics
 
         public static float3 operator +(float3 a, float3 b) => new float3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static float3 operator -(float3 a, float3 b) => new float3(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static float3 operator -(float3 a) => new float3(-a.x, -a.y, -a.z);
         public static float3 operator *(float3 a, float3 b) => new float3(a.x * b.x, a.y * b.y, a.z * b.z);
         public static float3 operator *(float3 a, float d) => new float3(a.x * d, a.y * d, a.z * d);
-        public static float3 operator *(float d, float3 a) => new float3(a.x * d, a.y * d, a.z * d);
         public static float3 operator /(float3 a, float d) => new float3(a.x / d, a.y / d, a.z / d);
 
         public static implicit operator Vector3(float3 v) => new Vector3(v.x, v.y, v.z);

@@ -34,7 +34,7 @@ namespace UnityEngine
         }
 
         public Quaternion normalized => Normalize(this);
-        public static Quaternion Normalize(Quaternion q)
+        static Quaternion Normalize(Quaternion q)
         {
             float n = MathF.Sqrt(Dot(q, q));
             return n < Mathf.Epsilon ? identity : new Quaternion(q.x / n, q.y / n, q.z / n, q.w / n);
@@ -74,7 +74,7 @@ namespace UnityEngine
         }
 
         // Rotation whose matrix has the columns r, u, f (orthonormal, right-handed).
-        internal static Quaternion FromBasis(Vector3 r, Vector3 u, Vector3 f)
+        static Quaternion FromBasis(Vector3 r, Vector3 u, Vector3 f)
         {
             float tr = r.x + u.y + f.z;
             if (tr > 0)
