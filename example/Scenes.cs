@@ -17,6 +17,7 @@ public static partial class Scenes
         ["Profile"] = Profile,
         ["Friction"] = Friction,
         ["Chain"] = Chain,
+        ["Menu"] = Menu,
     };
 
     public static IEnumerable<string> Names => s_builders.Keys;

@@ -1,5 +1,5 @@
 using Okay;
-using Okay.Replays;
+using Okay.Replay;
 using UnityEngine;
 
 namespace Motocross

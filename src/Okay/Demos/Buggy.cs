@@ -15,8 +15,8 @@ namespace Okay.Demos
         public Transform frontLeftWheelDir;
         [Tooltip("Used by wheel ODE Finite Rotation and friction direction")]
         public Transform frontRightWheelDir;
-        public Okay.OkayAxis AccelerateAxis;
-        public Okay.OkayAxis TurnAxis;
+        public OkayAxis AccelerateAxis;
+        public OkayAxis TurnAxis;
         public BuggyParameters parameters;
 
         private VehicleControls _vehicleControls;

@@ -59,6 +59,7 @@ namespace UnityEngine
                 CallAll(1, Msg.Update);
                 RunCoroutines();
                 CallAll(2, Msg.LateUpdate);
+                GUI.s_labels.Clear();
                 CallAll(3, Msg.OnGUI);
                 while (s_pendingDestroy.Count > 0)
                 {

@@ -51,13 +51,14 @@ namespace UnityEngine.UI
         public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value); } }
         public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value); } }
         public float value { get => m_WholeNumbers ? MathF.Round(m_Value) : m_Value; set => Set(value); }
-        void Set(float v)
+        public void SetValueWithoutNotify(float input) => Set(input, false);
+        void Set(float v, bool notify = true)
         {
             v = Math.Clamp(v, Math.Min(m_MinValue, m_MaxValue), Math.Max(m_MinValue, m_MaxValue));
             if (m_WholeNumbers) v = MathF.Round(v);
             if (v == m_Value) return;
             m_Value = v;
-            onValueChanged.Invoke(v);
+            if (notify) onValueChanged.Invoke(v);
         }
     }
 
