@@ -77,8 +77,8 @@ namespace Motocross
             _vTimeBeforeChangeGear = timeBeforeChangeGear;
           }
         }
-        _vTimeBeforeChangeGear -= Time.deltaTime;
       }
+      _vTimeBeforeChangeGear -= Time.deltaTime;
     }
   }
 }

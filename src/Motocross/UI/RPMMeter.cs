@@ -29,7 +29,7 @@ namespace Motocross.UI
     protected override void Update()
     {
       base.Update();
-      if (bikeEngine != null)
+      if (bikeBaseTransmission != null)
       {
         // Gear 0 shows N, gears 1 to 6 show their number, and any other value shows E.
         switch (bikeBaseTransmission.CurrentGear)
@@ -47,7 +47,7 @@ namespace Motocross.UI
       }
       else
       {
-        // With no engine the gear shows "0".
+        // With no transmission the gear shows "0".
         gear.text = "0";
       }
 
