@@ -18,6 +18,8 @@ public static partial class Scenes
         ["Friction"] = Friction,
         ["Chain"] = Chain,
         ["Menu"] = Menu,
+        ["Drop Ball"] = DropBall, ["Drop Stuff"] = DropStuff, ["Hand"] = Hand, ["Buggy"] = Buggy, ["Motorized Wheel"] = MotorizedWheel,
+        ["Motocross"] = Motocross,
     };
 
     public static IEnumerable<string> Names => s_builders.Keys;
@@ -92,6 +94,7 @@ public static partial class Scenes
         Ground();
         var profile = new GameObject("Profile").AddComponent<Profile>();
         profile.boxPrefab = BoxPrefab(Vector3.one);
+        DemoFrame(profile.gameObject, new Vector3(5, 8, -10), new Vector3(5, 2, 4));
     }
 
     static void Friction()
@@ -106,6 +109,7 @@ public static partial class Scenes
         var demo = new GameObject("Demo_Friction").AddComponent<Demo_Friction>();
         demo.transform.SetParent(root.transform, false);
         demo.boxFrictionPrefab = BoxPrefab(new Vector3(0.2f, 0.05f, 0.2f));
+        DemoFrame(root, new Vector3(1.8f, 3, -3), new Vector3(1.8f, 0, 1.8f));
     }
 
     static void Chain()
@@ -114,5 +118,6 @@ public static partial class Scenes
         Ground();
         var chain = new GameObject("Chain").AddComponent<ConstructChain>();
         chain.spherePrefab = SpherePrefab(0.5f);
+        DemoFrame(chain.gameObject, new Vector3(1, 2, -3), new Vector3(1, 1, 1));
     }
 }

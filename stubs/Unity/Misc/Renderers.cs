@@ -53,7 +53,8 @@ namespace UnityEngine
 
     public sealed class LineRenderer : Renderer
     {
-        Vector3[] m_Positions = Array.Empty<Vector3>();
+        // Two points, (0, 0, 0) and (0, 0, 1), as a new LineRenderer has.
+        Vector3[] m_Positions = { Vector3.zero, Vector3.forward };
 
         public bool useWorldSpace { get; set; } = true;
 
