@@ -214,8 +214,6 @@ namespace UnityEngine
             if (!co.done) Host.s_coroutines.Add(co);
             return co;
         }
-        public void StopCoroutine(Coroutine routine) { if (routine != null && routine.owner == this) routine.done = true; }
-        public void StopAllCoroutines() => Host.StopCoroutines(this);
     }
 
     public class YieldInstruction { }

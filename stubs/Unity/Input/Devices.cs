@@ -34,7 +34,6 @@ namespace UnityEngine.InputSystem
         internal virtual void Latch() { foreach (var c in state) c.Latch(); }
         internal override Vector3 ReadVector() => Vector3.zero;
         internal virtual void MakeCurrent() { }
-        internal virtual void Forget() { }
         // Host: sets a control by path below the device, e.g. "leftStick/x" or "buttonSouth"; applies at the next InputSystem.Update.
         public void SetControl(string path, float value)
         {
@@ -102,7 +101,6 @@ namespace UnityEngine.InputSystem
         // Host: position stays until set again; delta and scroll apply to the next InputSystem.Update only.
         public void SetPosition(Vector2 p) { position.x.next = p.x; position.y.next = p.y; }
         public void SetDelta(Vector2 d) { delta.x.next = d.x; delta.y.next = d.y; }
-        public void SetScroll(Vector2 s) { scroll.x.next = s.x; scroll.y.next = s.y; }
         public void SetButton(int button, bool pressed) => (button == 0 ? leftButton : button == 1 ? rightButton : middleButton).next = pressed ? 1 : 0;
     }
 
@@ -117,7 +115,6 @@ namespace UnityEngine.InputSystem
                 "leftTrigger", "rightTrigger", "start", "select", "leftStickPress", "rightStickPress" }) Add(n, new ButtonControl());
         }
         internal override void MakeCurrent() => current = this;
-        internal override void Forget() { if (current == this) current = null; }
     }
 
     public enum Key
@@ -148,7 +145,6 @@ namespace UnityEngine.InputSystem.Controls
     {
         public bool isPressed => ReadValue() >= InputSystem.PressPoint;
         public bool wasPressedThisFrame => isPressed && Previous < InputSystem.PressPoint;
-        public bool wasReleasedThisFrame => !isPressed && Previous >= InputSystem.PressPoint;
     }
 
     public class KeyControl : ButtonControl

@@ -25,10 +25,6 @@ namespace UnityEngine.InputSystem
             s_devices.Add(d); d.MakeCurrent(); s_paths.Clear();
             return d;
         }
-        public static void RemoveDevice(InputDevice device)
-        {
-            s_devices.Remove(device); device.Forget(); s_paths.Clear();
-        }
 
         // "<Keyboard>/a", "<Mouse>/scroll/y", "<Gamepad>/leftStick": null (reads 0) when the device or control is missing.
         internal static InputControl Resolve(string path)

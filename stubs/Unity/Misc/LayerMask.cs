@@ -18,7 +18,6 @@ namespace UnityEngine
         // Host side: names a project layer, as the project's Tags and Layers settings would.
         public static void SetLayerName(int layer, string name) => s_names[layer] = name;
 
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? s_names[layer] ?? "" : "";
 
         public static int NameToLayer(string layerName)
         {
@@ -27,11 +26,5 @@ namespace UnityEngine
             return -1;
         }
 
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (var n in layerNames) { int l = NameToLayer(n); if (l >= 0) mask |= 1 << l; }
-            return mask;
-        }
     }
 }

@@ -14,8 +14,6 @@ namespace UnityEngine.Events
     {
         [NonSerialized] List<Delegate> _calls;
         protected void Add(Delegate call) { if (call != null) (_calls ??= new List<Delegate>()).Add(call); }
-        protected void Remove(Delegate call) => _calls?.RemoveAll(c => c.Equals(call));
-        public void RemoveAllListeners() => _calls?.Clear();
         // A copy, so listeners may add or remove listeners while the event runs.
         protected Delegate[] Calls => _calls == null ? Array.Empty<Delegate>() : _calls.ToArray();
     }
@@ -24,7 +22,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => Add(call);
-        public void RemoveListener(UnityAction call) => Remove(call);
         public void Invoke() { foreach (UnityAction c in Calls) c(); }
     }
 
@@ -32,7 +29,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Remove(call);
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> c in Calls) c(arg0); }
     }
 
@@ -40,7 +36,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0, T1> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1> call) => Add(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => Remove(call);
         public void Invoke(T0 arg0, T1 arg1) { foreach (UnityAction<T0, T1> c in Calls) c(arg0, arg1); }
     }
 }
