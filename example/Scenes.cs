@@ -20,6 +20,7 @@ public static partial class Scenes
         ["Menu"] = Menu,
         ["Drop Ball"] = DropBall, ["Drop Stuff"] = DropStuff, ["Hand"] = Hand, ["Buggy"] = Buggy, ["Motorized Wheel"] = MotorizedWheel,
         ["Motocross"] = Motocross,
+        ["Colliders"] = Colliders,
     };
 
     public static IEnumerable<string> Names => s_builders.Keys;

@@ -7,6 +7,7 @@ namespace UnityEngine
     {
         // Arrays are never changed in place (setters and getters copy), so a cloned Mesh may share them.
         Vector3[] m_Vertices = Array.Empty<Vector3>(), m_Normals = Array.Empty<Vector3>();
+        Vector2[] m_Uv = Array.Empty<Vector2>();
         int[] m_Triangles = Array.Empty<int>();
         Matrix4x4[] m_Bindposes = Array.Empty<Matrix4x4>();
         Bounds m_Bounds;
@@ -15,7 +16,7 @@ namespace UnityEngine
 
         internal Mesh Copy() => new Mesh
         {
-            name = name + " Instance", m_Vertices = m_Vertices, m_Normals = m_Normals,
+            name = name + " Instance", m_Vertices = m_Vertices, m_Normals = m_Normals, m_Uv = m_Uv, indexFormat = indexFormat,
             m_Triangles = m_Triangles, m_Bindposes = m_Bindposes, m_Bounds = m_Bounds
         };
 
@@ -48,7 +49,9 @@ namespace UnityEngine
             }
         }
 
-        public Vector3[] normals => (Vector3[])m_Normals.Clone();
+        public Vector3[] normals { get => (Vector3[])m_Normals.Clone(); set => m_Normals = value == null ? Array.Empty<Vector3>() : (Vector3[])value.Clone(); }
+        public Vector2[] uv { get => (Vector2[])m_Uv.Clone(); set => m_Uv = value == null ? Array.Empty<Vector2>() : (Vector2[])value.Clone(); }
+        public Rendering.IndexFormat indexFormat { get; set; }
         public Bounds bounds => m_Bounds;
 
         public Matrix4x4[] bindposes

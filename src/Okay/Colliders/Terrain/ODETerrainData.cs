@@ -195,6 +195,89 @@ namespace Okay.Colliders.Terrain
 			return Vector3.Cross(ver, hor).normalized;
 		}
 
+		/// <summary>
+		/// "Create Heights": each layer's height map at mipLevel gives startHeight + value * verticalScale
+		/// (value: the red channel, or the mean of red, green and blue); Set overwrites, Min keeps the
+		/// lower height, None is skipped. The editor saves the heights where LoadExistingHeights finds them.
+		/// </summary>
+		public void CreateHeights(IEditorFunctionalities editorFunctionalities)
+		{
+			textureWidth = layers[0].heightMap.width >> mipLevel;
+			textureHeight = layers[0].heightMap.height >> mipLevel;
+			nodeLength = length / textureWidth;
+			nodeUvLength = 1f / textureWidth;
+			var heights = new float[textureWidth * textureHeight];
+			foreach (var l in layers.Where(l => l.mode != TerrainLayer.Mode.None)) {
+				Color[] c = l.heightMap.GetPixels(mipLevel);
+				for (int i = 0; i < heights.Length; i++) {
+					float h = l.startHeight + (l.singleChannel ? c[i].r : (c[i].r + c[i].g + c[i].b) / 3) * l.verticalScale;
+					heights[i] = l.mode == TerrainLayer.Mode.Min ? Mathf.Min(heights[i], h) : h;
+				}
+			}
+			terrainHeights = CreateInstance<ODETerrainHeights>();
+			terrainHeights.name = TerrainHeightsResourcesName;
+			Heights = heights;
+			minHeight = heights.Min();
+			maxHeight = heights.Max();
+			editorFunctionalities?.CreateAsset(terrainHeights, "Assets/Resources/" + TerrainHeightsResourcesName + ".asset");
+		}
+
+		/// <summary>
+		/// "Create Meshes": NumMeshes by NumMeshes render meshes (at least one) on the collider's
+		/// triangles, and with doSkirt a border lowered by skirtHeight around each.
+		/// </summary>
+		public List<Mesh> CreateMeshes(IEditorFunctionalities editorFunctionalities)
+		{
+			var meshes = new List<Mesh>();
+			int n = Mathf.Max(1, NumMeshes);
+			for (int mz = 0; mz < n; mz++)
+				for (int mx = 0; mx < n; mx++) {
+					int x0 = mx * textureWidth / n, z0 = mz * textureHeight / n;
+					int w = (mx + 1) * textureWidth / n - x0, h = (mz + 1) * textureHeight / n - z0;
+					var v = new List<Vector3>();
+					var uv = new List<Vector2>();
+					var nv = new List<Vector3>();
+					var t = new List<int>();
+					for (int j = 0; j <= h; j++)
+						for (int i = 0; i <= w; i++) {
+							v.Add(GetVertex(x0 + i, z0 + j));
+							uv.Add(GetUV(x0 + i, z0 + j));
+							nv.Add(GetNormal(x0 + i, z0 + j));
+						}
+					for (int j = 0; j < h; j++)
+						for (int i = 0; i < w; i++) {
+							int a = j * (w + 1) + i, b = a + 1, c = a + w + 1, d = c + 1;
+							t.AddRange(new[] { a, c, b, b, c, d });
+						}
+					if (doSkirt) {
+						// The border counterclockwise seen from above, each vertex copied skirtHeight lower.
+						var ring = new List<int>();
+						for (int i = 0; i < w; i++) ring.Add(i);
+						for (int j = 0; j < h; j++) ring.Add(j * (w + 1) + w);
+						for (int i = w; i > 0; i--) ring.Add(h * (w + 1) + i);
+						for (int j = h; j > 0; j--) ring.Add(j * (w + 1));
+						int low = v.Count;
+						foreach (int r in ring) {
+							v.Add(v[r] - new Vector3(0, skirtHeight, 0));
+							uv.Add(uv[r]);
+							nv.Add(nv[r]);
+						}
+						for (int k = 0; k < ring.Count; k++) {
+							int k1 = (k + 1) % ring.Count;
+							t.AddRange(new[] { ring[k], ring[k1], low + k, ring[k1], low + k1, low + k });
+						}
+					}
+					var mesh = new Mesh { name = name + "_Mesh_" + mx + "_" + mz, indexFormat = IndexFormat.UInt32 };
+					mesh.vertices = v.ToArray();
+					mesh.uv = uv.ToArray();
+					mesh.normals = nv.ToArray();
+					mesh.triangles = t.ToArray();
+					editorFunctionalities?.CreateAsset(mesh, "Assets/" + mesh.name + ".asset");
+					meshes.Add(mesh);
+				}
+			return meshes;
+		}
+
 		public void FixReferences()
 		{
 			if (!terrainHeights) {

@@ -323,14 +323,15 @@ namespace Okay.Colliders.Trimesh
             // vertex exactly on the plane gives a zero-depth contact.
             for (int i = 0; i < data.vertices.Length; ++i)
             {
-                Vector3 local = plane_world_to_local.MultiplyPoint(data.vertices[i]);
+                Vector3 vertex = Vector3.Scale(data.vertices[i], worldScale);
+                Vector3 local = plane_world_to_local.MultiplyPoint(vertex);
 
                 float depth = -local.y; // penetration below the plane
 
                 if (depth >= 0.0f)
                 {
                     ODEContactGeom contactGeom = new ODEContactGeom();
-                    contactGeom.pos = transform.TransformPoint(data.vertices[i]);
+                    contactGeom.pos = transform.TransformPoint(vertex);
                     contactGeom.normal = -planeGeom.transform.up;
                     contactGeom.depth = depth;
                     contactGeoms.Add(contactGeom);
@@ -344,8 +345,8 @@ namespace Okay.Colliders.Trimesh
 
         /// <summary>
         /// Finds where the segment from origin to end crosses the front face of ABC. A hit counts
-        /// only if it is nearer than bestR1; it then overwrites contactGeom and returns 1. depth
-        /// holds the fraction along the segment, not a penetration.
+        /// only if it is nearer than bestR1 (a fraction of the segment); it then overwrites contactGeom
+        /// and returns 1. depth is the segment length past the hit, as in the other ray tests.
         /// </summary>
         public static int CollideTriangleWithRay(Vector3 A, Vector3 B, Vector3 C, ODERayCollider.ODERay tFRay, ref float bestR1, ref ODEContactGeom contactGeom)
         {
@@ -409,7 +410,7 @@ namespace Okay.Colliders.Trimesh
                 bestR1 = lineA;
                 contactGeom.pos = intersectPt;
                 contactGeom.normal = N;
-                contactGeom.depth = lineA; // fraction along the ray from its origin to the intersect point
+                contactGeom.depth = (1 - lineA) * (tFRay.end - tFRay.origin).magnitude; // length - distance
 
             }
 
@@ -428,7 +429,7 @@ namespace Okay.Colliders.Trimesh
 
             for (int i = 0; i < data.vertices.Length; ++i)
             {
-                worldSpaceVertices[i] = transform.TransformPoint(data.vertices[i]);
+                worldSpaceVertices[i] = _transformBakedIntoVertices ? data.vertices[i] : transform.TransformPoint(Vector3.Scale(data.vertices[i], worldScale));
             }
             ODERayCollider.ODERay tFRay = rayGeom.GetRay();
             float bestR1 = float.MaxValue;
