@@ -45,16 +45,28 @@ namespace Okay
         static Component CopyComponent(Component original, GameObject to)
         {
             var copy = to.AddComponent(original.GetType());
-            CopyFields(original, copy, typeof(Component));
-            if (original is Behaviour b)
-                ((Behaviour)copy).enabled = b.enabled;
+            if (original is MonoBehaviour behaviour)
+            {
+                CopyFields(original, copy, typeof(MonoBehaviour));
+                ((MonoBehaviour)copy).enabled = behaviour.enabled;
+            }
+            else
+            {
+                // Unity's own components keep their state behind properties; the shared mesh and
+                // material are copied, not the per-object instances that mesh and material make.
+                foreach (var p in original.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public))
+                {
+                    if (p.CanWrite && p.GetIndexParameters().Length == 0 && !p.DeclaringType.IsAssignableFrom(typeof(Component)) && p.Name != "mesh" && p.Name != "material")
+                        p.SetValue(copy, p.GetValue(original));
+                }
+            }
             return copy;
         }
 
         /// <summary>Copies the serialized fields (public or [SerializeField]) declared below stopType.</summary>
         static void CopyFields(object from, object to, Type stopType)
         {
-            for (var t = from.GetType(); t != null && t != stopType && t != typeof(MonoBehaviour); t = t.BaseType)
+            for (var t = from.GetType(); t != null && t != stopType; t = t.BaseType)
             {
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {

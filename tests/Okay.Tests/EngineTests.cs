@@ -166,5 +166,33 @@ namespace Okay.Tests
             Host.Run(10);
             Assert.True(sphere.transform.position.y < y);
         }
+
+        [Fact]
+        public void BodyOfSeveralCollidersMovesToItsCentreOfGravityAndKeepsTheirShapes()
+        {
+            ODERigidbody body = null;
+            TestScene.Load(() =>
+            {
+                Scenes.Engine();
+                Scenes.Ground();
+                var prefab = Scenes.BoxPrefab(new Vector3(2, 0.2f, 2));
+                var mast = new GameObject("Mast");
+                mast.transform.SetParent(prefab.transform, false);
+                mast.transform.localPosition = new Vector3(0, 1, 0);
+                mast.AddComponent<BoxCollider>().size = new Vector3(0.2f, 2, 0.2f);
+                mast.AddComponent<Rigidbody>();
+                mast.AddComponent<Okay.Colliders.ODEBoxCollider>();
+                mast.AddComponent<MassBehaviourODE>();
+                body = Body(prefab, new Vector3(0, 1, 0));
+            });
+            TestScene.Run(3);
+            Assert.Equal(800 + 80, body.Mass.mass, 1);
+            var sizes = body.GetComponentsInChildren<BoxCollider>().Select(c => c.size).ToArray();
+            Assert.Contains(new Vector3(2, 0.2f, 2), sizes);
+            Assert.Contains(new Vector3(0.2f, 2, 0.2f), sizes);
+            // The centre of gravity is 80 kg at 1 m above an 800 kg plate: 1/11 m above the plate's centre.
+            Assert.Equal(0.1f + 1f / 11, body.transform.position.y, 2);
+            Assert.False(body.IsAwake);
+        }
     }
 }
