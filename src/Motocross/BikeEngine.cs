@@ -89,12 +89,12 @@ namespace Motocross
     }
 
     /// <summary>
-    /// Torque on the back wheel's axle: the curve at this rpm, times the throttle and the gear
-    /// ratio; 0 in neutral.
+    /// Torque on the back wheel's axle: the curve at this rpm, times the open throttle and the
+    /// gear ratio; 0 in neutral.
     /// </summary>
     public float GetTorque()
     {
-      return backWheel != null ? torqueCurve.Evaluate(CurrentRpm) * AccelerateCommand * _bikeBaseTransmission.GearRatio : 0;
+      return backWheel != null ? torqueCurve.Evaluate(CurrentRpm) * Mathf.Clamp01(AccelerateCommand) * _bikeBaseTransmission.GearRatio : 0;
     }
   }
 }

@@ -292,8 +292,6 @@ namespace Okay
         void BuildIslands()
         {
             _islandsUsed = 0;
-            foreach (var rb in rigidbodies)
-                rb.tag = 0;
             foreach (var start in rigidbodies)
             {
                 if (start.tag != 0 || start.isKinematic || !start.IsAwake)

@@ -11,7 +11,6 @@ namespace Okay
         [Flags]
         public enum LogType
         {
-            None = 0,
             Default = 1 << 0,
             LifeCycle = 1 << 1,
             OnTimeValidate = 1 << 2,

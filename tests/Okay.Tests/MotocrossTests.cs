@@ -117,12 +117,12 @@ namespace Okay.Tests
             });
             Assert.True(checks > 60);
             Assert.True(gearbox.Engaged);
-            // Closing the throttle leaves no torque; pressing down gives a braking one.
+            // Closing the throttle, or pressing down, leaves no torque (down never drives backwards).
             Host.Frame();
             Assert.Equal(0, engine.GetTorque());
             Hold(Key.DownArrow, 1f / 60);
             Assert.Equal(-1, engine.AccelerateCommand);
-            Assert.True(engine.GetTorque() < 0);
+            Assert.Equal(0, engine.GetTorque());
         }
 
         [Fact]

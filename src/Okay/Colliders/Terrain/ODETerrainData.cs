@@ -207,12 +207,14 @@ namespace Okay.Colliders.Terrain
 			nodeLength = length / textureWidth;
 			nodeUvLength = 1f / textureWidth;
 			var heights = new float[textureWidth * textureHeight];
+			bool first = true;
 			foreach (var l in layers.Where(l => l.mode != TerrainLayer.Mode.None)) {
 				Color[] c = l.heightMap.GetPixels(mipLevel);
 				for (int i = 0; i < heights.Length; i++) {
 					float h = l.startHeight + (l.singleChannel ? c[i].r : (c[i].r + c[i].g + c[i].b) / 3) * l.verticalScale;
-					heights[i] = l.mode == TerrainLayer.Mode.Min ? Mathf.Min(heights[i], h) : h;
+					heights[i] = l.mode == TerrainLayer.Mode.Min && !first ? Mathf.Min(heights[i], h) : h;
 				}
+				first = false;
 			}
 			terrainHeights = CreateInstance<ODETerrainHeights>();
 			terrainHeights.name = TerrainHeightsResourcesName;
