@@ -136,7 +136,7 @@ public static partial class Scenes
         Drop(SledPrefab(0.5f), "Sled on ground", 12, 2, 0);
 
         // On static shapes: a sphere on a sphere, a sphere on a box, a sphere on a ring's tube, a torus
-        // on a box, a box falling through a box (no box-box routine), sleds on a box and on a sphere.
+        // on a box, a box on a box, sleds on a box and on a sphere.
         StaticCollider<SphereCollider, ODESphereCollider>("Static Sphere", new Vector3(0, 3, 5), c => c.radius = 0.5f);
         Drop(SpherePrefab(0.3f), "Sphere on sphere", 0, 5, 5);
         StaticCollider<BoxCollider, ODEBoxCollider>("Table", new Vector3(3, 0.5f, 5), _ => { });
@@ -146,7 +146,7 @@ public static partial class Scenes
         StaticCollider<BoxCollider, ODEBoxCollider>("Stand", new Vector3(9, 0.5f, 5), c => c.size = new Vector3(2, 1, 2));
         Drop(TorusPrefab(), "Torus on box", 9, 3, 5, flat);
         StaticCollider<BoxCollider, ODEBoxCollider>("Box Under", new Vector3(12, 2, 5), _ => { });
-        Drop(BoxPrefab(Vector3.one * 0.5f), "Box through box", 12, 4, 5);
+        Drop(BoxPrefab(Vector3.one * 0.5f), "Box on box", 12, 4, 5);
         StaticCollider<BoxCollider, ODEBoxCollider>("Sled Table", new Vector3(0, 0.5f, -5), _ => { });
         Drop(SledPrefab(0.5f), "Sled on box", 0, 3, -5);
         StaticCollider<SphereCollider, ODESphereCollider>("Big Sphere", new Vector3(4, 0, -5), c => c.radius = 2);
@@ -154,7 +154,7 @@ public static partial class Scenes
 
         // On a static mesh block 1 high: box, sphere, sled, torus.
         MeshBlock(new Vector3(6, 0.5f, 10), new Vector3(16, 1, 4), true);
-        Drop(BoxPrefab(new Vector3(1, 0.4f, 1)), "Box on mesh", 0, 3, 10);
+        Drop(BoxPrefab(Vector3.one), "Box on mesh", 0, 3, 10);
         Drop(SpherePrefab(0.5f), "Sphere on mesh", 3, 3, 10);
         Drop(SledPrefab(0.5f), "Sled on mesh", 6, 3, 10);
         Drop(TorusPrefab(), "Torus on mesh", 9, 3, 10, flat);

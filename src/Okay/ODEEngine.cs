@@ -331,7 +331,7 @@ namespace Okay
                 if (other && other.tag == 0)
                 {
                     other.tag = 1;
-                    other.SetIsAwake(true, true);
+                    other.SetIsAwake(true, false);
                     _stack.Push(other);
                 }
             }

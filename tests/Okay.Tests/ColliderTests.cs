@@ -42,7 +42,7 @@ namespace Okay.Tests
         }
 
         [Fact]
-        public void ShapesRestOnStaticShapesAndABoxFallsThroughABox()
+        public void ShapesRestOnStaticShapes()
         {
             Transform onSphere = null, onBox = null, onTube = null, torus = null, sledOnBox = null, sledOnSphere = null, box = null;
             TestScene.Load(() =>
@@ -71,8 +71,7 @@ namespace Okay.Tests
             AssertRests(1.1f, torus);
             AssertRests(1.5f, sledOnBox);
             AssertRests(Mathf.Sqrt(4 - 0.32f) + 0.5f, sledOnSphere);
-            // No routine makes box-box contacts: the box falls through to the ground.
-            AssertRests(0.25f, box);
+            AssertRests(2.75f, box);
         }
 
         [Fact]
@@ -83,15 +82,45 @@ namespace Okay.Tests
             {
                 Scenes.Engine();
                 Scenes.MeshBlock(new Vector3(6, 0.5f, 0), new Vector3(16, 1, 4), true);
-                box = Drop(Scenes.BoxPrefab(new Vector3(1, 0.4f, 1)), 0, 3, 0);
+                box = Drop(Scenes.BoxPrefab(Vector3.one), 0, 3, 0);
                 sphere = Drop(Scenes.SpherePrefab(0.5f), 3, 3, 0);
                 sled = Drop(Scenes.SledPrefab(0.5f), 6, 3, 0);
                 torus = Drop(Scenes.TorusPrefab(), 9, 3, 0, Flat);
             });
             TestScene.Run(4);
-            AssertRests(1.2f, box);
-            AssertRests(1.5f, sphere, sled);
+            AssertRests(1.5f, box, sphere, sled);
             AssertRests(1.1f, torus);
+        }
+
+        [Fact]
+        public void AScaledMeshRestsOnAScaledMesh()
+        {
+            Transform cube = null;
+            TestScene.Load(() =>
+            {
+                Scenes.Engine();
+                Scenes.MeshBlock(new Vector3(0, 1, 0), new Vector3(4, 2, 4), true);
+                cube = Drop(Scenes.MeshPrefab(Scenes.CubeMesh()), 0, 4, 0);
+                cube.localScale = Vector3.one * 0.5f;
+            });
+            TestScene.Run(3);
+            AssertRests(2.25f, cube);
+        }
+
+        [Fact]
+        public void SpheresAtOnePointPartAndStayOnTheGround()
+        {
+            Transform a = null, b = null;
+            TestScene.Load(() =>
+            {
+                Scenes.Engine();
+                Scenes.Ground();
+                a = Drop(Scenes.SpherePrefab(0.3f), 0, 2, 0);
+                b = Drop(Scenes.SpherePrefab(0.3f), 0, 2, 0);
+            });
+            TestScene.Run(2);
+            AssertRests(0.3f, a, b);
+            Assert.True(Vector3.Distance(a.position, b.position) > 0.6f);
         }
 
         [Fact]

@@ -140,6 +140,32 @@ namespace Okay.Tests
             Assert.False(Find<MotorizedWheelProxy>().IsON);
             TestScene.Run(1);
             Assert.Equal(0, wheel.velocities.current.linear.magnitude, 2);
+            // Asleep at rest, it drives off again when switched on.
+            TestScene.Run(2);
+            Assert.False(wheel.IsAwake);
+            Scenes.Click("Button");
+            TestScene.Run(1);
+            Assert.True(wheel.velocities.current.linear.magnitude > 1.5f);
+        }
+
+        [Fact]
+        public void ProfileStacksBoxesThatStandAndSleep()
+        {
+            Profile profile = null;
+            TestScene.Load(() =>
+            {
+                Scenes.Engine();
+                Scenes.Ground();
+                var go = new GameObject("Profile");
+                go.SetActive(false);
+                profile = go.AddComponent<Profile>();
+                (profile.numRow, profile.numCol, profile.numStacked, profile.boxPrefab) = (1, 1, 3, Scenes.BoxPrefab(Vector3.one));
+                go.SetActive(true);
+            });
+            TestScene.Run(3);
+            var boxes = profile.GetComponentsInChildren<ODERigidbody>();
+            Assert.Equal(new[] { 0.5f, 1.5f, 2.5f }, boxes.Select(b => (float)System.Math.Round(b.transform.position.y, 1)));
+            Assert.All(boxes, b => Assert.False(b.IsAwake));
         }
 
         [Fact]

@@ -50,9 +50,9 @@ namespace Okay.Colliders
             if (depth > 0)
             {
                 var pcontact = new ODEContactGeom();
-                // The normal points from this sphere toward the other one. The contact point lies
-                // on the other sphere's surface along that line.
-                pcontact.normal = -d.normalized;
+                // The normal points from this sphere toward the other one, along x when the centres
+                // coincide. The contact point lies on the other sphere's surface along that line.
+                pcontact.normal = len > 0 ? -d / len : Vector3.right;
                 pcontact.pos = sphere.transform.position - pcontact.normal * sphere.radius;
                 pcontact.depth = depth;
                 contactGeoms.Add(pcontact);

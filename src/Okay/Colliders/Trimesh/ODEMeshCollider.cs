@@ -218,7 +218,7 @@ namespace Okay.Colliders.Trimesh
 
         #region collider-collider functions
         /// <summary>
-        /// Bounds of this mesh's local bounds box in another mesh's space. The eight corners pass
+        /// Bounds of this mesh's local bounds box, scaled by its world scale, in another mesh's space. The eight corners pass
         /// through worldToTriMesh * localToWorld, and the result is scaled by the caller's inverse
         /// world scale.
         /// </summary>
@@ -231,8 +231,8 @@ namespace Okay.Colliders.Trimesh
             Bounds bds = data.bounds;
             // Holds the full size; times ±0.5 below it gives the half extents. Size (2, 4, 6)
             // gives corner offsets (±1, ±2, ±3).
-            Vector3 half = bds.size;
-            Vector3 pos = mat.MultiplyPoint(bds.center);
+            Vector3 half = Vector3.Scale(bds.size, worldScale);
+            Vector3 pos = mat.MultiplyPoint(Vector3.Scale(bds.center, worldScale));
             // Each loop runs for -0.5 and 0.5 only, giving the eight corners.
             for (float z = -0.5f; z <= 0.5f; z += 1.0f)
             {
@@ -639,9 +639,9 @@ namespace Okay.Colliders.Trimesh
             {
                 m_mHullBoxRot = mesh.transform.localToWorldMatrix; // rotation local to world in ODE
                 Bounds meshbds = mesh.data.bounds;
-                m_vBoxHalfSize = meshbds.size * 0.5f;
+                m_vBoxHalfSize = Vector3.Scale(meshbds.size, mesh.worldScale) * 0.5f;
                 
-                m_mHullBoxRot.SetColumn3(3, mesh.transform.TransformPoint(meshbds.center));
+                m_mHullBoxRot.SetColumn3(3, mesh.transform.TransformPoint(Vector3.Scale(meshbds.center, mesh.worldScale)));
                 // center of bounds space need to map into world space because in our new world the mesh is the box
 
                 m_fBestDepth = float.PositiveInfinity;
