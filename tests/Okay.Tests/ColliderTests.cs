@@ -93,6 +93,20 @@ namespace Okay.Tests
         }
 
         [Fact]
+        public void ABoxRestsEdgeOnOnTheCrossedEdgeOfABox()
+        {
+            Transform box = null;
+            TestScene.Load(() =>
+            {
+                Scenes.Engine();
+                Scenes.StaticCollider<BoxCollider, ODEBoxCollider>("Ridge", new Vector3(0, 1, 0), _ => { }).transform.rotation = Quaternion.Euler(0, 0, 45);
+                box = Drop(Scenes.BoxPrefab(Vector3.one), 0, 3, 0, Quaternion.Euler(45, 0, 0));
+            });
+            TestScene.Run(2);
+            AssertRests(1 + Mathf.Sqrt(2), box);
+        }
+
+        [Fact]
         public void AScaledMeshRestsOnAScaledMesh()
         {
             Transform cube = null;
