@@ -91,7 +91,8 @@ namespace Okay.Tests
             TestScene.Run(1.5f);
             var chassis = Body("Chassis");
             Assert.True(chassis.transform.position.z > 1.5f);
-            Assert.Equal("18.1 km/h", Find<ChassisODE>().speed.text);
+            // The wheels' 8 rev/s on their 0.1 m radius.
+            Assert.Equal($"{8 * 2 * Mathf.PI * 0.1f * 3.6f:f1} km/h", Find<ChassisODE>().speed.text);
             Keyboard.current.SetKey(Key.RightArrow, true);
             Host.Frame();
             // Ackermann: the inner (right) wheel at the full 60°, the outer one at 37.7° (cot 60° + 0.5 / 0.7).
@@ -146,6 +147,18 @@ namespace Okay.Tests
             Scenes.Click("Button");
             TestScene.Run(1);
             Assert.True(wheel.velocities.current.linear.magnitude > 1.5f);
+        }
+
+        [Fact]
+        public void FrictionSlidesALightBoxAsItsPushLessFrictionSaysAndHoldsAHeavyOne()
+        {
+            TestScene.Load(() => Scenes.Build("Friction"));
+            TestScene.Run(2);
+            // 0.5 kg pushed by 10 N on mu 0.5: (10 - 0.5 * 0.5 * 9.81) / 0.5 = 15.1 m/s² for 2 s.
+            float time = Time.time;
+            Assert.InRange(Body("Box 0,9").velocities.current.linear.x / time, 14.3f, 15.9f);
+            // 5 kg pushed by 1 N: less than its friction, 24.5 N.
+            Assert.Equal(0, Body("Box 9,0").transform.position.x, 3);
         }
 
         [Fact]

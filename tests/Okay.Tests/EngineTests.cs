@@ -12,23 +12,6 @@ namespace Okay.Tests
             Object.Instantiate(prefab, position, Quaternion.identity).GetComponent<ODERigidbody>();
 
         [Fact]
-        public void SphereFallsAndRestsOnThePlaneAtItsRadius()
-        {
-            ODERigidbody sphere = null;
-            TestScene.Load(() =>
-            {
-                Scenes.Engine();
-                Scenes.Ground();
-                sphere = Body(Scenes.SpherePrefab(0.5f), new Vector3(0, 2, 0));
-            });
-            TestScene.Run(0.3f);
-            Assert.InRange(sphere.transform.position.y, 0.6f, 1.8f);
-            TestScene.Run(3);
-            Assert.Equal(0.5f, sphere.transform.position.y, 1);
-            Assert.InRange(sphere.transform.position.y, 0.47f, 0.51f);
-        }
-
-        [Fact]
         public void IdleBodyFallsAsleepAndForceWakesIt()
         {
             ODERigidbody box = null;

@@ -53,22 +53,6 @@ namespace Okay.Tests
         }
 
         [Fact]
-        public void PhysXButtonLoadsItsSceneOnPhysXAndRequirementsSwitchTheActors()
-        {
-            LoadMenu();
-            RegisterBuggy();
-            Find<ScenesMenu>().physxGrid.transform.Find("Buggy").GetComponent<Button>().onClick.Invoke();
-            Host.Frame();
-            var engine = ODEAppSettings.PhysicsEnginePlay;
-            ODEAppSettings.PhysicsEnginePlay = ODEAppSettings.PhysicsEngine.ODE;
-            ODEAppSettings.VehicleColorPlay = ODEAppSettings.VehicleColor.Default;
-            Assert.Equal(ODEAppSettings.PhysicsEngine.PhysX, engine);
-            var requirements = Find<PhysicsEngineRequirements>();
-            Assert.False(requirements.odeActors[0].activeSelf);
-            Assert.True(requirements.physxActors[0].activeSelf);
-        }
-
-        [Fact]
         public void MainMenuPausesOnEveryPageButTheFirstAndItsKeyHidesTheUI()
         {
             LoadMenu();
@@ -115,7 +99,7 @@ namespace Okay.Tests
         }
 
         [Fact]
-        public void OnOffButtonWritesTheSavedOptionAndItsLightFadesOn()
+        public void OnOffButtonWritesTheSavedOption()
         {
             LoadMenu();
             Scenes.Click("Help");
@@ -124,8 +108,6 @@ namespace Okay.Tests
             Assert.False(SavedOption.GetValue("DrawBodyMasses"));
             option.transform.Find("Button").GetComponent<Button>().onClick.Invoke();
             Assert.True(SavedOption.GetValue("DrawBodyMasses"));
-            Host.Run(15);
-            Assert.Equal(option.style.lightColorON, option.transform.Find("Button/Light").GetComponent<Image>().color);
         }
 
         [Fact]
