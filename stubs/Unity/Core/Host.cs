@@ -12,8 +12,8 @@ namespace UnityEngine
         public static float frameTime = 1f / 60f;
 
         internal enum Msg { Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnGUI, OnDisable, OnDestroy,
-            OnTriggerEnter, OnTriggerStay, OnTriggerExit, OnTransformParentChanged, OnTransformChildrenChanged }
-        internal sealed class TypeInfo { public readonly MethodInfo[] msgs = new MethodInfo[14]; public int order; }
+            OnTriggerEnter, OnTriggerStay, OnTransformParentChanged, OnTransformChildrenChanged }
+        internal sealed class TypeInfo { public readonly MethodInfo[] msgs = new MethodInfo[13]; public int order; }
 
         internal static readonly List<GameObject> s_objects = new List<GameObject>();
         internal static readonly List<Collider> s_colliders = new List<Collider>();
@@ -130,7 +130,7 @@ namespace UnityEngine
             ti = new TypeInfo { order = t.GetCustomAttribute<DefaultExecutionOrder>(false)?.order ?? 0 };
             var names = Enum.GetNames(typeof(Msg));
             for (int i = 0; i < names.Length; i++)
-                ti.msgs[i] = FindMethod(t, names[i], i >= (int)Msg.OnTriggerEnter && i <= (int)Msg.OnTriggerExit ? typeof(Collider) : null);
+                ti.msgs[i] = FindMethod(t, names[i], i >= (int)Msg.OnTriggerEnter && i <= (int)Msg.OnTriggerStay ? typeof(Collider) : null);
             return s_types[t] = ti;
         }
 

@@ -129,15 +129,12 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point { get; internal set; }
-        public Vector3 normal { get; internal set; }
         public float distance { get; internal set; }
         public Collider collider { get; internal set; }
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
 
     public static class Physics
     {
-        public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
         static readonly uint[] s_ignore = new uint[32];
 
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
@@ -174,9 +171,7 @@ namespace UnityEngine
                     miss = tIn > tOut;
                 }
                 if (miss || axis < 0 || tIn < 0 || tIn > maxDistance) continue;
-                var normal = Vector3.zero;
-                normal[axis] = dir[axis] > 0 ? -1 : 1;
-                results[n++] = new RaycastHit { point = origin + dir * tIn, normal = normal, distance = tIn, collider = c };
+                results[n++] = new RaycastHit { point = origin + dir * tIn, distance = tIn, collider = c };
             }
             return n;
         }
@@ -185,8 +180,8 @@ namespace UnityEngine
         static Dictionary<(int, int), (Collider, Collider)> s_pairs = new Dictionary<(int, int), (Collider, Collider)>();
         static Dictionary<(int, int), (Collider, Collider)> s_next = new Dictionary<(int, int), (Collider, Collider)>();
 
-        // After each fixed step: Enter on the first step two colliders' bounds overlap, Stay on the following ones, Exit when
-        // they stop (or one is disabled or destroyed), for pairs with a trigger, a Rigidbody on one side and colliding layers.
+        // After each fixed step: Enter on the first step two colliders' bounds overlap, Stay on the following ones,
+        // for pairs with a trigger, a Rigidbody on one side and colliding layers.
         internal static void Pass()
         {
             Host.s_colliders.RemoveAll(c => c._destroyed);
@@ -208,8 +203,6 @@ namespace UnityEngine
                     s_next[(p.GetInstanceID(), q.GetInstanceID())] = (p, q);
                 }
             }
-            foreach (var kv in s_pairs)
-                if (!s_next.ContainsKey(kv.Key)) Send(kv.Value, Host.Msg.OnTriggerExit);
             foreach (var kv in s_next)
                 Send(kv.Value, s_pairs.ContainsKey(kv.Key) ? Host.Msg.OnTriggerStay : Host.Msg.OnTriggerEnter);
             (s_pairs, s_next) = (s_next, s_pairs);
@@ -228,7 +221,6 @@ namespace UnityEngine
         internal static void Reset()
         {
             Array.Clear(s_ignore);
-            gravity = new Vector3(0, -9.81f, 0);
             s_pairs.Clear();
         }
     }

@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.Json;
 
 namespace UnityEngine.InputSystem
 {
@@ -11,18 +10,14 @@ namespace UnityEngine.InputSystem
 
     public struct InputBinding
     {
-        public InputBinding(string path, string action = null, string groups = null, string processors = null, string interactions = null, string name = null)
+        public InputBinding(string path, string name = null)
         {
-            this.path = path; this.action = action; this.groups = groups; this.processors = processors; this.interactions = interactions; this.name = name;
+            this.path = path; this.name = name;
             isComposite = isPartOfComposite = false;
         }
         public string name { get; set; }
         public string path { get; set; }
         public string effectivePath => path; // the stand-in has no rebinding overrides
-        public string interactions { get; set; } // kept, not applied: every action uses the default interaction
-        public string processors { get; set; }
-        public string groups { get; set; }
-        public string action { get; set; }
         public bool isComposite { get; set; }
         public bool isPartOfComposite { get; set; }
     }
@@ -46,18 +41,16 @@ namespace UnityEngine.InputSystem
         Vector3 _value;
         bool _pressed, _pressedFrame;
 
-        public InputAction(string name = null, InputActionType type = InputActionType.Value, string binding = null, string interactions = null, string processors = null)
+        public InputAction(string name = null, InputActionType type = InputActionType.Value)
         {
-            this.name = name; this.type = type; this.processors = processors;
-            if (binding != null) _bindings.Add(new InputBinding(binding, name, interactions: interactions));
+            this.name = name; this.type = type;
         }
         public string name { get; }
         public InputActionType type { get; }
-        public string processors { get; }
         public InputActionMap actionMap { get; internal set; }
         public IReadOnlyList<InputBinding> bindings => _bindings;
         public bool enabled { get; private set; }
-        public event Action<CallbackContext> started, performed, canceled;
+        public event Action<CallbackContext> started, canceled;
 
         public void Enable()
         {
@@ -79,19 +72,17 @@ namespace UnityEngine.InputSystem
         public bool IsPressed() => _pressed;
         public bool WasPressedThisFrame() => _pressedFrame;
 
-        // Called by InputSystem.Update for enabled actions: takes the new value, raises started / performed / canceled.
+        // Called by InputSystem.Update for enabled actions: takes the new value, raises started / canceled.
         internal void Step()
         {
             Vector3 old = _value;
             bool wasPressed = _pressed;
-            _value = InputSystem.Process(processors, Evaluate());
+            _value = Evaluate();
             float m = _value.magnitude, oldM = old.magnitude;
             _pressed = m >= InputSystem.PressPoint;
             _pressedFrame = _pressed && !wasPressed;
-            bool changed = _value.x != old.x || _value.y != old.y || _value.z != old.z;
-            if (type == InputActionType.PassThrough) { if (changed) Raise(performed); return; }
+            if (type == InputActionType.PassThrough) return;
             if (oldM == 0 && m > 0) Raise(started);
-            if (type == InputActionType.Button ? _pressedFrame : m > 0 && changed) Raise(performed);
             if (oldM > 0 && m == 0) Raise(canceled);
         }
         void Raise(Action<CallbackContext> e) => e?.Invoke(new CallbackContext(this));
@@ -104,7 +95,7 @@ namespace UnityEngine.InputSystem
             {
                 var b = _bindings[i];
                 if (b.isPartOfComposite) continue;
-                Vector3 v = InputSystem.Process(b.processors, b.isComposite ? Composite(i) : Read(b.path));
+                Vector3 v = b.isComposite ? Composite(i) : Read(b.path);
                 if (v.sqrMagnitude > best.sqrMagnitude) best = v;
             }
             return best;
@@ -117,14 +108,14 @@ namespace UnityEngine.InputSystem
             for (int j = i + 1; j < _bindings.Count && _bindings[j].isPartOfComposite; j++)
             {
                 var p = _bindings[j];
-                float v = InputSystem.Process(p.processors, Read(p.path)).x;
+                float v = Read(p.path).x;
                 string n = p.name ?? "";
                 if (!parts.TryGetValue(n, out var o) || Math.Abs(v) > Math.Abs(o)) parts[n] = v;
             }
             string kind = InputSystem.Parse(_bindings[i].path, out var args).ToLowerInvariant();
             float P(string n) => parts.TryGetValue(n, out var v) ? v : 0;
-            if (kind == "1daxis" || kind == "axis") return new Vector3(P("positive") - P("negative"), 0, 0);
-            if (kind != "2dvector" && kind != "dpad" && kind != "3dvector") return Vector3.zero;
+            if (kind == "1daxis") return new Vector3(P("positive") - P("negative"), 0, 0);
+            if (kind != "2dvector" && kind != "3dvector") return Vector3.zero;
             // mode: 2DVector 0 DigitalNormalized (default), 1 Digital, 2 Analog; 3DVector 0 Analog, 1 DigitalNormalized (default), 2 Digital.
             bool three = kind == "3dvector";
             int mode = args.TryGetValue("mode", out var s) && int.TryParse(s, out var md) ? md : three ? 1 : 0;
@@ -150,7 +141,6 @@ namespace UnityEngine.InputSystem
         public InputActionAsset asset { get; internal set; }
         public IReadOnlyList<InputAction> actions => _actions;
         public IEnumerable<InputBinding> bindings => _actions.SelectMany(a => a.bindings);
-        public bool enabled => _actions.Exists(a => a.enabled);
         public void Enable() { foreach (var a in _actions) a.Enable(); }
         public void Disable() { foreach (var a in _actions) a.Disable(); }
         public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false) =>
@@ -169,74 +159,39 @@ namespace UnityEngine.InputSystem
         public IEnumerable<InputBinding> bindings => _maps.SelectMany(m => m.bindings);
         public void Enable() { foreach (var m in _maps) m.Enable(); }
         public void Disable() { foreach (var m in _maps) m.Disable(); }
-        public InputActionMap FindActionMap(string nameOrId, bool throwIfNotFound = false) =>
-            _maps.Find(m => string.Equals(m.name, nameOrId, StringComparison.OrdinalIgnoreCase))
-            ?? (throwIfNotFound ? throw new ArgumentException($"Cannot find action map '{nameOrId}' in '{name}'") : null);
-        // "map/action" or an action name searched in every map.
+        // An action name searched in every map.
         public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false)
         {
-            int slash = actionNameOrId.IndexOf('/');
-            var a = slash >= 0 ? FindActionMap(actionNameOrId.Substring(0, slash))?.FindAction(actionNameOrId.Substring(slash + 1))
-                : _maps.Select(m => m.FindAction(actionNameOrId)).FirstOrDefault(x => x != null);
+            var a = _maps.Select(m => m.FindAction(actionNameOrId)).FirstOrDefault(x => x != null);
             return a ?? (throwIfNotFound ? throw new ArgumentException($"Cannot find action '{actionNameOrId}' in '{name}'") : null);
         }
         public bool Contains(InputAction action) => action?.actionMap != null && action.actionMap.asset == this;
         public IEnumerator<InputAction> GetEnumerator() => _maps.SelectMany(m => m.actions).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         internal InputActionMap Add(InputActionMap m) { m.asset = this; _maps.Add(m); return m; }
-
-        // Reads the JSON that Unity writes for .inputactions assets (name, maps[actions, bindings]); controlSchemes are ignored.
-        public static InputActionAsset FromJson(string json)
-        {
-            var asset = new InputActionAsset();
-            using var doc = JsonDocument.Parse(json, new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip });
-            var root = doc.RootElement;
-            asset.name = Str(root, "name");
-            foreach (var jm in Array(root, "maps"))
-            {
-                var map = asset.AddActionMap(Str(jm, "name"));
-                foreach (var ja in Array(jm, "actions"))
-                    map.AddAction(Str(ja, "name"), Enum.TryParse(Str(ja, "type"), true, out InputActionType t) ? t : default, processors: Str(ja, "processors"));
-                InputAction owner = null;
-                foreach (var jb in Array(jm, "bindings"))
-                {
-                    var b = new InputBinding(Str(jb, "path"), Str(jb, "action"), Str(jb, "groups"), Str(jb, "processors"), Str(jb, "interactions"), Str(jb, "name"))
-                    { isComposite = Bool(jb, "isComposite"), isPartOfComposite = Bool(jb, "isPartOfComposite") };
-                    string an = b.action ?? "";
-                    var a = b.isPartOfComposite ? owner : map.FindAction(an.Substring(an.IndexOf('/') + 1));
-                    if (!b.isPartOfComposite) owner = a;
-                    a?._bindings.Add(b);
-                }
-            }
-            return asset;
-        }
-        static IEnumerable<JsonElement> Array(JsonElement e, string n) =>
-            e.TryGetProperty(n, out var v) && v.ValueKind == JsonValueKind.Array ? v.EnumerateArray() : Enumerable.Empty<JsonElement>();
-        static string Str(JsonElement e, string n) => e.TryGetProperty(n, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() : null;
-        static bool Bool(JsonElement e, string n) => e.TryGetProperty(n, out var v) && v.ValueKind == JsonValueKind.True;
     }
 
     // Building assets in code, as Unity's InputActionSetupExtensions do.
     public static class InputActionSetupExtensions
     {
         public static InputActionMap AddActionMap(this InputActionAsset asset, string name) => asset.Add(new InputActionMap(name));
-        public static InputAction AddAction(this InputActionMap map, string name, InputActionType type = default, string binding = null, string interactions = null, string processors = null) =>
-            map.Add(new InputAction(name, type, binding, interactions, processors));
-        public static void AddBinding(this InputAction action, string path, string interactions = null, string processors = null, string groups = null) =>
-            action._bindings.Add(new InputBinding(path, action.name, groups, processors, interactions));
+        public static InputAction AddAction(this InputActionMap map, string name, InputActionType type = default) =>
+            map.Add(new InputAction(name, type));
+        public static void AddBinding(this InputAction action, string path) =>
+            action._bindings.Add(new InputBinding(path));
         // composite: "1DAxis", "2DVector", "3DVector", optionally with parameters, e.g. "2DVector(mode=2)".
-        public static CompositeSyntax AddCompositeBinding(this InputAction action, string composite, string interactions = null, string processors = null)
+        public static CompositeSyntax AddCompositeBinding(this InputAction action, string composite)
         {
-            action._bindings.Add(new InputBinding(composite, action.name, null, processors, interactions, composite) { isComposite = true });
+            action._bindings.Add(new InputBinding(composite, composite) { isComposite = true });
             return new CompositeSyntax(action);
         }
         public readonly struct CompositeSyntax
         {
             readonly InputAction _action;
             internal CompositeSyntax(InputAction action) { _action = action; }
-            public CompositeSyntax With(string name, string binding, string groups = null, string processors = null)
+            public CompositeSyntax With(string name, string binding)
             {
-                _action._bindings.Add(new InputBinding(binding, _action.name, groups, processors, null, name) { isPartOfComposite = true });
+                _action._bindings.Add(new InputBinding(binding, name) { isPartOfComposite = true });
                 return this;
             }
         }

@@ -8,14 +8,13 @@ namespace UnityEngine.InputSystem
     public abstract class InputControl
     {
         readonly Dictionary<string, InputControl> _children = new Dictionary<string, InputControl>(StringComparer.OrdinalIgnoreCase);
-        public string name { get; internal set; }
         public InputDevice device { get; internal set; }
         internal abstract Vector3 ReadVector();
         internal T Add<T>(string childName, T c) where T : InputControl
         {
-            c.name = childName; c.device = device ?? this as InputDevice;
+            c.device = device ?? this as InputDevice;
             _children[childName] = c;
-            if (c is AxisControl a && !(c is DerivedButton)) c.device.state.Add(a);
+            if (c is AxisControl a) c.device.state.Add(a);
             c.Attached();
             return c;
         }
@@ -23,25 +22,11 @@ namespace UnityEngine.InputSystem
         internal virtual InputControl Child(string childName) => _children.TryGetValue(childName, out var c) ? c : null;
     }
 
-    public abstract class InputControl<TValue> : InputControl where TValue : struct
-    {
-        public abstract TValue ReadValue();
-    }
-
     public abstract class InputDevice : InputControl
     {
         internal readonly List<AxisControl> state = new List<AxisControl>();
         internal virtual void Latch() { foreach (var c in state) c.Latch(); }
         internal override Vector3 ReadVector() => Vector3.zero;
-        internal virtual void MakeCurrent() { }
-        // Host: sets a control by path below the device, e.g. "leftStick/x" or "buttonSouth"; applies at the next InputSystem.Update.
-        public void SetControl(string path, float value)
-        {
-            InputControl c = this;
-            foreach (var part in path.Split('/')) c = c?.Child(part);
-            if (c is AxisControl a && !(c is DerivedButton)) a.next = value;
-            else throw new ArgumentException("No settable control '" + path + "' on " + GetType().Name);
-        }
     }
 
     public class Keyboard : InputDevice
@@ -58,18 +43,14 @@ namespace UnityEngine.InputSystem
                 if (k == Key.None) continue;
                 string n = k.ToString();
                 n = n.StartsWith("Digit") ? n.Substring(5) : char.ToLowerInvariant(n[0]) + n.Substring(1);
-                _keys[(int)k] = Add(n, new KeyControl { keyCode = k });
+                _keys[(int)k] = Add(n, new KeyControl());
             }
-            _combined = new[] { Add("shift", new ButtonControl()), Add("ctrl", new ButtonControl()), Add("alt", new ButtonControl()), Add("anyKey", new ButtonControl()) };
+            _combined = new[] { Add("shift", new ButtonControl()), Add("ctrl", new ButtonControl()) };
         }
         public KeyControl this[Key key] => key > Key.None && (int)key < _keys.Length ? _keys[(int)key] : throw new ArgumentOutOfRangeException(nameof(key));
-        internal override InputControl Child(string n) => base.Child(n) ?? (n.Length > 0 && !char.IsDigit(n[0]) && Enum.TryParse(n, true, out Key k) && k != Key.None ? this[k] : null);
         internal override void Latch()
         {
-            float any = 0;
-            foreach (var k in _keys) if (k != null) any = Math.Max(any, k.next);
-            _combined[3].next = any;
-            Combine(0, Key.LeftShift, Key.RightShift); Combine(1, Key.LeftCtrl, Key.RightCtrl); Combine(2, Key.LeftAlt, Key.RightAlt);
+            Combine(0, Key.LeftShift, Key.RightShift); Combine(1, Key.LeftCtrl, Key.RightCtrl);
             base.Latch();
         }
         void Combine(int i, Key a, Key b) => _combined[i].next = Math.Max(this[a].next, this[b].next);
@@ -104,19 +85,6 @@ namespace UnityEngine.InputSystem
         public void SetButton(int button, bool pressed) => (button == 0 ? leftButton : button == 1 ? rightButton : middleButton).next = pressed ? 1 : 0;
     }
 
-    // Gamepad.current is null until the host calls InputSystem.AddDevice<Gamepad>(); it sets it with SetControl.
-    public class Gamepad : InputDevice
-    {
-        public static Gamepad current { get; private set; }
-        public Gamepad()
-        {
-            foreach (var n in new[] { "leftStick", "rightStick", "dpad" }) Add(n, new Vector2Control());
-            foreach (var n in new[] { "buttonSouth", "buttonEast", "buttonWest", "buttonNorth", "leftShoulder", "rightShoulder",
-                "leftTrigger", "rightTrigger", "start", "select", "leftStickPress", "rightStickPress" }) Add(n, new ButtonControl());
-        }
-        internal override void MakeCurrent() => current = this;
-    }
-
     public enum Key
     {
         None, Space, Enter, Tab, Backquote, Quote, Semicolon, Comma, Period, Slash, Backslash, LeftBracket, RightBracket, Minus, Equals,
@@ -132,12 +100,12 @@ namespace UnityEngine.InputSystem
 
 namespace UnityEngine.InputSystem.Controls
 {
-    public class AxisControl : InputControl<float>
+    public class AxisControl : InputControl
     {
         internal float next, now, before;
         internal void Latch() { before = now; now = next; }
         internal virtual float Previous => before;
-        public override float ReadValue() => now;
+        public float ReadValue() => now;
         internal override Vector3 ReadVector() => new Vector3(ReadValue(), 0, 0);
     }
 
@@ -147,31 +115,17 @@ namespace UnityEngine.InputSystem.Controls
         public bool wasPressedThisFrame => isPressed && Previous < InputSystem.PressPoint;
     }
 
-    public class KeyControl : ButtonControl
-    {
-        public Key keyCode { get; internal set; }
-    }
+    public class KeyControl : ButtonControl { }
 
-    // A direction of a Vector2Control (up, down, left, right) read as a button.
-    sealed class DerivedButton : ButtonControl
-    {
-        readonly AxisControl _axis; readonly float _sign;
-        internal DerivedButton(AxisControl axis, float sign) { _axis = axis; _sign = sign; }
-        public override float ReadValue() => Math.Max(0, _sign * _axis.ReadValue());
-        internal override float Previous => Math.Max(0, _sign * _axis.Previous);
-    }
-
-    public class Vector2Control : InputControl<Vector2>
+    public class Vector2Control : InputControl
     {
         public AxisControl x { get; private set; }
         public AxisControl y { get; private set; }
         internal override void Attached()
         {
             x = Add("x", new AxisControl()); y = Add("y", new AxisControl());
-            Add("up", new DerivedButton(y, 1)); Add("down", new DerivedButton(y, -1));
-            Add("left", new DerivedButton(x, -1)); Add("right", new DerivedButton(x, 1));
         }
-        public override Vector2 ReadValue() => new Vector2(x.ReadValue(), y.ReadValue());
+        public Vector2 ReadValue() => new Vector2(x.ReadValue(), y.ReadValue());
         internal override Vector3 ReadVector() => ReadValue();
     }
 }

@@ -5,7 +5,7 @@ using U = System.Runtime.CompilerServices.Unsafe;
 
 namespace Unity.Collections
 {
-    public enum Allocator { Invalid, None, Temp, TempJob, Persistent }
+    public enum Allocator { None, Persistent }
     public enum NativeArrayOptions { UninitializedMemory, ClearMemory }
 
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Parameter)] public sealed class ReadOnlyAttribute : Attribute { }

@@ -26,36 +26,20 @@ namespace UnityEngine.UI
         public ButtonClickedEvent onClick { get => _onClick ??= new ButtonClickedEvent(); set => _onClick = value; }
     }
 
-    public class Toggle : Selectable
-    {
-        [Serializable] public class ToggleEvent : UnityEvent<bool> { }
-        [SerializeField] bool m_IsOn;
-        [NonSerialized] ToggleEvent _onValueChanged;
-        public ToggleEvent onValueChanged { get => _onValueChanged ??= new ToggleEvent(); set => _onValueChanged = value; }
-        public bool isOn
-        {
-            get => m_IsOn;
-            set { if (m_IsOn == value) return; m_IsOn = value; onValueChanged.Invoke(value); }
-        }
-    }
-
-    // value stays within [minValue, maxValue] (rounded when wholeNumbers); a change calls onValueChanged.
+    // value stays within [minValue, maxValue]; a change calls onValueChanged.
     public class Slider : Selectable
     {
         [Serializable] public class SliderEvent : UnityEvent<float> { }
         [SerializeField] float m_MinValue, m_MaxValue = 1, m_Value;
-        [SerializeField] bool m_WholeNumbers;
         [NonSerialized] SliderEvent _onValueChanged;
         public SliderEvent onValueChanged { get => _onValueChanged ??= new SliderEvent(); set => _onValueChanged = value; }
         public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value); } }
         public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value); } }
-        public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value); } }
-        public float value { get => m_WholeNumbers ? MathF.Round(m_Value) : m_Value; set => Set(value); }
+        public float value { get => m_Value; set => Set(value); }
         public void SetValueWithoutNotify(float input) => Set(input, false);
         void Set(float v, bool notify = true)
         {
             v = Math.Clamp(v, Math.Min(m_MinValue, m_MaxValue), Math.Max(m_MinValue, m_MaxValue));
-            if (m_WholeNumbers) v = MathF.Round(v);
             if (v == m_Value) return;
             m_Value = v;
             if (notify) onValueChanged.Invoke(v);
