@@ -3,20 +3,23 @@ using UnityEngine;
 namespace Okay
 {
     /// <summary>
-    /// One instance per scene. Instance is found on first use, so it also works before the
-    /// instance's own Awake; it is null (Exists false) once the instance is destroyed.
+    /// One instance per scene. Awake registers the instance when none is found; before that,
+    /// Instance finds the first enabled one on first use, so it also works before the instance's
+    /// own Awake. It is null (Exists false) once the instance is destroyed.
     /// </summary>
     public class MonoSingleton<T> : MonoBehaviour where T : MonoSingleton<T>
     {
         static T s_instance;
 
-        public static T Instance => s_instance ? s_instance : (s_instance = FindFirstObjectByType<T>());
+        public static T Instance => s_instance ? s_instance : (s_instance = System.Array.Find(FindObjectsByType<T>(FindObjectsSortMode.None), t => t.enabled));
 
         public static bool Exists => Instance;
 
         protected virtual void Awake()
         {
-            if (Instance != this)
+            if (!Instance)
+                s_instance = (T)this;
+            else if (Instance != this)
                 Debug.LogWarning("More than one " + typeof(T).Name + " in the scene", this);
         }
     }

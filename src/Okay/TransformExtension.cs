@@ -40,8 +40,12 @@ namespace Okay
             if (massInWorldFrame)
                 mass.Rotate(Matrix4x4.Rotate(Quaternion.Inverse(t.rotation)));
             Vector3 cog = mass.cog;
-            if (cog.IsExactlyZero())
+            // Translate also computes the inverses, which a mass entered by hand lacks.
+            if (cog.IsExactlyZero() || !mass.IsValid())
+            {
+                mass.Translate(Vector3.zero);
                 return;
+            }
             Vector3 worldCog = t.TransformPoint(cog);
             var children = new Transform[t.childCount];
             var positions = new Vector3[t.childCount];

@@ -40,6 +40,8 @@ namespace Okay.Tests
             Camera[] cameras = null;
             TestScene.Load(() =>
             {
+                // A disabled manager made first is not the singleton.
+                new GameObject("Disabled Manager").AddComponent<CameraManager>().enabled = false;
                 var root = new GameObject("Cameras").AddComponent<CameraManagerProxy>();
                 var manager = new GameObject("Manager").AddComponent<CameraManager>();
                 manager.transform.SetParent(root.transform);

@@ -46,6 +46,20 @@ namespace Okay.Tests
         }
 
         [Fact]
+        public void NewNoneJointLeavesItsBodyFree()
+        {
+            ODERigidbody bob = null;
+            TestScene.Load(() =>
+            {
+                Scenes.Engine();
+                bob = Body(new Vector3(0, 2, 0));
+                Joint<ODEConfigurableJoint>(new Vector3(0, 2, 0), ODEConfigurableJoint.JointType.None, null, bob);
+            });
+            TestScene.Run(0.5f);
+            Assert.InRange(bob.transform.position.y, 0.7f, 0.85f);
+        }
+
+        [Fact]
         public void SliderStopsAtItsLowStopSoftlyWithASpring()
         {
             ODERigidbody hard = null, soft = null;
@@ -92,7 +106,7 @@ namespace Okay.Tests
         [Fact]
         public void ClampedJointBreaksOnlyWhenAsked()
         {
-            ODEConfigurableJoint breaking = null, holding = null;
+            ODEConfigurableJoint breaking = null, holding = null, motor = null;
             TestScene.Load(() =>
             {
                 Scenes.Engine();
@@ -101,6 +115,10 @@ namespace Okay.Tests
                 breaking.gameObject.AddComponent<ODEJointFeedback>().breakJointWhenClamped = true;
                 holding = Joint<ODEConfigurableJoint>(new Vector3(2, 2, 0), ODEConfigurableJoint.JointType.Fixed, null, Body(new Vector3(2, 2, 0)));
                 holding.gameObject.AddComponent<ODEJointFeedback>().breakJointWhenClamped = true;
+                // A motor at its own torque limit is not at the joint's maximum.
+                motor = Joint<ODEConfigurableJoint>(new Vector3(4, 2, 0), ODEConfigurableJoint.JointType.HingeX, null, Body(new Vector3(4, 2, 0)));
+                (motor.limot1.vel, motor.limot1.tmax) = (10, 0.1f);
+                motor.gameObject.AddComponent<ODEJointFeedback>().breakJointWhenClamped = true;
             });
             TestScene.Run(0.05f);
             Assert.False(breaking.enabled);
@@ -111,6 +129,7 @@ namespace Okay.Tests
             TestScene.Run(0.5f);
             Assert.True(breaking.body1.transform.position.y < 1);
             Assert.Equal(2, holding.body1.transform.position.y, 2);
+            Assert.True(motor.enabled);
         }
 
         [Fact]

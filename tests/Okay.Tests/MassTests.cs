@@ -49,5 +49,24 @@ namespace Okay.Tests
             Assert.Equal(3, a.cog.z, 4);
             Assert.True(a.IsValid());
         }
+
+        [Fact]
+        public void HandEnteredMassFallsAndAZeroSummedMassFallsFromWhereItWas()
+        {
+            ODERigidbody manual = null, zero = null;
+            TestScene.Load(() =>
+            {
+                Scenes.Engine();
+                manual = Object.Instantiate(Scenes.SpherePrefab(0.5f), new Vector3(0, 5, 0), Quaternion.identity).GetComponent<ODERigidbody>();
+                manual.rbAtCog.massFromAttachedMassBehaviours = false;
+                manual.Mass = new ODEMass { mass = 1, I = Matrix4x4.Rotate(Quaternion.identity) }; // as the inspector holds it
+                zero = Object.Instantiate(Scenes.SpherePrefab(0.5f), new Vector3(2, 5, 0), Quaternion.identity).GetComponent<ODERigidbody>();
+                zero.GetComponent<MassBehaviourODE>().value = 0;
+            });
+            TestScene.Run(0.5f);
+            Assert.InRange(manual.transform.position.y, 3.5f, 4);
+            Assert.Equal(2, zero.transform.position.x);
+            Assert.InRange(zero.transform.position.y, 3.5f, 4);
+        }
     }
 }

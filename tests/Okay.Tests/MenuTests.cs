@@ -111,6 +111,9 @@ namespace Okay.Tests
             int row = System.Array.IndexOf(names, "translate");
             Assert.Equal(new[] { "translate", "<Gamepad>/leftStick", "<Keyboard>/w", "<Keyboard>/s" }, Texts(content.GetChild(row)));
             Assert.Equal(new[] { "<Keyboard>/a", "<Keyboard>/d", "" }, Texts(content.GetChild(row + 1)));
+            // A composite header with parameters is dropped too.
+            row = System.Array.IndexOf(names, "mouseDelta");
+            Assert.Equal(new[] { "mouseDelta", "<Mouse>/delta/x", "<Mouse>/delta/y", "<Mouse>/scroll/y" }, Texts(content.GetChild(row)));
             Assert.Equal("Press <b>modifier 1</b> to move the camera faster.", content.GetChild(names.Length - 1).GetComponent<TMP_Text>().text);
         }
 

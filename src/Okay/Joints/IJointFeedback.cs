@@ -58,8 +58,8 @@ namespace Okay.Joints
             }
 
             /// <summary>
-            /// Returns -1, or the BreakReason of the first row clamped at a non-zero bound (its
-            /// maximum force or torque) when breakWhenClamped is set.
+            /// Returns -1, or the BreakReason of the first row clamped at a non-zero bound that is the
+            /// joint's maximum force or torque (not a motor's own limit) when breakWhenClamped is set.
             /// </summary>
             public unsafe int Compute(ODEArraySegment<ODEJoint.Constraint> J, Vector3 inPosition, bool breakWhenClamped)
             {
@@ -72,7 +72,7 @@ namespace Okay.Joints
                     unclampedLambda[line] = J.Array[k].unclampedLambda;
                     clamped[line] = J.Array[k].clamped;
                     valid[line] = true;
-                    if (breakWhenClamped && reason < 0 && clamped[line] && lambda[line] != 0)
+                    if (breakWhenClamped && reason < 0 && clamped[line] && lambda[line] != 0 && J.Array[k].boundedByJointMaximum)
                         reason = (int)(line < 3 ? BreakReason.ForceClamped : BreakReason.TorqueClamped);
                 }
                 return reason;

@@ -23,7 +23,7 @@ namespace Okay.Joints
         public float stop;
 
         [Tooltip("low stop = stop - clearance/2, high stop = stop + clearance/2")]
-        public float clearance;
+        public float clearance = Mathf.Infinity;
 
         [Tooltip("Motor target velocity")]
         public float vel;

@@ -75,6 +75,11 @@ namespace Okay.Joints
 
 			public bool clamped;
 
+			/// <summary>
+			/// Set on rows bounded by the joint's maximumForce or maximumTorque, the only rows that may break it.
+			/// </summary>
+			public bool boundedByJointMaximum;
+
 			public float unclampedLambda;
 
 			public int line;

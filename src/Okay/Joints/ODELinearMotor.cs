@@ -44,6 +44,7 @@ namespace Okay.Joints {
                 if (!IsFree) {
                     J.Array[srow].c = -springAndDamping.erp * limit_err;
                     J.Array[srow].cfm = springAndDamping.cfm;
+                    J.Array[srow].boundedByJointMaximum = true;
                     // Equal stops lock the axis, so the row may push both ways up to fMaxIn.
                     if (Lostop == Histop) {
                         J.Array[srow].lo = -fMaxIn;

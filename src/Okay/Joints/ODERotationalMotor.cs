@@ -48,6 +48,7 @@ namespace Okay.Joints {
                     // the solver.
                     J.Array[srow].c = -springAndDamping.erp * limit_err * Mathf.Deg2Rad;
                     J.Array[srow].cfm = springAndDamping.cfm;
+                    J.Array[srow].boundedByJointMaximum = true;
                     if (Lostop == Histop) {
                         J.Array[srow].lo = -fMaxIn;
                         J.Array[srow].hi = fMaxIn;
