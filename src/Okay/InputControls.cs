@@ -115,7 +115,7 @@ public class CameraControls : InputControls
         {
             // Analog parts: x and y are the mouse motion in pixels, z the wheel.
             mouseDelta = m.AddAction("mouseDelta", InputActionType.Value);
-            mouseDelta.AddCompositeBinding("3DVector(mode=0)").With("right", "<Mouse>/delta/x").With("up", "<Mouse>/delta/y").With("forward", "<Mouse>/scroll/y");
+            mouseDelta.AddCompositeBinding("3DVector").With("right", "<Mouse>/delta/x").With("up", "<Mouse>/delta/y").With("forward", "<Mouse>/scroll/y");
             mouseRotate = Action(m, "mouseRotate", InputActionType.Button, "<Mouse>/rightButton");
             mouseTranslate = Action(m, "mouseTranslate", InputActionType.Button, "<Mouse>/middleButton");
             rotate = Vector(m, "rotate", "<Gamepad>/rightStick", "<Keyboard>/i", "<Keyboard>/k", "<Keyboard>/j", "<Keyboard>/l");

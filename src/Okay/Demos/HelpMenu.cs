@@ -57,9 +57,9 @@ namespace Okay.Demos
                 {
                     Debug.LogWarning(action.actionMap.name + "::" + action.name + " has empty binding");
                 }
-                // Composite headers carry no usable path, so they are dropped, parameters such as
-                // "(mode=0)" included, and only their parts are listed.
-                if (toSkip.Contains(b.effectivePath?.Split('(')[0]))
+                // Composite headers carry no usable path, so they are dropped and only their parts
+                // are listed.
+                if (toSkip.Contains(b.effectivePath))
                 {
                     continue;
                 }

@@ -116,9 +116,9 @@ namespace UnityEngine.InputSystem
             float P(string n) => parts.TryGetValue(n, out var v) ? v : 0;
             if (kind == "1daxis") return new Vector3(P("positive") - P("negative"), 0, 0);
             if (kind != "2dvector" && kind != "3dvector") return Vector3.zero;
-            // mode: 2DVector 0 DigitalNormalized (default), 1 Digital, 2 Analog; 3DVector 0 Analog, 1 DigitalNormalized (default), 2 Digital.
+            // mode (default 0): 2DVector 0 DigitalNormalized, 1 Digital, 2 Analog; 3DVector 0 Analog, 1 DigitalNormalized, 2 Digital.
             bool three = kind == "3dvector";
-            int mode = args.TryGetValue("mode", out var s) && int.TryParse(s, out var md) ? md : three ? 1 : 0;
+            int mode = args.TryGetValue("mode", out var s) && int.TryParse(s, out var md) ? md : 0;
             bool analog = three ? mode == 0 : mode == 2, normalize = three ? mode == 1 : mode == 0;
             float D(string n) { float v = P(n); return analog ? v : v >= InputSystem.PressPoint ? 1 : 0; }
             var r = new Vector3(D("right") - D("left"), D("up") - D("down"), three ? D("forward") - D("backward") : 0);
