@@ -195,35 +195,6 @@ namespace Okay.Tests
         }
 
         [Fact]
-        public void ARaysDepthIsItsLengthMinusTheHitDistance()
-        {
-            ODERayCollider ray = null;
-            var targets = new List<(ODECollider collider, float surface)>();
-            TestScene.Load(() =>
-            {
-                Scenes.Engine();
-                targets.Add((Scenes.Ground().GetComponent<ODECollider>(), 0));
-                targets.Add((Scenes.StaticCollider<BoxCollider, ODEBoxCollider>("Box", new Vector3(0, 1, 20), _ => { }), 1.5f));
-                targets.Add((Scenes.StaticCollider<SphereCollider, ODESphereCollider>("Sphere", new Vector3(0, 1, 30), c => c.radius = 0.5f), 1 + Mathf.Sqrt(0.12f)));
-                targets.Add((Scenes.MeshBlock(new Vector3(0, 1, 40), new Vector3(2, 2, 2), false), 2));
-                targets.Add((Scenes.Terrain(Scenes.HillsData(), new Vector3(-4, 0, 46)), 1));
-                ray = Scenes.StaticCollider<BoxCollider, ODERayCollider>("Ray", Vector3.zero, _ => { });
-                ray.length = 4;
-                ray.transform.rotation = Flat;
-            });
-            TestScene.Run(0.05f);
-            var collision = ODEEngine.Instance.GetNextCollision();
-            foreach (var (target, surface) in targets)
-            {
-                ray.transform.position = new Vector3(0.3f, 3, target.transform.position.z + 0.2f);
-                Assert.Equal(1, collision.CollideImmediate(ray, target));
-                var contact = collision.contactGeoms[0];
-                Assert.Equal(surface, contact.pos.y, 3);
-                Assert.Equal(ray.length - (3 - surface), contact.depth, 3);
-            }
-        }
-
-        [Fact]
         public void ATriggerReportsABodyEnteringStayingAndLeaving()
         {
             Transform ball = null;

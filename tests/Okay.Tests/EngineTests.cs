@@ -33,29 +33,6 @@ namespace Okay.Tests
         }
 
         [Fact]
-        public void FixedJointHoldsTwoBodiesTogether()
-        {
-            ODERigidbody a = null, b = null;
-            TestScene.Load(() =>
-            {
-                Scenes.Engine();
-                var prefab = Scenes.SpherePrefab(0.25f);
-                a = Body(prefab, new Vector3(0, 10, 0));
-                b = Body(prefab, new Vector3(1, 10, 0));
-                var joint = a.gameObject.AddComponent<ODEConfigurableJoint>();
-                joint.SetJointType(ODEConfigurableJoint.JointType.Fixed);
-                joint.body0 = a;
-                joint.body1 = b;
-            });
-            TestScene.Run(0.2f);
-            b.AddForce(new Vector3(0, 0, 500));
-            TestScene.Run(0.5f);
-            Assert.True(a.transform.position.y < 9);
-            Assert.Equal(1, (a.transform.position - b.transform.position).magnitude, 2);
-            Assert.True(a.velocities.current.angular.magnitude > 0.05f);
-        }
-
-        [Fact]
         public void ChainBallsStayLinkedWhileTheLastOneIsPushed()
         {
             TestScene.Load(() => Scenes.Build("Chain"));

@@ -55,7 +55,7 @@ namespace Okay.Tests
         }
 
         [Fact]
-        public void ThrottleDrivesTheBackWheelThroughTheGearboxAndTheBikeRidesForward()
+        public void ThrottleDrivesTheBackWheelThroughTheGearboxAndTheBikeRidesForwardAndTheMetersShowIt()
         {
             LoadBike();
             var engine = Find<BikeEngine>();
@@ -63,6 +63,9 @@ namespace Okay.Tests
             var frame = Body("Frame");
             TestScene.Run(0.5f);
             Assert.Equal(0, frame.transform.position.z, 2);
+            Assert.Equal("0 KPH", Text("Speed"));
+            Assert.Equal("N", Text("Gear"));
+            Assert.Matches(@"^1,[56]\d\d RPM$", Text("RPM"));
             Hold(Key.UpArrow, 4);
             Assert.True(frame.transform.position.z > 8, "z " + frame.transform.position.z);
             Assert.Equal(0, frame.transform.position.x, 3);
@@ -70,6 +73,12 @@ namespace Okay.Tests
             Assert.True(gearbox.Engaged);
             Assert.Same(gearbox.backWheel, engine.backWheel);
             Assert.True(gearbox.backWheel.AngleRate > 20, "rate " + gearbox.backWheel.AngleRate);
+            float kmh = frame.velocities.current.linear.z * 3.6f;
+            float shown = float.Parse(Text("Speed").Replace(" KPH", ""));
+            Assert.InRange(shown, kmh * 0.9f, kmh * 1.1f);
+            Assert.Equal(gearbox.CurrentGear.ToString(), Text("Gear"));
+            float rpm = float.Parse(Text("RPM").Replace(" RPM", "").Replace(",", ""));
+            Assert.InRange(rpm, engine.CurrentRpm - 1, engine.CurrentRpm + 101);
         }
 
         [Fact]
@@ -126,24 +135,11 @@ namespace Okay.Tests
         }
 
         [Fact]
-        public void MetersShowTheSpeedInKmhTheRpmAndTheGear()
+        public void GearMeterShowsEPastTheSixthAndZeroWithNoGearbox()
         {
             LoadBike();
-            var engine = Find<BikeEngine>();
             var gearbox = Find<BikeTransmission>();
-            TestScene.Run(0.5f);
-            Assert.Equal("0 KPH", Text("Speed"));
-            Assert.Equal("N", Text("Gear"));
-            Assert.Matches(@"^1,[56]\d\d RPM$", Text("RPM"));
-            Hold(Key.UpArrow, 4);
-            float kmh = Body("Frame").velocities.current.linear.z * 3.6f;
-            float shown = float.Parse(Text("Speed").Replace(" KPH", ""));
-            Assert.InRange(shown, kmh * 0.9f, kmh * 1.1f);
-            Assert.Equal(gearbox.CurrentGear.ToString(), Text("Gear"));
-            float rpm = float.Parse(Text("RPM").Replace(" RPM", "").Replace(",", ""));
-            Assert.InRange(rpm, engine.CurrentRpm - 1, engine.CurrentRpm + 101);
-
-            // A gear past the sixth shows E; with no gearbox the gear shows 0.
+            Host.Frame();
             Find<BikeAutomaticGearChanger>().enabled = false;
             gearbox.gearRatios = new float[] { 80, 64, 51, 41, 33, 26, 21 };
             while (gearbox.CurrentGear < 7)
@@ -176,12 +172,17 @@ namespace Okay.Tests
         }
 
         [Fact]
-        public void HandsAndFeetSitOnTheBarsAndPegs()
+        public void HandsAndFeetSitOnTheBarsAndPegsAndTheSwingingArmAimsAtItsWheel()
         {
             LoadBike();
             var seat = Find<Seat>();
             var attach = Find<BikerAttach>();
-            Hold(Key.UpArrow, 2);
+            var arm = Find<SwingingArm>();
+            Hold(Key.UpArrow, 2, () =>
+            {
+                Assert.True(Vector3.Dot(arm.transform.forward, (arm.wheel.position - arm.transform.position).normalized) > 0.99999f);
+                Assert.Equal(0, Vector3.Dot(arm.transform.forward, arm.body.right), 4);
+            });
             foreach (var (limb, tether, target) in new[] { (attach.arm_L, attach.hand_L, seat.handle_L), (attach.arm_R, attach.hand_R, seat.handle_R),
                 (attach.leg_L, attach.foot_L, seat.footPeg_L), (attach.leg_R, attach.foot_R, seat.footPeg_R) })
             {
@@ -191,18 +192,6 @@ namespace Okay.Tests
                 Assert.Equal(2, tether.posZ.clearance);
                 Assert.True((tether.transform.position - target.position).magnitude < 0.01f, tether.name);
             }
-        }
-
-        [Fact]
-        public void SwingingArmAimsAtItsWheel()
-        {
-            LoadBike();
-            var arm = Find<SwingingArm>();
-            Hold(Key.UpArrow, 2, () =>
-            {
-                Assert.True(Vector3.Dot(arm.transform.forward, (arm.wheel.position - arm.transform.position).normalized) > 0.99999f);
-                Assert.Equal(0, Vector3.Dot(arm.transform.forward, arm.body.right), 4);
-            });
         }
 
         [Fact]
