@@ -54,16 +54,13 @@ namespace Okay.Colliders
             return bounds;
         }
 
-        static readonly Vector3[] s_face = new Vector3[8];
-        static readonly Vector3[] s_clipped = new Vector3[8];
-
         /// <summary>
         /// Separating-axis test over the three face axes of each box and their nine cross products;
         /// the normal points from a to b. On a face axis, the face of the other box turned toward
         /// that face is clipped to its sides, and each clipped point below it is a contact. On an
         /// edge axis one contact lies midway between the two closest edges.
         /// </summary>
-        static int CollideWithBox(ODEBoxCollider a, ODEBoxCollider b, ODEContactGeomList contactGeoms)
+        static unsafe int CollideWithBox(ODEBoxCollider a, ODEBoxCollider b, ODEContactGeomList contactGeoms)
         {
             Matrix4x4 ma = a.transform.localToWorldMatrix, mb = b.transform.localToWorldMatrix;
             Vector3 ha = a.size * 0.5f, hb = b.size * 0.5f;
@@ -108,26 +105,28 @@ namespace Okay.Colliders
                 int u = (inc + 1) % 3, v = (inc + 2) % 3;
                 Vector3 centre = mi.GetColumn3(3) - origin - mi.GetColumn3(inc) * (Mathf.Sign(Vector3.Dot(mi.GetColumn3(inc), n)) * hi[inc]);
                 Vector3 du = mi.GetColumn3(u) * hi[u], dv = mi.GetColumn3(v) * hi[v];
-                s_face[0] = centre + du + dv;
-                s_face[1] = centre - du + dv;
-                s_face[2] = centre - du - dv;
-                s_face[3] = centre + du - dv;
+                Vector3* face = stackalloc Vector3[9], clipped = stackalloc Vector3[9];
+                face[0] = centre + du + dv;
+                face[1] = centre - du + dv;
+                face[2] = centre - du - dv;
+                face[3] = centre + du - dv;
                 int count = 4;
                 for (int j = 0; j < 3; j++)
                 {
                     if (j == bestAxis % 3)
                         continue;
-                    count = ClipToPlane(s_face, count, s_clipped, mr.GetColumn3(j), hr[j]);
-                    count = ClipToPlane(s_clipped, count, s_face, -mr.GetColumn3(j), hr[j]);
+                    Vector3 side = mr.GetColumn3(j);
+                    Trimesh.ODEMeshCollider.ODEMeshColliderBox_Job._cldClipPolyToPlane(face, count, clipped, out count, new Vector4(-side.x, -side.y, -side.z, hr[j]));
+                    Trimesh.ODEMeshCollider.ODEMeshColliderBox_Job._cldClipPolyToPlane(clipped, count, face, out count, new Vector4(side.x, side.y, side.z, hr[j]));
                 }
 
                 int added = 0;
                 for (int i = 0; i < count; i++)
                 {
-                    float depth = hr[bestAxis % 3] - Vector3.Dot(n, s_face[i]);
+                    float depth = hr[bestAxis % 3] - Vector3.Dot(n, face[i]);
                     if (depth > 0)
                     {
-                        contactGeoms.Add(new ODEContactGeom { pos = s_face[i] + origin, normal = normal, depth = depth });
+                        contactGeoms.Add(new ODEContactGeom { pos = face[i] + origin, normal = normal, depth = depth });
                         added++;
                     }
                 }
@@ -162,24 +161,6 @@ namespace Okay.Colliders
             return half.x * Mathf.Abs(Vector3.Dot(m.GetColumn3(0), axis))
                 + half.y * Mathf.Abs(Vector3.Dot(m.GetColumn3(1), axis))
                 + half.z * Mathf.Abs(Vector3.Dot(m.GetColumn3(2), axis));
-        }
-
-        /// <summary>
-        /// Keeps the part of a convex polygon with axis . p &lt;= offset (Sutherland-Hodgman).
-        /// </summary>
-        static int ClipToPlane(Vector3[] points, int count, Vector3[] result, Vector3 axis, float offset)
-        {
-            int n = 0;
-            for (int i = 0; i < count; i++)
-            {
-                Vector3 p = points[i], q = points[(i + 1) % count];
-                float dp = Vector3.Dot(axis, p) - offset, dq = Vector3.Dot(axis, q) - offset;
-                if (dp <= 0)
-                    result[n++] = p;
-                if (dp * dq < 0)
-                    result[n++] = p + (q - p) * (dp / (dp - dq));
-            }
-            return n;
         }
     }
 }

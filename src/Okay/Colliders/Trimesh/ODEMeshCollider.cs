@@ -1326,7 +1326,7 @@ namespace Okay.Colliders.Trimesh
             /// only when the two ends lie strictly on opposite sides. The output buffer must hold
             /// ctIn + 1 points.
             /// </summary>
-            private static unsafe void _cldClipPolyToPlane(Vector3* avArrayIn, int ctIn, Vector3* avArrayOut, out int ctOut, Vector4 plPlane)
+            internal static unsafe void _cldClipPolyToPlane(Vector3* avArrayIn, int ctIn, Vector3* avArrayOut, out int ctOut, Vector4 plPlane)
             {
                 ctOut = 0;
 
