@@ -1,6 +1,5 @@
 // The input wrappers. Unity generates such classes from .inputactions assets; these build their
 // asset, maps, actions and bindings in code. README.md lists the bindings.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -9,17 +8,10 @@ using UnityEngine.InputSystem;
 /// <summary>
 /// What every generated wrapper has: its asset, and the collection calls forwarded to it.
 /// </summary>
-public abstract class InputControls : IInputActionCollection2, IDisposable
+public abstract class InputControls : IInputActionCollection2
 {
-    public InputActionAsset asset { get; }
+    public InputActionAsset asset { get; } = ScriptableObject.CreateInstance<InputActionAsset>();
 
-    protected InputControls(string name)
-    {
-        asset = ScriptableObject.CreateInstance<InputActionAsset>();
-        asset.name = name;
-    }
-
-    public void Dispose() => UnityEngine.Object.Destroy(asset);
     public IEnumerable<InputBinding> bindings => asset.bindings;
     public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false) => asset.FindAction(actionNameOrId, throwIfNotFound);
     public bool Contains(InputAction action) => asset.Contains(action);
@@ -56,7 +48,7 @@ public abstract class InputControls : IInputActionCollection2, IDisposable
 public class BackStartControls : InputControls
 {
     public readonly BackstartActions backstart;
-    public BackStartControls() : base(nameof(BackStartControls)) => backstart = new BackstartActions(asset.AddActionMap("backstart"));
+    public BackStartControls() => backstart = new BackstartActions(asset.AddActionMap("backstart"));
 
     public sealed class BackstartActions
     {
@@ -68,7 +60,7 @@ public class BackStartControls : InputControls
 public class DropStuffControls : InputControls
 {
     public readonly DropActions drop;
-    public DropStuffControls() : base(nameof(DropStuffControls)) => drop = new DropActions(asset.AddActionMap("drop"));
+    public DropStuffControls() => drop = new DropActions(asset.AddActionMap("drop"));
 
     public sealed class DropActions
     {
@@ -89,7 +81,7 @@ public class DropStuffControls : InputControls
 public class HandControls : InputControls
 {
     public readonly GrabActions grab;
-    public HandControls() : base(nameof(HandControls)) => grab = new GrabActions(asset.AddActionMap("grab"));
+    public HandControls() => grab = new GrabActions(asset.AddActionMap("grab"));
 
     public sealed class GrabActions
     {
@@ -106,7 +98,7 @@ public class HandControls : InputControls
 public class CameraControls : InputControls
 {
     public readonly ControlsActions controls;
-    public CameraControls() : base(nameof(CameraControls)) => controls = new ControlsActions(asset.AddActionMap("controls"));
+    public CameraControls() => controls = new ControlsActions(asset.AddActionMap("controls"));
 
     public sealed class ControlsActions
     {
@@ -128,7 +120,7 @@ public class CameraControls : InputControls
 public class VehicleControls : InputControls
 {
     public readonly VehicleActions vehicle;
-    public VehicleControls() : base(nameof(VehicleControls)) => vehicle = new VehicleActions(asset.AddActionMap("vehicle"));
+    public VehicleControls() => vehicle = new VehicleActions(asset.AddActionMap("vehicle"));
 
     public sealed class VehicleActions
     {
@@ -145,7 +137,7 @@ public class VehicleControls : InputControls
 public class ModifiersControls : InputControls
 {
     public readonly ModifiersActions modifiers;
-    public ModifiersControls() : base(nameof(ModifiersControls)) => modifiers = new ModifiersActions(asset.AddActionMap("modifiers"));
+    public ModifiersControls() => modifiers = new ModifiersActions(asset.AddActionMap("modifiers"));
 
     public sealed class ModifiersActions
     {
@@ -161,7 +153,7 @@ public class ModifiersControls : InputControls
 public class BikerControls : InputControls
 {
     public readonly BikerActions biker;
-    public BikerControls() : base(nameof(BikerControls)) => biker = new BikerActions(asset.AddActionMap("biker"));
+    public BikerControls() => biker = new BikerActions(asset.AddActionMap("biker"));
 
     public sealed class BikerActions
     {
@@ -179,7 +171,7 @@ public class BikerControls : InputControls
 public class VehicleCameraControls : InputControls
 {
     public readonly ControlsActions controls;
-    public VehicleCameraControls() : base(nameof(VehicleCameraControls)) => controls = new ControlsActions(asset.AddActionMap("controls"));
+    public VehicleCameraControls() => controls = new ControlsActions(asset.AddActionMap("controls"));
 
     public sealed class ControlsActions
     {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Okay.Colliders;
 using Okay.Joints;
 using Unity.Collections;
@@ -24,7 +25,7 @@ namespace Okay
         [Tooltip("Contacts are made between bodies connected by a joint")]
         public bool collisionBetweenConnectedBodies;
 
-        [Tooltip("Solve islands and trimesh collisions in jobs")]
+        [Tooltip("Solve islands in jobs")]
         public bool multiThreading;
 
         [Tooltip("QuickStep iterations per step")]
@@ -39,7 +40,6 @@ namespace Okay
         public readonly HashSet<ODECollider> collidersSet = new HashSet<ODECollider>();
         readonly List<ODEJoint> _joints = new List<ODEJoint>();
         readonly List<ODEContactPool> _contactPools = new List<ODEContactPool>();
-        readonly List<ODEResetScale> _resetScales = new List<ODEResetScale>();
         readonly List<ODEResetScale> _pendingResetScales = new List<ODEResetScale>();
         readonly List<IAfterResetScales> _pendingInits = new List<IAfterResetScales>();
         bool _hierarchyHasChanged;
@@ -125,16 +125,12 @@ namespace Okay
 
         public void RegisterResetScale(ODEResetScale resetScale)
         {
-            if (!_resetScales.Contains(resetScale))
-            {
-                _resetScales.Add(resetScale);
+            if (!_pendingResetScales.Contains(resetScale))
                 _pendingResetScales.Add(resetScale);
-            }
         }
 
         public void UnregisterResetScale(ODEResetScale resetScale)
         {
-            _resetScales.Remove(resetScale);
             _pendingResetScales.Remove(resetScale);
         }
 
@@ -206,13 +202,8 @@ namespace Okay
             {
                 var inits = new List<IAfterResetScales>(_pendingInits);
                 _pendingInits.Clear();
-                int index = 0;
-                var ordered = new List<(int order, int index, IAfterResetScales init)>();
-                foreach (var init in inits)
-                    ordered.Add((init.GetInitAfterResetScalesOrder(), index++, init));
-                ordered.Sort((a, b) => a.order != b.order ? a.order.CompareTo(b.order) : a.index.CompareTo(b.index));
-                foreach (var o in ordered)
-                    o.init.InitAfterResetScales();
+                foreach (var init in inits.OrderBy(i => i.GetInitAfterResetScalesOrder()))
+                    init.InitAfterResetScales();
             }
         }
 

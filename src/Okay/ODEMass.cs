@@ -60,7 +60,7 @@ namespace Okay
         /// <summary>
         /// On an invalid mass the previous invMass and invI are kept, not zeroed.
         /// </summary>
-        private void ComputeInverse()
+        internal void ComputeInverse()
         {
             if( IsValid() )
             {

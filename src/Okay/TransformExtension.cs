@@ -40,10 +40,10 @@ namespace Okay
             if (massInWorldFrame)
                 mass.Rotate(Matrix4x4.Rotate(Quaternion.Inverse(t.rotation)));
             Vector3 cog = mass.cog;
-            // Translate also computes the inverses, which a mass entered by hand lacks.
+            // A mass entered by hand has no inverses yet.
             if (cog.IsExactlyZero() || !mass.IsValid())
             {
-                mass.Translate(Vector3.zero);
+                mass.ComputeInverse();
                 return;
             }
             Vector3 worldCog = t.TransformPoint(cog);

@@ -18,6 +18,7 @@ namespace Okay
                     // An out-of-range index such as -1 hides every child.
                     transform.GetChild(i).gameObject.SetActive(i == index);
                 }
+                onSelectionChange.Invoke(index);
             }
         }
 

@@ -144,11 +144,7 @@ namespace Okay.Colliders
                 if (i != (bestAxis - 6) % 3)
                     pb -= mb.GetColumn3(i) * (Mathf.Sign(Vector3.Dot(mb.GetColumn3(i), normal)) * hb[i]);
             }
-            // Closest points of the lines pa + s ea and pb + t eb.
-            Vector3 w = pa - pb;
-            float cos = Vector3.Dot(ea, eb), wa = Vector3.Dot(ea, w), wb = Vector3.Dot(eb, w);
-            float denom = 1 - cos * cos;
-            float s = (cos * wb - wa) / denom, t = (wb - cos * wa) / denom;
+            Trimesh.ODEMeshCollider.ODEMeshColliderBox_Job._cldClosestPointOnTwoLines(pa, ea, pb, eb, out float s, out float t);
             contactGeoms.Add(new ODEContactGeom { pos = (pa + ea * s + pb + eb * t) * 0.5f, normal = normal, depth = bestDepth });
             return 1;
         }

@@ -26,17 +26,14 @@ namespace Okay.Joints
         }
 
         /// <summary>
-        /// Per line (0..2 linear, 3..5 angular): the solved lambda, the unclamped one and whether it
-        /// was clamped, for the rows the joint used this step.
+        /// Per line (0..2 linear, 3..5 angular): the solved lambda, valid for the rows the joint used
+        /// this step.
         /// </summary>
         [System.Serializable]
         class State
         {
             public const int Lines = 6;
-            public Vector3 position;
             public readonly float[] lambda = new float[Lines];
-            public readonly float[] unclampedLambda = new float[Lines];
-            public readonly bool[] clamped = new bool[Lines];
             public readonly bool[] valid = new bool[Lines];
 
             public State(bool isValid)
@@ -49,11 +46,10 @@ namespace Okay.Joints
 
             public void Reset0(Vector3 inPosition)
             {
-                position = inPosition;
                 for (int i = 0; i < Lines; i++)
                 {
-                    lambda[i] = unclampedLambda[i] = 0;
-                    clamped[i] = valid[i] = false;
+                    lambda[i] = 0;
+                    valid[i] = false;
                 }
             }
 
@@ -63,16 +59,13 @@ namespace Okay.Joints
             /// </summary>
             public unsafe int Compute(ODEArraySegment<ODEJoint.Constraint> J, Vector3 inPosition, bool breakWhenClamped)
             {
-                position = inPosition;
                 int reason = -1;
                 for (int k = 0; k < J.Count; k++)
                 {
                     int line = J.Array[k].line;
                     lambda[line] = J.Array[k].lambda;
-                    unclampedLambda[line] = J.Array[k].unclampedLambda;
-                    clamped[line] = J.Array[k].clamped;
                     valid[line] = true;
-                    if (breakWhenClamped && reason < 0 && clamped[line] && lambda[line] != 0 && J.Array[k].boundedByJointMaximum)
+                    if (breakWhenClamped && reason < 0 && J.Array[k].clamped && lambda[line] != 0 && J.Array[k].boundedByJointMaximum)
                         reason = (int)(line < 3 ? BreakReason.ForceClamped : BreakReason.TorqueClamped);
                 }
                 return reason;

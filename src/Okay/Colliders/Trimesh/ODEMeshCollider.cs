@@ -1354,7 +1354,7 @@ namespace Okay.Colliders.Trimesh
             /// Returns the parameters along each line of the mutually closest points. fDenom is the
             /// squared sine of the angle between the directions, zero for parallel lines.
             /// </summary>
-            private static bool _cldClosestPointOnTwoLines(Vector3 vPoint1, Vector3 vLenVec1, Vector3 vPoint2, Vector3 vLenVec2, out float fvalue1, out float fvalue2)
+            internal static bool _cldClosestPointOnTwoLines(Vector3 vPoint1, Vector3 vLenVec1, Vector3 vPoint2, Vector3 vLenVec2, out float fvalue1, out float fvalue2)
             {
                 // assumes normalized vLenVec1 and vLenVec2
 
