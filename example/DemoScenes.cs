@@ -94,9 +94,7 @@ public static partial class Scenes
 
     static GameObject SpawnPoint(Transform parent, Vector3 position)
     {
-        var spawn = new GameObject("Spawn Point");
-        spawn.transform.SetParent(parent, false);
-        spawn.transform.position = position;
+        var spawn = Point("Spawn Point", parent, position).gameObject;
         spawn.AddComponent<OkayDrawPosition>();
         return spawn;
     }
@@ -187,7 +185,6 @@ public static partial class Scenes
         var joint = bob.AddComponent<ConfigurableJoint>();
         (joint.connectedBody, joint.zMotion) = (anchor, ConfigurableJointMotion.Limited);
         bob.AddComponent<PhysXDistanceJoint>();
-        bob.AddComponent<LineRenderer>();
         bob.AddComponent<DrawPhysXDistance>();
         Push(Place(PhysXBody<SphereCollider>("Balloon", b => b.radius = 0.25f, 1), physX, new Vector3(-0.8f, 1.5f, 1)));
 
@@ -261,7 +258,6 @@ public static partial class Scenes
             wheel.GetComponent<ODECollider>().frictionDirection2 = axle;
             (odeBuggy.wheels[i] = wheel.AddComponent<BuggyWheel>()).wheelType = (BuggyWheel.BuggyWheelType)(i + 1);
         }
-        (odeBuggy.frontLeftWheelDir, odeBuggy.frontRightWheelDir) = (odeBuggy.wheels[0].transform, odeBuggy.wheels[1].transform);
 
         // PhysX: each wheel turns on a hub (motor12), which steers on the chassis (angle01).
         var physXBuggy = NewBuggy(physX);
@@ -279,19 +275,14 @@ public static partial class Scenes
             wheel.AddComponent<PhysXSleep>();
             (physXBuggy.wheels[i] = wheel.AddComponent<BuggyWheel>()).wheelType = (BuggyWheel.BuggyWheelType)(i + 1);
         }
-        (physXBuggy.frontLeftWheelDir, physXBuggy.frontRightWheelDir) = (physXBuggy.wheels[0].transform, physXBuggy.wheels[1].transform);
     }
 
     /// <summary>An ODE joint on a child of the parent at that position; a Hinge2's steering is held at its
     /// stop, which SetSteering moves.</summary>
     static ODEConfigurableJoint Joint(Transform parent, Vector3 position, ODEConfigurableJoint.JointType type, GameObject body0, GameObject body1)
     {
-        var joint = new GameObject("Joint " + body1.name).AddComponent<ODEConfigurableJoint>();
-        joint.transform.SetParent(parent, false);
-        joint.transform.position = position;
-        joint.SetJointType(type);
+        var joint = Joint<ODEConfigurableJoint>("Joint " + body1.name, parent, position, type, body0 ? body0.GetComponent<ODERigidbody>() : null, body1.GetComponent<ODERigidbody>());
         joint.limot0.clearance = 0;
-        (joint.body0, joint.body1) = (body0 ? body0.GetComponent<ODERigidbody>() : null, body1.GetComponent<ODERigidbody>());
         return joint;
     }
 
@@ -333,12 +324,7 @@ public static partial class Scenes
 
         // The UI: an on/off button bound to the proxy's IsON, a slider bound to its Angle.
         var canvas = UIObject("Canvas", null);
-        var onOff = UIObject("Motor", canvas);
-        onOff.AddComponent<Image>();
-        AddButton(UIObject("Button", onOff), "");
-        UIObject("Light", onOff.transform.Find("Button").gameObject).AddComponent<Image>();
-        var button = onOff.AddComponent<ButtonOnOff>();
-        (button.style, button.targetComponent, button.targetName, button.displayName) = (ScriptableObject.CreateInstance<ButtonOnOffStyle>(), proxy, nameof(MotorizedWheelProxy.IsON), "Motor");
+        OnOffButton(UIObject("Motor", canvas), proxy, nameof(MotorizedWheelProxy.IsON), "Motor");
         var angle = UIObject("Angle", canvas);
         UIObject("Slider", angle).AddComponent<Slider>();
         UIObject("Name", angle).AddComponent<TextMeshProUGUI>();
@@ -352,13 +338,8 @@ public static partial class Scenes
     {
         var go = new GameObject(name);
         go.transform.SetParent(body.transform, false);
-        go.AddComponent<TCollider>();
-        go.AddComponent<Rigidbody>();
-        go.AddComponent<ODEResetScale>();
-        go.AddComponent<TODECollider>();
-        go.AddComponent<MassBehaviourODE>();
         Paint(go);
-        return go;
+        return BodyCollider<TCollider, TODECollider>(go, _ => { });
     }
 
     /// <summary>A capsule along z: radius 0.5, its cylinder from z = -0.5 to 0.5, its caps to ±1.</summary>

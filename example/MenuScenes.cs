@@ -83,17 +83,18 @@ public static partial class Scenes
     static GameObject OptionPrefab(string optionName, string displayName)
     {
         var go = Host.NewPrefab("Option " + optionName);
-        go.AddComponent<Image>();
         var option = go.AddComponent<SavedOption>();
         option.optionName = optionName;
-        var button = UIObject("Button", go);
-        AddButton(button, "");
-        UIObject("Light", button).AddComponent<Image>();
-        var onOff = go.AddComponent<ButtonOnOff>();
-        onOff.style = ScriptableObject.CreateInstance<ButtonOnOffStyle>();
-        onOff.targetComponent = option;
-        onOff.targetName = nameof(SavedOption.Value);
-        onOff.displayName = displayName;
+        OnOffButton(go, option, nameof(SavedOption.Value), displayName);
         return go;
+    }
+
+    /// <summary>An on/off button on the object, its "Button" with a "Light", bound to the target's member.</summary>
+    static void OnOffButton(GameObject go, Component target, string member, string displayName)
+    {
+        go.AddComponent<Image>();
+        UIObject("Light", AddButton(UIObject("Button", go), "").gameObject).AddComponent<Image>();
+        var onOff = go.AddComponent<ButtonOnOff>();
+        (onOff.style, onOff.targetComponent, onOff.targetName, onOff.displayName) = (ScriptableObject.CreateInstance<ButtonOnOffStyle>(), target, member, displayName);
     }
 }

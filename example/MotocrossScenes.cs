@@ -26,38 +26,13 @@ public static partial class Scenes
         Hills(new Vector3(20, 0, -32));
     }
 
-    /// <summary>An object with a transform under parent, at a world position.</summary>
-    static Transform BikePoint(string name, Transform parent, Vector3 position)
-    {
-        var t = new GameObject(name).transform;
-        t.SetParent(parent, false);
-        t.position = position;
-        return t;
-    }
-
     /// <summary>A body of one collider and its final mass.</summary>
     static ODERigidbody BikeBody<TCollider, TODECollider>(string name, Transform parent, Vector3 position, float mass, Action<TCollider> shape)
         where TCollider : Collider where TODECollider : ODECollider
     {
-        var go = BikePoint(name, parent, position).gameObject;
-        shape(go.AddComponent<TCollider>());
-        go.AddComponent<Rigidbody>();
-        go.AddComponent<ODEResetScale>();
-        go.AddComponent<TODECollider>();
-        var body = go.AddComponent<ODERigidbody>();
-        var m = go.AddComponent<MassBehaviourODE>();
-        m.computeMode = MassBehaviourBase.ComputeMode.ValueIsFinalMass;
-        m.value = mass;
-        return body;
-    }
-
-    static T BikeJoint<T>(string name, Transform parent, Vector3 position, JointType type, ODERigidbody body0, ODERigidbody body1) where T : ODEConfigurableJoint
-    {
-        var joint = BikePoint(name, parent, position).gameObject.AddComponent<T>();
-        joint.SetJointType(type);
-        joint.body0 = body0;
-        joint.body1 = body1;
-        return joint;
+        var go = BodyCollider<TCollider, TODECollider>(Point(name, parent, position).gameObject, shape);
+        FinalMass(go.GetComponent<MassBehaviourBase>(), mass);
+        return go.AddComponent<ODERigidbody>();
     }
 
     static void BikeSpring(ODEAMotor motor, float spring, float damping) =>
@@ -92,15 +67,15 @@ public static partial class Scenes
         var frontWheel = Wheel("Front Wheel", 0.73f);
 
         // Back: turns about x, slides along y on its spring (the shock), nothing else.
-        transmission.backWheel = BikeJoint<ODEConfigurableJoint>("Back Wheel Joint", frame.transform, backWheel.transform.position, JointType.HingeX, frame, backWheel);
+        transmission.backWheel = Joint<ODEConfigurableJoint>("Back Wheel Joint", frame.transform, backWheel.transform.position, JointType.HingeX, frame, backWheel);
         BikeSpring(transmission.backWheel.posY, 30000, 2500);
-        var arm = BikePoint("Swinging Arm", frame.transform, at(0, 0.6f, -0.1f)).gameObject.AddComponent<SwingingArm>();
+        var arm = Point("Swinging Arm", frame.transform, at(0, 0.6f, -0.1f)).gameObject.AddComponent<SwingingArm>();
         arm.body = frame.transform;
         arm.wheel = backWheel.transform;
 
         // Front: Hinge2 on the fork's axis, 25 degrees back: steers freely about it (the wheel
         // trails behind it), turns about x, and slides along it on its spring.
-        var fork = BikeJoint<ODEConfigurableJoint>("Front Wheel Joint", frame.transform, frontWheel.transform.position, JointType.Hinge2, frame, frontWheel);
+        var fork = Joint<ODEConfigurableJoint>("Front Wheel Joint", frame.transform, frontWheel.transform.position, JointType.Hinge2, frame, frontWheel);
         fork.transform.rotation = Quaternion.Euler(-25, 0, 0);
         BikeSpring(fork.posY, 25000, 2000);
         engine.speedometerWheel = fork;
@@ -116,18 +91,18 @@ public static partial class Scenes
 
         Rider(frame, at);
 
-        var camera = BikePoint("Bike Camera", frame.transform, frame.transform.position).gameObject.AddComponent<BikeCamera>();
+        var camera = Point("Bike Camera", frame.transform, frame.transform.position).gameObject.AddComponent<BikeCamera>();
         camera.mainFrame = frame.transform;
-        camera.target = BikePoint("Heading", camera.transform, camera.transform.position);
-        var eye = BikePoint("Main Camera", camera.transform, at(0, 2, -5));
+        camera.target = Point("Heading", camera.transform, camera.transform.position);
+        var eye = Point("Main Camera", camera.transform, at(0, 2, -5));
         eye.gameObject.tag = "MainCamera";
         eye.gameObject.AddComponent<Camera>();
         eye.LookAt(frame.transform);
 
-        var sound = BikePoint("Engine Sound", root, at(0, 0.75f, 0)).gameObject.AddComponent<EngineSound>();
+        var sound = Point("Engine Sound", root, at(0, 0.75f, 0)).gameObject.AddComponent<EngineSound>();
         sound.lowRPM = sound.gameObject.AddComponent<AudioSource>();
-        sound.harmonicAudioSources = new[] { BikePoint("Harmonic 1", sound.transform, at(0, 0.75f, 0)).gameObject.AddComponent<AudioSource>(),
-            BikePoint("Harmonic 2", sound.transform, at(0, 0.75f, 0)).gameObject.AddComponent<AudioSource>() };
+        sound.harmonicAudioSources = new[] { Point("Harmonic 1", sound.transform, at(0, 0.75f, 0)).gameObject.AddComponent<AudioSource>(),
+            Point("Harmonic 2", sound.transform, at(0, 0.75f, 0)).gameObject.AddComponent<AudioSource>() };
         // Attenuation below 115 dB over rpm: louder as the rpm rises, quieter off the throttle.
         AnimationCurve Curve(float low, float high) => new AnimationCurve(new Keyframe(2000, low), new Keyframe(15000, high));
         sound.acc.harmonics = new[] { Curve(121, 115), Curve(127, 119) };
@@ -143,14 +118,14 @@ public static partial class Scenes
     /// </summary>
     static void Rider(ODERigidbody frame, Func<float, float, float, Vector3> at)
     {
-        var seat = BikePoint("Seat", frame.transform, at(0, 0.95f, -0.25f)).gameObject.AddComponent<Seat>();
+        var seat = Point("Seat", frame.transform, at(0, 0.95f, -0.25f)).gameObject.AddComponent<Seat>();
         seat.mainFrame = frame;
-        seat.handle_L = BikePoint("Handle L", frame.transform, at(-0.3f, 1.15f, 0.15f));
-        seat.handle_R = BikePoint("Handle R", frame.transform, at(0.3f, 1.15f, 0.15f));
-        seat.footPeg_L = BikePoint("Foot Peg L", frame.transform, at(-0.22f, 0.4f, -0.15f));
-        seat.footPeg_R = BikePoint("Foot Peg R", frame.transform, at(0.22f, 0.4f, -0.15f));
+        seat.handle_L = Point("Handle L", frame.transform, at(-0.3f, 1.15f, 0.15f));
+        seat.handle_R = Point("Handle R", frame.transform, at(0.3f, 1.15f, 0.15f));
+        seat.footPeg_L = Point("Foot Peg L", frame.transform, at(-0.22f, 0.4f, -0.15f));
+        seat.footPeg_R = Point("Foot Peg R", frame.transform, at(0.22f, 0.4f, -0.15f));
 
-        var rider = BikePoint("Rider", seat.transform, seat.transform.position);
+        var rider = Point("Rider", seat.transform, seat.transform.position);
         // Made before the joints, so that its OnEnable binds them to the frame before they attach.
         var attach = rider.gameObject.AddComponent<BikerAttach>();
         var biker = rider.gameObject.AddComponent<Biker>();
@@ -158,27 +133,27 @@ public static partial class Scenes
         var ragdoll = torso.gameObject.AddComponent<RagdollLimb0>();
         (ragdoll.odeRigidbody, ragdoll.limb) = (torso, rider);
 
-        biker.bikerOnBike = attach.bikerOnBike = BikeJoint<ODEConfigurableJoint>("Biker On Bike", torso.transform, torso.transform.position, JointType.Fixed, torso, null);
+        biker.bikerOnBike = attach.bikerOnBike = Joint<ODEConfigurableJoint>("Biker On Bike", torso.transform, torso.transform.position, JointType.Fixed, torso, null);
         foreach (var m in new ODEAMotor[] { attach.bikerOnBike.posX, attach.bikerOnBike.posY, attach.bikerOnBike.posZ })
             BikeSpring(m, 20000, 2000);
         foreach (var m in new ODEAMotor[] { attach.bikerOnBike.limot0, attach.bikerOnBike.limot1, attach.bikerOnBike.limot2 })
             BikeSpring(m, 3000, 300);
 
-        var ik = BikePoint("IK", rider, rider.position).gameObject.AddComponent<IKManager>();
-        ik.upperArm = BikePoint("Upper", ik.transform, rider.position);
-        ik.forearm = BikePoint("Fore", ik.upperArm, rider.position);
-        ik.hand = BikePoint("End", ik.forearm, rider.position);
+        var ik = Point("IK", rider, rider.position).gameObject.AddComponent<IKManager>();
+        ik.upperArm = Point("Upper", ik.transform, rider.position);
+        ik.forearm = Point("Fore", ik.upperArm, rider.position);
+        ik.hand = Point("End", ik.forearm, rider.position);
 
         // A limb of two bones from a joint on the torso, posed at rest with its middle bent, and
         // the distance joint tethering that joint to the limb's target.
         IKLimb Limb(string name, float x, Vector3 root, Vector3 first, Vector3 second, out ODEDistanceJoint tether)
         {
-            var upper = BikePoint(name + " Upper", torso.transform, at(x, 0, 0) + root);
-            var middle = BikePoint(name + " Middle", upper, upper.position + first);
-            var end = BikePoint(name + " End", middle, middle.position + second);
-            var limb = BikePoint(name, rider, upper.position).gameObject.AddComponent<IKLimb>();
+            var upper = Point(name + " Upper", torso.transform, at(x, 0, 0) + root);
+            var middle = Point(name + " Middle", upper, upper.position + first);
+            var end = Point(name + " End", middle, middle.position + second);
+            var limb = Point(name, rider, upper.position).gameObject.AddComponent<IKLimb>();
             (limb.ik, limb.trunc, limb.upperArm2, limb.forearm2, limb.hand2) = (ik, torso.transform, upper, middle, end);
-            tether = BikePoint(name + " Tether", rider, upper.position).gameObject.AddComponent<ODEDistanceJoint>();
+            tether = Point(name + " Tether", rider, upper.position).gameObject.AddComponent<ODEDistanceJoint>();
             tether.body1 = torso;
             tether.endPoint1 = upper;
             return limb;
@@ -195,15 +170,15 @@ public static partial class Scenes
     static void BikeUI(BikeEngine engine)
     {
         var ui = new GameObject("BikeUI");
-        ui.AddComponent<BikeUI>().bikeCamera = engine.GetComponentInChildren<BikeCamera>();
+        ui.AddComponent<BikeUI>();
         var attach = ui.AddComponent<BikeUIAttach>();
-        TMP_Text Text(string name, Transform parent) => BikePoint(name, parent, Vector3.zero).gameObject.AddComponent<TextMeshProUGUI>();
+        TMP_Text Text(string name, Transform parent) => Point(name, parent, Vector3.zero).gameObject.AddComponent<TextMeshProUGUI>();
         T Meter<T>(string name, int max, int step) where T : Meter
         {
-            var meter = BikePoint(name, ui.transform, Vector3.zero).gameObject.AddComponent<T>();
+            var meter = Point(name, ui.transform, Vector3.zero).gameObject.AddComponent<T>();
             (meter.maxSpeed, meter.step) = (max, step);
-            meter.center = BikePoint("Center", meter.transform, Vector3.zero);
-            meter.needle = BikePoint("Needle", meter.center, Vector3.zero);
+            meter.center = Point("Center", meter.transform, Vector3.zero);
+            meter.needle = Point("Needle", meter.center, Vector3.zero);
             return meter;
         }
         attach.speedometer = Meter<Speedometer>("Speedometer", 140, 20);
@@ -221,7 +196,7 @@ public static partial class Scenes
     /// </summary>
     static void Hills(Vector3 position)
     {
-        var hills = BikePoint("Hills", null, position).gameObject;
+        var hills = Point("Hills", null, position).gameObject;
         var data = Resources.Load<ODETerrainData>("Motocross_Data");
         var box = hills.AddComponent<BoxCollider>();
         (box.center, box.size) = (data.GetBBCenter(), data.GetBBSize());

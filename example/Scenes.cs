@@ -6,6 +6,7 @@ using System.Linq;
 using Okay;
 using Okay.Colliders;
 using Okay.Demos;
+using Okay.Joints;
 using UnityEngine;
 
 public static partial class Scenes
@@ -51,7 +52,6 @@ public static partial class Scenes
     public static ODEEngine Engine()
     {
         var go = new GameObject("ODEEngine");
-        go.AddComponent<ODEContactPool>();
         var engine = go.AddComponent<ODEEngine>();
         engine.surfaceParameters = ScriptableObject.CreateInstance<ODESurfaceParameters>();
         engine.surfaceParameters.OnValidate();
@@ -63,25 +63,48 @@ public static partial class Scenes
     /// <summary>A plane at y = 0: a BoxCollider under it for the trigger pass, and ODEPlaneCollider.</summary>
     public static GameObject Ground()
     {
-        var go = new GameObject("Ground");
-        var box = go.AddComponent<BoxCollider>();
-        box.center = new Vector3(0, -0.5f, 0);
-        box.size = new Vector3(1000, 1, 1000);
-        go.AddComponent<ODEPlaneCollider>();
-        return go;
+        return StaticCollider<BoxCollider, ODEPlaneCollider>("Ground", Vector3.zero, b => (b.center, b.size) = (new Vector3(0, -0.5f, 0), new Vector3(1000, 1, 1000))).gameObject;
     }
 
-    /// <summary>A body prefab: collider, kinematic Rigidbody for the trigger pass, ODE collider, body and mass.</summary>
-    public static GameObject BodyPrefab<TCollider, TODECollider>(string name, Action<TCollider> shape)
+    /// <summary>An object with a transform under parent, at a world position.</summary>
+    public static Transform Point(string name, Transform parent, Vector3 position)
+    {
+        var t = new GameObject(name).transform;
+        t.SetParent(parent, false);
+        t.position = position;
+        return t;
+    }
+
+    /// <summary>A joint of that type at a world position under parent, between the two bodies.</summary>
+    public static T Joint<T>(string name, Transform parent, Vector3 position, ODEConfigurableJoint.JointType type, ODERigidbody body0, ODERigidbody body1)
+        where T : ODEConfigurableJoint
+    {
+        var joint = Point(name, parent, position).gameObject.AddComponent<T>();
+        joint.SetJointType(type);
+        joint.body0 = body0;
+        joint.body1 = body1;
+        return joint;
+    }
+
+    /// <summary>A collider of an ODE body on the object: collider, kinematic Rigidbody for the trigger pass,
+    /// scale reset, ODE collider and mass.</summary>
+    public static GameObject BodyCollider<TCollider, TODECollider>(GameObject go, Action<TCollider> shape)
         where TCollider : Collider where TODECollider : ODECollider
     {
-        var go = Host.NewPrefab(name);
         shape(go.AddComponent<TCollider>());
         go.AddComponent<Rigidbody>();
         go.AddComponent<ODEResetScale>();
         go.AddComponent<TODECollider>();
-        go.AddComponent<ODERigidbody>();
         go.AddComponent<MassBehaviourODE>();
+        return go;
+    }
+
+    /// <summary>A body prefab of one collider.</summary>
+    public static GameObject BodyPrefab<TCollider, TODECollider>(string name, Action<TCollider> shape)
+        where TCollider : Collider where TODECollider : ODECollider
+    {
+        var go = BodyCollider<TCollider, TODECollider>(Host.NewPrefab(name), shape);
+        go.AddComponent<ODERigidbody>();
         return go;
     }
 

@@ -169,11 +169,8 @@ namespace Okay.Tests
             {
                 Scenes.Engine();
                 Scenes.Ground();
-                var go = new GameObject("Profile");
-                go.SetActive(false);
-                profile = go.AddComponent<Profile>();
+                profile = new GameObject("Profile").AddComponent<Profile>();
                 (profile.numRow, profile.numCol, profile.numStacked, profile.boxPrefab) = (1, 1, 3, Scenes.BoxPrefab(Vector3.one));
-                go.SetActive(true);
             });
             TestScene.Run(3);
             var boxes = profile.GetComponentsInChildren<ODERigidbody>();

@@ -136,13 +136,8 @@ namespace Okay.Tests
                 Scenes.Engine();
                 Scenes.Ground();
                 var prefab = Scenes.BoxPrefab(new Vector3(2, 0.2f, 2));
-                var mast = new GameObject("Mast");
-                mast.transform.SetParent(prefab.transform, false);
-                mast.transform.localPosition = new Vector3(0, 1, 0);
-                mast.AddComponent<BoxCollider>().size = new Vector3(0.2f, 2, 0.2f);
-                mast.AddComponent<Rigidbody>();
-                mast.AddComponent<Okay.Colliders.ODEBoxCollider>();
-                mast.AddComponent<MassBehaviourODE>();
+                var mast = Scenes.Point("Mast", prefab.transform, new Vector3(0, 1, 0)).gameObject;
+                Scenes.BodyCollider<BoxCollider, Okay.Colliders.ODEBoxCollider>(mast, c => c.size = new Vector3(0.2f, 2, 0.2f));
                 body = Body(prefab, new Vector3(0, 1, 0));
             });
             TestScene.Run(3);

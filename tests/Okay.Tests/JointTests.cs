@@ -10,17 +10,8 @@ namespace Okay.Tests
             Object.Instantiate(Scenes.SpherePrefab(radius), position, Quaternion.identity).GetComponent<ODERigidbody>();
 
         /// <summary>A joint of that type on its own object at the pivot, between body0 (null: the world) and body1.</summary>
-        static T Joint<T>(Vector3 pivot, ODEConfigurableJoint.JointType type, ODERigidbody body0, ODERigidbody body1) where T : ODEConfigurableJoint
-        {
-            var joint = new GameObject(typeof(T).Name).AddComponent<T>();
-            joint.transform.position = pivot;
-            if (body0)
-                joint.transform.SetParent(body0.transform, true);
-            joint.SetJointType(type);
-            joint.body0 = body0;
-            joint.body1 = body1;
-            return joint;
-        }
+        static T Joint<T>(Vector3 pivot, ODEConfigurableJoint.JointType type, ODERigidbody body0, ODERigidbody body1) where T : ODEConfigurableJoint =>
+            Scenes.Joint<T>(typeof(T).Name, body0 ? body0.transform : null, pivot, type, body0, body1);
 
         [Fact]
         public void HingePendulumSwingsAboutItsAxisAndKeepsItsAnchor()

@@ -21,18 +21,10 @@ namespace Okay.Tests
         static string[] Texts(Component root) => root.GetComponentsInChildren<TMP_Text>().Select(t => t.text).ToArray();
 
         /// <summary>Registers a scene with a PhysicsEngineRequirements switching an ODE and a PhysX actor.</summary>
-        static void RegisterBuggy() => Host.RegisterScene("Buggy", () =>
-        {
-            var requirements = new GameObject("Requirements").AddComponent<PhysicsEngineRequirements>();
-            requirements.odeActors.Add(new GameObject("ODE Buggy"));
-            requirements.physxActors.Add(new GameObject("PhysX Buggy"));
-        });
-
         [Fact]
         public void ScenesMenuFillsBothGridsAndAnOdeButtonLoadsItsSceneOnOde()
         {
             LoadMenu();
-            RegisterBuggy();
             var menu = Find<ScenesMenu>();
             Assert.Equal(9, menu.odeGrid.transform.childCount);
             Assert.Equal(9, menu.physxGrid.transform.childCount);

@@ -81,24 +81,17 @@ namespace Okay.Tests
             IKLimb limb = null;
             TestScene.Load(() =>
             {
-                Transform Node(string name, Transform parent, Vector3 position)
-                {
-                    var t = new GameObject(name).transform;
-                    t.SetParent(parent);
-                    t.position = position;
-                    return t;
-                }
                 var ik = new GameObject("IK").AddComponent<IKManager>();
-                ik.upperArm = Node("upperArm", ik.transform, Vector3.zero);
-                ik.forearm = Node("forearm", ik.transform, Vector3.zero);
-                ik.hand = Node("hand", ik.transform, Vector3.zero);
+                ik.upperArm = Scenes.Point("upperArm", ik.transform, Vector3.zero);
+                ik.forearm = Scenes.Point("forearm", ik.transform, Vector3.zero);
+                ik.hand = Scenes.Point("hand", ik.transform, Vector3.zero);
                 limb = new GameObject("Arm").AddComponent<IKLimb>();
                 limb.ik = ik;
-                limb.trunc = Node("trunc", null, Vector3.zero);
-                limb.upperArm2 = Node("upperArm2", limb.trunc, new Vector3(0, 1, 0));
-                limb.forearm2 = Node("forearm2", limb.upperArm2, new Vector3(0, 0.8f, 0.3f));
-                limb.hand2 = Node("hand2", limb.forearm2, new Vector3(0, 1, 0.45f));
-                limb.target = Node("target", null, limb.hand2.position);
+                limb.trunc = Scenes.Point("trunc", null, Vector3.zero);
+                limb.upperArm2 = Scenes.Point("upperArm2", limb.trunc, new Vector3(0, 1, 0));
+                limb.forearm2 = Scenes.Point("forearm2", limb.upperArm2, new Vector3(0, 0.8f, 0.3f));
+                limb.hand2 = Scenes.Point("hand2", limb.forearm2, new Vector3(0, 1, 0.45f));
+                limb.target = Scenes.Point("target", null, limb.hand2.position);
                 limb.ManualStart();
             });
             Host.Frame();
