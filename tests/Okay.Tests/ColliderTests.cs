@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Okay.Colliders;
 using Okay.Colliders.Terrain;
+using Okay.Colliders.Trimesh;
 using UnityEngine;
 using Xunit;
 
@@ -45,6 +46,7 @@ namespace Okay.Tests
         public void ShapesRestOnStaticShapes()
         {
             Transform onSphere = null, onBox = null, onTube = null, torus = null, sledOnBox = null, sledOnSphere = null, box = null;
+            ODETorusCollider ring = null;
             TestScene.Load(() =>
             {
                 Scenes.Engine();
@@ -53,7 +55,8 @@ namespace Okay.Tests
                 onSphere = Drop(Scenes.SpherePrefab(0.3f), 0, 5, 0);
                 Scenes.StaticCollider<BoxCollider, ODEBoxCollider>("Table", new Vector3(3, 0.5f, 0), _ => { });
                 onBox = Drop(Scenes.SpherePrefab(0.3f), 3, 3, 0);
-                Scenes.StaticCollider<SphereCollider, ODETorusCollider>("Ring", new Vector3(6, 1, 0), _ => { }).transform.rotation = Flat;
+                ring = Scenes.StaticCollider<SphereCollider, ODETorusCollider>("Ring", new Vector3(6, 1, 0), _ => { });
+                (ring.transform.rotation, ring.generateMesh) = (Flat, false);
                 onTube = Drop(Scenes.SpherePrefab(0.5f), 6.5f, 3, 0);
                 Scenes.StaticCollider<BoxCollider, ODEBoxCollider>("Stand", new Vector3(9, 0.5f, 0), c => c.size = new Vector3(2, 1, 2));
                 torus = Drop(Scenes.TorusPrefab(), 9, 3, 0, Flat);
@@ -72,6 +75,9 @@ namespace Okay.Tests
             AssertRests(1.5f, sledOnBox);
             AssertRests(Mathf.Sqrt(4 - 0.32f) + 0.5f, sledOnSphere);
             AssertRests(2.75f, box);
+            // The menu's Generate SharedMesh gives the ring, which has no mesh filter, its 40 x 20 vertices.
+            ring.GenerateSharedMesh();
+            Assert.Equal(800, ring.GetComponent<MeshFilter>().sharedMesh.vertices.Length);
         }
 
         [Fact]
@@ -119,6 +125,34 @@ namespace Okay.Tests
             });
             TestScene.Run(3);
             AssertRests(2.25f, cube);
+        }
+
+        [Fact]
+        public void ASphereRestsOnAMeshOfMoreThan65535Vertices()
+        {
+            // A 260 x 260 grid 1 m apart: the sphere lands on the far corner, whose vertex indices pass 65535.
+            const int n = 260;
+            var vertices = new Vector3[n * n];
+            var triangles = new List<int>();
+            for (int z = 0; z < n; z++)
+                for (int x = 0; x < n; x++)
+                {
+                    vertices[z * n + x] = new Vector3(x, 0, z);
+                    if (x > 0 && z > 0)
+                        triangles.AddRange(new[] { z * n + x, (z - 1) * n + x, (z - 1) * n + x - 1, z * n + x, (z - 1) * n + x - 1, z * n + x - 1 });
+                }
+            var data = ScriptableObject.CreateInstance<ODEMeshData>();
+            (data.mesh, data.removeDuplicateVertices) = (new Mesh { vertices = vertices, triangles = triangles.ToArray() }, false);
+            data.CreateFromMesh(null);
+            Transform sphere = null;
+            TestScene.Load(() =>
+            {
+                Scenes.Engine();
+                Scenes.StaticCollider<BoxCollider, ODEMeshCollider>("Floor", Vector3.zero, b => (b.center, b.size) = (new Vector3(n / 2, -0.5f, n / 2), new Vector3(n, 1, n))).data = data;
+                sphere = Drop(Scenes.SpherePrefab(0.5f), n - 2.5f, 0.6f, n - 2.5f);
+            });
+            TestScene.Run(0.5f);
+            AssertRests(0.5f, sphere);
         }
 
         [Fact]
@@ -237,6 +271,9 @@ namespace Okay.Tests
             var ice = Material(20, p => p.friction.mu = 0);
             var iceTie = Material(10, p => p.friction.mu = 0);
             var bouncy = Material(20, p => (p.penetration.bounce, p.penetration.bounce_vel) = (1, 0));
+            // Without the user's spring and damping, the friction and rolling rows take the cfm0 set by hand.
+            var soft = Material(10, p => (p.penetration.springAndDamping.userEnabled, p.penetration.cfm0) = (false, 0.01f));
+            Assert.Equal(new[] { 0.01f, 0.01f, 0.01f }, new[] { soft.penetration.cfm1, soft.penetration.cfm2, soft.penetration.rollCFM });
             ODERigidbody onIce = null, onIceTie = null, bouncing = null, plain = null;
             TestScene.Load(() =>
             {

@@ -183,12 +183,12 @@ namespace Okay.Colliders
                 }
 
                 // Still runs when springAndDamping is not user enabled, so cfm1, cfm2 and rollCFM
-                // then follow springAndDamping.cfm, not cfm0.
+                // then follow the cfm0 set directly.
                 if (!cfmAxisDependant)
                 {
-                    cfm1 = springAndDamping.cfm;
-                    cfm2 = springAndDamping.cfm;
-                    rollCFM = springAndDamping.cfm;
+                    cfm1 = cfm0;
+                    cfm2 = cfm0;
+                    rollCFM = cfm0;
                 }
             }
         }

@@ -316,6 +316,10 @@ namespace Okay.Colliders
             {
                 mf = gameObject.AddComponent<MeshFilter>();
             }
+            if (!mf.sharedMesh)
+            {
+                mf.sharedMesh = new Mesh();
+            }
 
             GenerateMesh(mf.sharedMesh, r, s, 40, 20);
         }

@@ -108,13 +108,6 @@ namespace Unity.Collections
         public void Add(T value) { Reserve(H->length + 1); m_Header->ptr[m_Header->length++] = value; }
         public void Add(ref T value) => Add(value);
 
-        public void AddRange(void* ptr, int count)
-        {
-            Reserve(H->length + count);
-            Buffer.MemoryCopy(ptr, m_Header->ptr + m_Header->length, (long)count * sizeof(T), (long)count * sizeof(T));
-            m_Header->length += count;
-        }
-
         public void Clear() => H->length = 0;
 
         public void Resize(int length, NativeArrayOptions options)

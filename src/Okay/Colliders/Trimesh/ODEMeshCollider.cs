@@ -316,14 +316,14 @@ namespace Okay.Colliders.Trimesh
         int CollideWithPlane(ODEPlaneCollider planeGeom, ODEContactGeomList contactGeoms)
         {
             int numc = 0;
-            Matrix4x4 plane_world_to_local = planeGeom.transform.worldToLocalMatrix * transform.localToWorldMatrix;
+            Matrix4x4 plane_world_to_local = planeGeom.transform.worldToLocalMatrix;
 
             // Every vertex is tested, with no bounds culling. local.y is the height above the
             // plane's local xz plane in the plane's local units, so a scaled plane scales depth. A
             // vertex exactly on the plane gives a zero-depth contact.
             for (int i = 0; i < data.vertices.Length; ++i)
             {
-                Vector3 vertex = Vector3.Scale(data.vertices[i], worldScale);
+                Vector3 vertex = _transformBakedIntoVertices ? data.vertices[i] : transform.TransformPoint(Vector3.Scale(data.vertices[i], worldScale));
                 Vector3 local = plane_world_to_local.MultiplyPoint(vertex);
 
                 float depth = -local.y; // penetration below the plane
@@ -331,7 +331,7 @@ namespace Okay.Colliders.Trimesh
                 if (depth >= 0.0f)
                 {
                     ODEContactGeom contactGeom = new ODEContactGeom();
-                    contactGeom.pos = transform.TransformPoint(vertex);
+                    contactGeom.pos = vertex;
                     contactGeom.normal = -planeGeom.transform.up;
                     contactGeom.depth = depth;
                     contactGeoms.Add(contactGeom);
@@ -423,9 +423,8 @@ namespace Okay.Colliders.Trimesh
         unsafe int CollideWithRay(ODERayCollider rayGeom, ODEContactGeomList contactGeoms)
         {
             int numc = 0;
-            // One world position per vertex is kept on the stack, so stack use grows with vertex
-            // count.
-            Vector3* worldSpaceVertices = stackalloc Vector3[data.vertices.Length];
+            // One world position per vertex.
+            Vector3[] worldSpaceVertices = new Vector3[data.vertices.Length];
 
             for (int i = 0; i < data.vertices.Length; ++i)
             {

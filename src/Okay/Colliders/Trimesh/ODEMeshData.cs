@@ -86,24 +86,17 @@ namespace Okay.Colliders.Trimesh
             }
 
             /// <summary>
-            /// Copies the indices through a stack buffer sized to the result count, so a very large
-            /// result set risks overflowing the stack. The returned array aliases list and is only
-            /// valid until list changes.
+            /// Copies the indices into list. The returned array aliases list and is only valid until
+            /// list changes.
             /// </summary>
-            public virtual unsafe NativeArray<int> GetKeys(NativeList<int> list)
+            public virtual NativeArray<int> GetKeys(NativeList<int> list)
             {
                 list.Clear();
                 int count = _out_list.Count;
-                int* ptr = stackalloc int[count];
-
-                int* ptr2 = ptr;
                 for (int i = 0; i < count; i++)
                 {
-                    *ptr2 = _out_list[i];
-                    ptr2++;
+                    list.Add(_out_list[i]);
                 }
-
-                list.AddRange(ptr, count);
 
                 return list.AsArray();
             }
@@ -197,12 +190,8 @@ namespace Okay.Colliders.Trimesh
         [System.Serializable]
         public struct Triangle
         {
-            /// <summary>
-            /// Indices are ushort, so meshes with more than 65535 vertices after deduplication wrap
-            /// silently in CreateFromMesh.
-            /// </summary>
-            public ushort i0, i1, i2;
-            public ushort pad; // align to 4 bytes, since ODEBounds has float
+            public int i0, i1, i2;
+            public ushort pad;
             public ODEBounds bounds;
             public void ComputeMinMax(ODEMeshData meshData)
             {
@@ -304,9 +293,9 @@ namespace Okay.Colliders.Trimesh
 
             for (int ti = 0; ti < numberOfTriangles; ti++)
             {
-                triangles[ti].i0 = (ushort)indices[ti * 3];
-                triangles[ti].i1 = (ushort)indices[ti * 3 + 1];
-                triangles[ti].i2 = (ushort)indices[ti * 3 + 2];
+                triangles[ti].i0 = indices[ti * 3];
+                triangles[ti].i1 = indices[ti * 3 + 1];
+                triangles[ti].i2 = indices[ti * 3 + 2];
                 triangles[ti].ComputeMinMax(this);
 
                 bounds.min = Vector3.Min(bounds.min, triangles[ti].bounds.min);
