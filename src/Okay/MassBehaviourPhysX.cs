@@ -26,8 +26,7 @@ public class MassBehaviourPhysX : MassBehaviourBase
                     mass.SetSphereTotal(value, SC.radius);
                     break;
                 case CapsuleCollider CC:
-                    // The same call is used in both modes, so the capsule ignores computeMode.
-                    mass.SetCapsulePhysX(value, CC.radius, CC.height);
+                    mass.SetCapsulePhysXTotal(value, CC.radius, CC.height);
                     break;
                 case MeshCollider MC:
                     // Approximated by its bounding box

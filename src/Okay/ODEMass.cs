@@ -73,9 +73,9 @@ namespace Okay
         {
             mass = body.mass;
             cog = body.centerOfMass;
-            // Builds the tensor as a TRS matrix from the Unity body's centre, rotation and
-            // diagonal, so it also carries the translation in column 3.
-            I = Matrix4x4.TRS( body.centerOfMass, body.inertiaTensorRotation, body.inertiaTensor );
+            // Builds the tensor R D Rᵀ as a TRS matrix from the Unity body's centre, rotation and
+            // diagonal, times Rᵀ, so it also carries the translation in column 3.
+            I = Matrix4x4.TRS( body.centerOfMass, body.inertiaTensorRotation, body.inertiaTensor ) * Matrix4x4.Rotate( Quaternion.Inverse( body.inertiaTensorRotation ) );
             ComputeInverse();
         }
 

@@ -23,8 +23,7 @@ Sleeping is an optimisation technique where bodies at rest are no longer updated
         // All derived classes should call base.Start() at the end of their Start function.
         public virtual void Start()
         {
-            // Update reads _renderer without a null check, so a GameObject with no renderer in
-            // children throws every frame.
+            // With no renderer in children, Update tints nothing.
             _renderer = gameObject.GetComponentInChildren<Renderer>();
             if (_renderer)
             {
@@ -36,7 +35,8 @@ Sleeping is an optimisation technique where bodies at rest are no longer updated
 
         void Update()
         {
-            _renderer.material.color = (IsSleeping() ? disabledColor : _originalColor);
+            if (_renderer)
+                _renderer.material.color = (IsSleeping() ? disabledColor : _originalColor);
         }
     }
 }

@@ -48,6 +48,8 @@ namespace Okay.Tests
             });
             TestScene.Run(0.5f);
             Assert.InRange(bob.transform.position.y, 0.7f, 0.85f);
+            // Stops over the whole turn, -180 to 180, leave the axis free at the turn's end too.
+            Assert.Equal(0, new ODERotationalMotor(4) { clearance = 360 }.testLimit(180));
         }
 
         [Fact]

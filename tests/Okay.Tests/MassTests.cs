@@ -51,6 +51,32 @@ namespace Okay.Tests
         }
 
         [Fact]
+        public void APhysXCapsuleWeighsItsFinalMassAndAUnityTensorTurnsIntoTheMass()
+        {
+            Rigidbody body = null;
+            TestScene.Load(() =>
+            {
+                Scenes.Engine();
+                var capsule = new GameObject("Capsule");
+                capsule.AddComponent<CapsuleCollider>();
+                body = capsule.AddComponent<Rigidbody>();
+                var massBehaviour = capsule.AddComponent<MassBehaviourPhysX>();
+                (massBehaviour.computeMode, massBehaviour.value) = (MassBehaviourBase.ComputeMode.ValueIsFinalMass, 3);
+                capsule.AddComponent<SumPhysXMassBehaviours>();
+            });
+            TestScene.Run(0.1f);
+            Assert.Equal(3, body.mass, 4);
+            // Turned a quarter about y, the tensor R D Rᵀ swaps its x and z terms.
+            (body.inertiaTensor, body.inertiaTensorRotation) = (new Vector3(1, 2, 3), Quaternion.Euler(0, 90, 0));
+            var m = new ODEMass();
+            m.SetFromRigidBody(body);
+            Assert.Equal(3, m.I[0, 0], 4);
+            Assert.Equal(1, m.I[2, 2], 4);
+            Assert.Equal(0, m.I[0, 2], 4);
+            Assert.Equal(0, m.I[2, 0], 4);
+        }
+
+        [Fact]
         public void HandEnteredMassFallsAndAZeroSummedMassFallsFromWhereItWas()
         {
             ODERigidbody manual = null, zero = null;

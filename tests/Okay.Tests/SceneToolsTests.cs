@@ -1,3 +1,4 @@
+using System.Linq;
 using Okay.Demos;
 using Okay.IK;
 using Okay.Replay;
@@ -64,10 +65,11 @@ namespace Okay.Tests
                 curve.Stage(frame == 3 ? null : frame * 2f);
                 curve.Save(frame);
             }
-            // Rewound to frame 5: saving there drops the later keys.
+            // Rewound to frame 6: saving there replaces its key and drops the later ones.
             curve.Stage(20);
             curve.Save(6);
             curve.Refresh();
+            Assert.Equal(new[] { 0f, 1, 2, 4, 5, 6 }, curve.curve.keys.Select(k => k.time));
             foreach (var (frame, value) in new[] { (0, 0f), (2, 4f), (3, 6f), (5, 10f), (6, 20f), (7, 20f) })
             {
                 curve.Evaluate(frame);

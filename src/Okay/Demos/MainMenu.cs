@@ -15,7 +15,7 @@ namespace Okay.Demos
         }
         void Update()
         {
-            if ((hideUIKey != Key.None) && Keyboard.current[hideUIKey].wasPressedThisFrame)
+            if ((hideUIKey != Key.None) && Keyboard.current != null && Keyboard.current[hideUIKey].wasPressedThisFrame)
             {
                 switcher.gameObject.SetActive(!switcher.gameObject.activeSelf);
             }

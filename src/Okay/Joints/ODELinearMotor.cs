@@ -15,7 +15,7 @@ namespace Okay.Joints {
         }
 
         public override bool HasLimits {
-            get { return (Lostop >= Mathf.NegativeInfinity || Histop <= Mathf.Infinity) && Lostop <= Histop; }
+            get { return (Lostop > Mathf.NegativeInfinity || Histop < Mathf.Infinity) && Lostop <= Histop; }
         }
 
         /// <summary>

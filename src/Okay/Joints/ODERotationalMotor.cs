@@ -26,7 +26,7 @@ namespace Okay.Joints {
         /// Stops are in degrees, so the range is compared with -180 and 180 instead of infinities.
         /// </summary>
         public override bool HasLimits {
-            get { return (Lostop >= -180 || Histop <= 180) && Lostop <= Histop; }
+            get { return (Lostop > -180 || Histop < 180) && Lostop <= Histop; }
         }
 
         /// <summary>

@@ -40,12 +40,12 @@ namespace Okay.Replay {
         }
 
         /// <summary>
-        /// Drops keys later than this frame first, so saving after a rewind overwrites the old
-        /// future.
+        /// Drops the keys of this frame and later ones first, so saving after a rewind overwrites
+        /// the old future.
         /// </summary>
         public void Save(int currentKeyId) {
             float time = currentKeyId;
-            while (_keys.Count > 0 && _keys[_keys.Count - 1].time > time)
+            while (_keys.Count > 0 && _keys[_keys.Count - 1].time >= time)
                 _keys.RemoveAt(_keys.Count - 1);
             if (stagedValue.HasValue)
                 _keys.Add(CreateKeyframe(currentKeyId, stagedValue.Value));
