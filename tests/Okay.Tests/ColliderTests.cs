@@ -128,10 +128,11 @@ namespace Okay.Tests
         }
 
         [Fact]
-        public void ASphereRestsOnAMeshOfMoreThan65535Vertices()
+        public void ABoxRestsOnALargeMeshWhereEveryTriangleIsACandidate()
         {
-            // A 260 x 260 grid 1 m apart: the sphere lands on the far corner, whose vertex indices pass 65535.
-            const int n = 260;
+            // A 460 x 460 grid 1 m apart: 211,600 vertices and 421,362 triangles, all of them
+            // candidates; the box lands on the far corner, whose vertex indices pass 65535.
+            const int n = 460;
             var vertices = new Vector3[n * n];
             var triangles = new List<int>();
             for (int z = 0; z < n; z++)
@@ -144,15 +145,16 @@ namespace Okay.Tests
             var data = ScriptableObject.CreateInstance<ODEMeshData>();
             (data.mesh, data.removeDuplicateVertices) = (new Mesh { vertices = vertices, triangles = triangles.ToArray() }, false);
             data.CreateFromMesh(null);
-            Transform sphere = null;
+            Transform box = null;
             TestScene.Load(() =>
             {
                 Scenes.Engine();
-                Scenes.StaticCollider<BoxCollider, ODEMeshCollider>("Floor", Vector3.zero, b => (b.center, b.size) = (new Vector3(n / 2, -0.5f, n / 2), new Vector3(n, 1, n))).data = data;
-                sphere = Drop(Scenes.SpherePrefab(0.5f), n - 2.5f, 0.6f, n - 2.5f);
+                var floor = Scenes.StaticCollider<BoxCollider, ODEMeshCollider>("Floor", Vector3.zero, b => (b.center, b.size) = (new Vector3(n / 2, -0.5f, n / 2), new Vector3(n, 1, n)));
+                (floor.data, floor.algo) = (data, ODEMeshData.GetTouchedPrimitivesTechnique.ReturnAllTriangles);
+                box = Drop(Scenes.BoxPrefab(Vector3.one), n - 2.5f, 0.6f, n - 2.5f);
             });
-            TestScene.Run(0.5f);
-            AssertRests(0.5f, sphere);
+            TestScene.Run(0.2f);
+            AssertRests(0.5f, box);
         }
 
         [Fact]

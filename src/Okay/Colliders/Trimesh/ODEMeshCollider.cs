@@ -1417,10 +1417,10 @@ namespace Okay.Colliders.Trimesh
             {
                 // Triangles run one after another on a single thread, and contacts from all of
                 // them accumulate in list.
+                float3* dv = stackalloc float3[3];
                 for (int iter = 0; iter < keys.Length; ++iter)
                 {
                     int triIndex = keys[iter];
-                    float3* dv = stackalloc float3[3];
                     FetchTriangle(triIndex, dv);
                     TestCollisionForSingleTriangle(dv, triIndex);
                 }
