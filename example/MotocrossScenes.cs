@@ -130,7 +130,7 @@ public static partial class Scenes
         var attach = rider.gameObject.AddComponent<BikerAttach>();
         var biker = rider.gameObject.AddComponent<Biker>();
         var torso = BikeBody<BoxCollider, ODEBoxCollider>("Torso", rider, at(0, 1.05f, -0.3f), 65, c => c.size = new Vector3(0.36f, 0.5f, 0.22f));
-        var ragdoll = torso.gameObject.AddComponent<RagdollLimb0>();
+        var ragdoll = torso.gameObject.AddComponent<Motocross.RagdollLimb>();
         (ragdoll.odeRigidbody, ragdoll.limb) = (torso, rider);
 
         biker.bikerOnBike = attach.bikerOnBike = Joint<ODEConfigurableJoint>("Biker On Bike", torso.transform, torso.transform.position, JointType.Fixed, torso, null);

@@ -291,7 +291,7 @@ namespace Okay.Tests
         public void RagdollLimbsMenusRecordThePoseAndPutTheBodyBackOnItsLimb()
         {
             LoadBike();
-            var limb = Find<RagdollLimb0>();
+            var limb = Find<Motocross.RagdollLimb>();
             TestScene.Run(0.5f);
             Vector3 before = limb.transform.position;
             string output = Console(() => Menu(limb, "MatchLimb"));

@@ -3,8 +3,7 @@ using Okay;
 
 namespace Motocross
 {
-  // RagdollLimb
-  public class RagdollLimb0 : MonoBehaviour
+  public class RagdollLimb : MonoBehaviour
   {
     [UnityEngine.Serialization.FormerlySerializedAs("rb")]
     public ODERigidbody odeRigidbody;
@@ -21,7 +20,7 @@ namespace Motocross
     /// Records this object's pose relative to limb. Match Limb relies on it.
     /// </summary>
     [ContextMenu("Okay Manual Start")]
-    void ManualStart() //RagdollLimb
+    void ManualStart()
     {
       // Stored in limb's space, so limb's scale is included.
       localPosition = limb.InverseTransformPoint(transform.position);
