@@ -3,7 +3,6 @@ using UnityEngine;
 
 namespace Motocross
 {
-  // BikeTransmission
   [RequireComponent(typeof(BikeEngine))]
   public class BikeTransmission : BikeBaseTransmission
   {

@@ -5,7 +5,6 @@ using UnityEngine;
 
 namespace Motocross
 {
-  // BikeVerify
   public class BikeVerify : MonoBehaviour
   {
     /// <summary>

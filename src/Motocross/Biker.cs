@@ -4,7 +4,6 @@ using UnityEngine;
 
 namespace Motocross
 {
-  // Biker
   public class Biker : MonoBehaviour
   {
     /// <summary>

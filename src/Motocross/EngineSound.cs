@@ -66,8 +66,7 @@ namespace Motocross
     private static float DecibelToLinear(float dB)
     {
       // For example, -6 dB gives about 0.5 and -20 dB gives 0.1.
-      float linear = Mathf.Pow(10.0f, dB / 20.0f);
-      return linear;
+      return Mathf.Pow(10.0f, dB / 20.0f);
     }
   }
 }

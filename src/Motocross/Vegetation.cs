@@ -30,7 +30,7 @@ namespace Motocross
 
         // Trees are parented here so that Clear removes them. Spawning again adds trees without
         // removing the old ones.
-        var tree = Object.Instantiate(prefab,
+        Object.Instantiate(prefab,
             v,
             Quaternion.identity,
             transform);

@@ -5,7 +5,6 @@ using TMPro;
 
 namespace Motocross.UI
 {
-  // Meter
   public abstract class Meter : MonoBehaviour
   {
     public GameObject graduation;
@@ -52,7 +51,7 @@ namespace Motocross.UI
     {
       // Speed 0 maps to +angle and maxSpeed to -angle; 50 of 100 gives 0. There is no clamp, so
       // higher speeds turn past the last mark.
-      needle.eulerAngles = new Vector3(0, 0, angle - ((GetSpeed()) * 2 * angle / maxSpeed));
+      needle.eulerAngles = new Vector3(0, 0, angle - GetSpeed() * 2 * angle / maxSpeed);
     }
   }
 }

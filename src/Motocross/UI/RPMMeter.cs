@@ -14,14 +14,14 @@ namespace Motocross.UI
     {
       if (bikeEngine != null)
       {
-        float l = bikeEngine.CurrentRpm;
-        if (l > 1)
+        float rpm = bikeEngine.CurrentRpm;
+        if (rpm > 1)
         {
           // Above 1 RPM the reading gets up to randRPM of random jitter; a stopped engine reads
           // steady.
-          l += randRPM * Random.value;
+          rpm += randRPM * Random.value;
         }
-        return l;
+        return rpm;
       }
       return 0;
     }

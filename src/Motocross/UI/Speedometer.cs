@@ -3,7 +3,6 @@ using Okay.Joints;
 
 namespace Motocross.UI
 {
-  // Speedometer
   public class Speedometer : Meter
   {
     [Header("Wheel")]
