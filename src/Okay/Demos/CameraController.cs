@@ -52,18 +52,18 @@ namespace Okay.Demos
             Vector3 mouse = _cameraControls.controls.mouseDelta.ReadValue<Vector3>();
             // Gamepad stick is a rate, so it is scaled by delta time; at 100 degrees per second
             // and 0.02 s per frame, full tilt turns 2 degrees.
-            Vector2 gamepad = _cameraControls.controls.rotate.ReadValue<Vector2>() * (rotationSpeedGamepad * Time.deltaTime);
+            Vector2 rotationDelta = _cameraControls.controls.rotate.ReadValue<Vector2>() * (rotationSpeedGamepad * Time.deltaTime);
             if (_cameraControls.controls.mouseRotate.IsPressed())
             {
                 // Mouse rotation only adds while the rotate button is held; the mouse delta is
                 // still read every frame for the wheel.
-                gamepad.x += mouse.x * rotationSpeedMouse;
-                gamepad.y += mouse.y * rotationSpeedMouse;
+                rotationDelta.x += mouse.x * rotationSpeedMouse;
+                rotationDelta.y += mouse.y * rotationSpeedMouse;
             }
             Vector3 rotationAngle = transform.eulerAngles;
-            rotationAngle.y += gamepad.x;
+            rotationAngle.y += rotationDelta.x;
             // Pitch is subtracted so that moving the mouse or stick up tilts the camera up.
-            rotationAngle.x -= gamepad.y;
+            rotationAngle.x -= rotationDelta.y;
             transform.eulerAngles = rotationAngle;
 
             if (_cameraControls.controls.mouseTranslate.IsPressed())

@@ -162,8 +162,8 @@ namespace Okay.Demos {
             foreach (var other in ODEEngine.Instance.collidersSet) {
                // Only colliders on layers the current camera renders can be picked.
                if ((1 << other.gameObject.layer & cam.cullingMask) != 0) {
-                  int num = collision.CollideImmediate(_rayCollider, other);
-                  if (num > 0) {
+                  int contactCount = collision.CollideImmediate(_rayCollider, other);
+                  if (contactCount > 0) {
                      var distance= (collision.contactGeoms[0].pos - transform.position).magnitude;
                      Debug.Assert(other.enabled);
                      // Keeps the nearest hit that has an ODE rigidbody; static colliders are

@@ -127,7 +127,7 @@ namespace Okay.Demos
                     continue;
                 }
                 CreateElement(GetPrefab(PrefabEnum.Title), sd.gameObject.scene.name);
-                CreateElement(GetPrefab(PrefabEnum.Description), sd.gameObject.gameObject.name, sd.description);
+                CreateElement(GetPrefab(PrefabEnum.Description), sd.gameObject.name, sd.description);
             }
 
             var monoBehaviors = ObjectExtension.FindObjectsOfType<MonoBehaviour>();
@@ -155,14 +155,14 @@ namespace Okay.Demos
                         var value   = field.GetValue(mb) as IInputActionCollection2;
                         // The asset is read through reflection because IInputActionCollection2
                         // does not expose it.
-                        var asset = value.GetType().GetProperty("asset", BindingFlags.Public | BindingFlags.Instance);
+                        var assetProperty = value.GetType().GetProperty("asset", BindingFlags.Public | BindingFlags.Instance);
 
-                        if (asset != null)
+                        if (assetProperty != null)
                         {
                             var fieldName = field.FieldType.Name;
                             CreateElement(GetPrefab(PrefabEnum.Title), fieldName);
-                            var iaa = asset.GetValue(value) as InputActionAsset;
-                            foreach (var actionMap in iaa.actionMaps)
+                            var actionAsset = assetProperty.GetValue(value) as InputActionAsset;
+                            foreach (var actionMap in actionAsset.actionMaps)
                             {
                                 CreateElement(GetPrefab(PrefabEnum.HelpInputActionMap), actionMap.name);
                                 foreach (var action in actionMap.actions)

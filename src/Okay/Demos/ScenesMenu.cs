@@ -34,22 +34,22 @@ namespace Okay.Demos
 
             foreach (var sceneNameAndParameter in gotoSceneSettings.sceneNameAndParameters)
             {
-                GameObject self = Instantiate(buttonPrefab, odeGrid.transform);
-                self.name = sceneNameAndParameter.name;
-                self.GetComponentInChildren<TMP_Text>().text = sceneNameAndParameter.name;
+                GameObject buttonGO = Instantiate(buttonPrefab, odeGrid.transform);
+                buttonGO.name = sceneNameAndParameter.name;
+                buttonGO.GetComponentInChildren<TMP_Text>().text = sceneNameAndParameter.name;
                 // The lambda captures the foreach variable, which is a fresh copy per iteration,
                 // so each button keeps its own scene.
-                self.GetComponent<Button>().onClick.AddListener(() => LoadScene(sceneNameAndParameter, ODEAppSettings.PhysicsEngine.ODE));
-                self.GetComponent<Button>().interactable = sceneNameAndParameter.ode;
+                buttonGO.GetComponent<Button>().onClick.AddListener(() => LoadScene(sceneNameAndParameter, ODEAppSettings.PhysicsEngine.ODE));
+                buttonGO.GetComponent<Button>().interactable = sceneNameAndParameter.ode;
                 // Scenes unsupported by that engine show as disabled white buttons.
-                self.GetComponent<Image>().color = self.GetComponent<Button>().interactable ? sceneNameAndParameter.buttonColor : Color.white;
+                buttonGO.GetComponent<Image>().color = buttonGO.GetComponent<Button>().interactable ? sceneNameAndParameter.buttonColor : Color.white;
 
-                self = Instantiate(buttonPrefab, physxGrid.transform);
-                self.name = sceneNameAndParameter.name;
-                self.GetComponentInChildren<TMP_Text>().text = sceneNameAndParameter.name;
-                self.GetComponent<Button>().onClick.AddListener(() => LoadScene(sceneNameAndParameter, ODEAppSettings.PhysicsEngine.PhysX));
-                self.GetComponent<Button>().interactable = sceneNameAndParameter.physX;
-                self.GetComponent<Image>().color = self.GetComponent<Button>().interactable ? sceneNameAndParameter.buttonColor : Color.white;
+                buttonGO = Instantiate(buttonPrefab, physxGrid.transform);
+                buttonGO.name = sceneNameAndParameter.name;
+                buttonGO.GetComponentInChildren<TMP_Text>().text = sceneNameAndParameter.name;
+                buttonGO.GetComponent<Button>().onClick.AddListener(() => LoadScene(sceneNameAndParameter, ODEAppSettings.PhysicsEngine.PhysX));
+                buttonGO.GetComponent<Button>().interactable = sceneNameAndParameter.physX;
+                buttonGO.GetComponent<Image>().color = buttonGO.GetComponent<Button>().interactable ? sceneNameAndParameter.buttonColor : Color.white;
             }
         }
 
