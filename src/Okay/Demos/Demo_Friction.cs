@@ -12,7 +12,7 @@ namespace Okay.Demos
         /// <summary>
         /// Array size must match NUM_ROW and NUM_COL.
         /// </summary>
-        private readonly GameObject[,] _body = new GameObject[10, 10];
+        private readonly GameObject[,] _body = new GameObject[NUM_ROW, NUM_COL];
 
         const float MASS = 0.5F;
         private const int NUM_ROW = 10;

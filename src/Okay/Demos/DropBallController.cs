@@ -34,9 +34,9 @@ namespace Okay.Demos {
          _dropStuffControls.Disable();
       }
 
-      protected virtual GameObject CreateInstance(GameObject prefab, string name0, float randomPos0, out Vector3 sides) {
+      protected virtual GameObject CreateInstance(GameObject prefab, string instanceName, float randomRange, out Vector3 sides) {
          var instance = Instantiate(prefab, transform);
-         instance.name = name0;
+         instance.name = instanceName;
          const float size = .28f;
          sides = new Vector3(size, size, size);
          instance.transform.localScale = sides;

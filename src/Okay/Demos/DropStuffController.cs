@@ -20,18 +20,18 @@ namespace Okay.Demos {
       /// Height offset only goes upward (0 to randomPos), so bodies never spawn below the spawn
       /// point.
       /// </summary>
-      Vector3 GetRandomSpawnPos(float randomPos0) {
-         return spawnPoint.transform.position + new Vector3(Random.Range(-randomPos0, randomPos0),
-            Random.Range(0, randomPos0), Random.Range(-randomPos0, randomPos0));
+      Vector3 GetRandomSpawnPos(float randomRange) {
+         return spawnPoint.transform.position + new Vector3(Random.Range(-randomRange, randomRange),
+            Random.Range(0, randomRange), Random.Range(-randomRange, randomRange));
       }
 
-      protected override GameObject CreateInstance(GameObject prefab, string name0, float randomPos0, out Vector3 sides) {
+      protected override GameObject CreateInstance(GameObject prefab, string instanceName, float randomRange, out Vector3 sides) {
          var instance = Instantiate(prefab, transform);
-         instance.name = name0;
+         instance.name = instanceName;
          // Each axis scale is in [0.1, 0.6), so no side is ever zero or near-zero.
          sides = new Vector3(Random.value * .5f + .1f, Random.value * .5f + .1f, Random.value * .5f + .1f);
          instance.transform.localScale = sides;
-         instance.transform.position = GetRandomSpawnPos(randomPos0);
+         instance.transform.position = GetRandomSpawnPos(randomRange);
          instance.transform.rotation = Random.rotation;
          return instance;
       }
@@ -81,7 +81,7 @@ namespace Okay.Demos {
          float diameter = sides.x;
          // Height is the mean of z and x, e.g. sides (0.3, _, 0.5) gives diameter 0.3 and height
          // 0.4.
-         float height = ((sides.z+sides.x)) * 0.5f;
+         float height = (sides.z+sides.x) * 0.5f;
          go.GetComponent<CapsuleBase>().SetLengthAndDiameter(height, diameter);
          bodies.Add(go);
       }
