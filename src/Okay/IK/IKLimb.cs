@@ -65,11 +65,11 @@ namespace Okay.IK
             // If the target lies on the upper arm's line, this cross product is zero and the bend
             // plane is undefined.
             var right = Vector3.Cross(worldSpaceUpperArm2ToTarget, upperArm2ToForearm).normalized;
-            var spaceUpper2Up = Vector3.Cross(upperArm2ToForearm, right).normalized;
+            var worldSpaceUpperArm2Up = Vector3.Cross(upperArm2ToForearm, right).normalized;
 
-            p.originalUpperArm2Up_TruncSpace = trunc.InverseTransformDirection(spaceUpper2Up).normalized;
+            p.originalUpperArm2Up_TruncSpace = trunc.InverseTransformDirection(worldSpaceUpperArm2Up).normalized;
 
-            var backwards = -spaceUpper2Up;
+            var backwards = -worldSpaceUpperArm2Up;
             ik.upperArm.position = upperArm2.position;
             ik.upperArm.LookAt(forearm2, backwards);
             ik.forearm.position = forearm2.position;

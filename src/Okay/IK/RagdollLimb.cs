@@ -47,7 +47,7 @@ namespace Okay.IK
             rigidbodyAndColliderGO.name = gameObject.GetName("_rb");
             // Box size becomes the object's scale, so the unit-sized colliders set below end up
             // matching the box.
-            rigidbodyAndColliderGO.transform.transform.localScale = _boxCollider.size;
+            rigidbodyAndColliderGO.transform.localScale = _boxCollider.size;
             rigidbodyAndColliderGO.transform.rotation = rotation * transform.rotation;
             // Parenting briefly lets the box center be set in this limb's local space, then it
             // moves up to this limb's old parent.

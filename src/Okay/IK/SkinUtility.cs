@@ -46,12 +46,12 @@ namespace Okay.IK
             {
                 for ( int i = 0; i <skin.bones.Length;i++)
                 {
-                    var transform = skin.bones[i];
+                    var bone = skin.bones[i];
                     // First skin to list a bone wins; later bind poses for the same bone are
                     // ignored.
-                    if (transform != null && !bindposeAccumulator.ContainsKey(transform))
+                    if (bone != null && !bindposeAccumulator.ContainsKey(bone))
                     {
-                        bindposeAccumulator.Add(transform, skin.sharedMesh.bindposes[i]);
+                        bindposeAccumulator.Add(bone, skin.sharedMesh.bindposes[i]);
                     }
                 }
             }
@@ -77,11 +77,9 @@ namespace Okay.IK
                 }
                 else
                 {
-                    var a = value;
-                    var b = bindposeAccumulator[key.parent].inverse;
                     // Bind pose times the parent's inverse bind pose, inverted, gives the bone's
                     // pose relative to its parent.
-                    bindOrWorldTransform = a * b;
+                    bindOrWorldTransform = value * bindposeAccumulator[key.parent].inverse;
                     bindOrWorldTransform = bindOrWorldTransform.inverse;
                 }
                 // Only position and rotation are restored; scale is left unchanged.
