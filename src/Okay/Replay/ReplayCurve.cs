@@ -35,8 +35,7 @@ namespace Okay.Replay {
         }
 
         Keyframe CreateKeyframe(int time, float value) {
-            Keyframe k = new Keyframe(time, value);
-            return k;
+            return new Keyframe(time, value);
         }
 
         /// <summary>
@@ -70,14 +69,14 @@ namespace Okay.Replay {
         void EvaluateTangents() {
             if(linearTangents) {
                 for(int i = 0; i < _keys.Count; i++) {
-                    Keyframe prev = _keys[i];
+                    Keyframe key = _keys[i];
                     if(i > 0) {
-                        prev.inTangent = (prev.value - _keys[i-1].value)/(prev.time - _keys[i-1].time);
+                        key.inTangent = (key.value - _keys[i-1].value)/(key.time - _keys[i-1].time);
                     }
                     if(i < _keys.Count - 1) {
-                        prev.outTangent = (_keys[i+1].value - prev.value)/(_keys[i+1].time - prev.time);
+                        key.outTangent = (_keys[i+1].value - key.value)/(_keys[i+1].time - key.time);
                     }
-                    _keys[i] = prev;
+                    _keys[i] = key;
                 }
             }
         }
