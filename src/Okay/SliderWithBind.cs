@@ -1,4 +1,3 @@
-using System;
 using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
@@ -22,8 +21,7 @@ namespace Okay
         {
             // The invariant culture keeps the dot as decimal separator on every system locale,
             // e.g. 0.5 with "f3" shows "0.500".
-            IFormatProvider format = CultureInfo.InvariantCulture.NumberFormat;
-            return GetValue().ToString(this.format, format);
+            return GetValue().ToString(format, CultureInfo.InvariantCulture.NumberFormat);
         }
 
         public override void OnValidate()
@@ -65,8 +63,7 @@ namespace Okay
 
         protected override string GetDisplayValue()
         {
-            IFormatProvider format = CultureInfo.InvariantCulture.NumberFormat;
-            return GetValue().ToString(this.format, format);
+            return GetValue().ToString(format, CultureInfo.InvariantCulture.NumberFormat);
         }
 
         public override void OnValidate()
