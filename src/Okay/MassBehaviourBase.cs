@@ -58,10 +58,10 @@ public abstract class MassBehaviourBase : MonoBehaviour, IAfterResetScales
     {
         get
         {
-            ODEMass tmp = new ODEMass();
-            tmp.Set(this.mass);
-            tmp.Translate(offsetCOG);
-            return tmp;
+            ODEMass copy = new ODEMass();
+            copy.Set(this.mass);
+            copy.Translate(offsetCOG);
+            return copy;
         }
     }
 

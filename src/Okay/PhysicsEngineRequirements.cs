@@ -29,7 +29,7 @@ namespace Okay
                 {
                     if (a)
                     {
-                        a?.SetActive(currentlyPreferredPhysicsEngine == ODEAppSettings.PhysicsEngine.PhysX);
+                        a.SetActive(currentlyPreferredPhysicsEngine == ODEAppSettings.PhysicsEngine.PhysX);
                     }
                 }
             }
@@ -52,7 +52,7 @@ namespace Okay
             {
                 if (a)
                 {
-                    a?.SetActive(false);
+                    a.SetActive(false);
                 }
             }
         }

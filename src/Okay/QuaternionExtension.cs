@@ -50,11 +50,11 @@ namespace Okay
 
             // q and -q are the same rotation, so target is flipped into rot's hemisphere to damp
             // along the shorter arc.
-            float multi = dot > 0F ? 1F : -1F;
-            target.x *= multi;
-            target.y *= multi;
-            target.z *= multi;
-            target.w *= multi;
+            float sign = dot > 0F ? 1F : -1F;
+            target.x *= sign;
+            target.y *= sign;
+            target.z *= sign;
+            target.w *= sign;
 
             // Smooth damp (nlerp approx)
             Vector4 result = new Vector4(

@@ -258,7 +258,7 @@ namespace Okay
                 typeof(MeshRenderer),
                 typeof(MeshFilter),
             };
-            // Kept in step with line 209; moving a type needs it in both lists.
+            // Kept in step with ComponentTypesToCopy(); moving a type needs it in both lists.
             result.Remove(typeof(RB));
             return result;
         }
