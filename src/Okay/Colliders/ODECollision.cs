@@ -97,12 +97,12 @@ namespace Okay.Colliders
         {
             OkayLogger.LogVerbose(OkayLogger.LogType.Contacts, "GenerateContactGeoms");
             
-            int flags = 0;
-            // If neither collider has a delegate for the other, flags stay 0 and no contacts are
+            int contactCount = 0;
+            // If neither collider has a delegate for the other, the count stays 0 and no contacts are
             // added.
             ODECollider.Collide collide = _col0.CollideDelegate(_col1);
             if (collide != null)
-                flags = collide(_col0, _col1, contactGeoms);
+                contactCount = collide(_col0, _col1, contactGeoms);
             else
             {       
                 // try swapping collider assuming delate setup for swapped colliders
@@ -112,21 +112,18 @@ namespace Okay.Colliders
                     // The swap is kept after the call, so Col0 and Col1 then report the order the
                     // delegate expected.
                     InvertColliders();
-                    flags = collide(_col0, _col1, contactGeoms);
+                    contactCount = collide(_col0, _col1, contactGeoms);
                 }
             }
 
-            return flags;
+            return contactCount;
         }
 
 
         // assuming _col0 and _col1 arguments are swapped, invert
         public void InvertColliders()
         {
-            ODECollider tmp = _col1;
-            ODECollider tmp2 = _col0;
-            _col0 = tmp;
-            _col1 = tmp2;
+            (_col0, _col1) = (_col1, _col0);
         }
         
         
@@ -199,14 +196,14 @@ namespace Okay.Colliders
         /// 0.3 give the one at index 1. The list must not be empty, since index 0 is read before
         /// any check.
         /// </summary>
-        private ODEContactGeom findContactGeom(ODEContactGeomList contactGeoms_)
+        private ODEContactGeom FindDeepestContactGeom(ODEContactGeomList geoms)
         {
-            ODEContactGeom maxDepthContact = contactGeoms_[0];
-            for (int i = 1; i < contactGeoms_.Count; i++)
+            ODEContactGeom maxDepthContact = geoms[0];
+            for (int i = 1; i < geoms.Count; i++)
             {
-                if (contactGeoms_[i].depth > maxDepthContact.depth)
+                if (geoms[i].depth > maxDepthContact.depth)
                 {
-                    maxDepthContact = contactGeoms_[i];
+                    maxDepthContact = geoms[i];
                 }
             }
             return maxDepthContact;
@@ -226,13 +223,13 @@ namespace Okay.Colliders
                 // @@ currently, assuming only 1 trigger ODEObject can be contained
                 if (_col0 && _col0.gameObject && _col0.OdeTrigger)
                 {
-                    _col0.OdeTrigger.OnTrigger(_col1, findContactGeom(contactGeoms));
+                    _col0.OdeTrigger.OnTrigger(_col1, FindDeepestContactGeom(contactGeoms));
                     trigger = true;
                 }
             
                 if (_col1 && _col1.gameObject && _col1.OdeTrigger)
                 {
-                    _col1.OdeTrigger.OnTrigger(_col0, findContactGeom(contactGeoms));
+                    _col1.OdeTrigger.OnTrigger(_col0, FindDeepestContactGeom(contactGeoms));
                     trigger = true;
                 }
             
@@ -261,11 +258,11 @@ namespace Okay.Colliders
             _contactGeomsParallelArray.Clear();
             _contactGeomsParallelArray.Resize(len,NativeArrayOptions.ClearMemory);
             
-            ODEContactGeom* _contactGeomsParallelArrayUnsafe =
+            ODEContactGeom* contactGeomsPtr =
                 (ODEContactGeom* )_contactGeomsParallelArray.GetUnsafePtr();
             for (int i = 0; i < len; i++)
             {
-                _contactGeomsParallelArrayUnsafe[i].depth = 0.0f;
+                contactGeomsPtr[i].depth = 0.0f;
             }
             // The returned array views the list's memory and is valid only until the list is next
             // resized, cleared or disposed.
