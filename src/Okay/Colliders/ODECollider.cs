@@ -148,19 +148,19 @@ namespace Okay.Colliders
         {
             OkayLogger.LogVerbose(OkayLogger.LogType.Contacts, "ODECollider RegisterCollision", this);
 
-            var ode2 = otherCollider.gameObject.GetComponent<ODECollider>();
+            var otherODECollider = otherCollider.gameObject.GetComponent<ODECollider>();
 
-            if (ode2 != null && ode2.enabled)
+            if (otherODECollider != null && otherODECollider.enabled)
             {
                 ODERigidbody b1 = odeRigidbody;
-                ODERigidbody b2 = ode2.odeRigidbody;
+                ODERigidbody b2 = otherODECollider.odeRigidbody;
 
                 // A missing body on either side skips the layer check, so static colliders meet
                 // every layer.
                 if (b1 != b2 && ( !b1 || !b2 || !Physics.GetIgnoreLayerCollision(b1.layerAwake, b2.layerAwake))
                     && (ODEEngine.Instance.collisionBetweenConnectedBodies || !ODERigidbody.AreConnected(b1, b2)))
                 {
-                    ODEEngine.Instance.RegisterCollision(this, ode2);
+                    ODEEngine.Instance.RegisterCollision(this, otherODECollider);
                 }
             }
         }
@@ -250,9 +250,9 @@ namespace Okay.Colliders
             // Diameter of the sphere containing the collider
             float aSphereDiameter = bounds.extents.magnitude / transform.lossyScale.x;
 
-            Matrix4x4 a2world = worldToTriMesh * transform.localToWorldMatrix;
+            Matrix4x4 localToTriMesh = worldToTriMesh * transform.localToWorldMatrix;
 
-            bounds = new Bounds(a2world.MultiplyPoint(Vector3.zero), new Vector3(aSphereDiameter, aSphereDiameter, aSphereDiameter));
+            bounds = new Bounds(localToTriMesh.MultiplyPoint(Vector3.zero), new Vector3(aSphereDiameter, aSphereDiameter, aSphereDiameter));
 
             bounds.center = Vector3.Scale(bounds.center, inverseWorldScale);
             bounds.extents = Vector3.Scale(bounds.extents, inverseWorldScale);
@@ -285,7 +285,7 @@ namespace Okay.Colliders
                 {
                     return odeRigidbody.SurfaceParametersProvider;
                 }
-                return (ODEEngine.SafeInstance).SurfaceParametersProvider;
+                return ODEEngine.SafeInstance.SurfaceParametersProvider;
             }
         }
 
