@@ -83,21 +83,21 @@ namespace Okay.Colliders
         public int CollideWithRay(ODERayCollider ray, ODEContactGeomList contactGeoms)
         {
             int count = 0;
-            ray.GetRay(out var rayRay, out var len);
+            ray.GetRay(out var unityRay, out var len);
             // closest point on ray to sphere
-            var node = Vector3.Dot(rayRay.direction, transform.position - rayRay.origin);
-            if (node >= 0 && node <= len)
+            var distanceAlongRay = Vector3.Dot(unityRay.direction, transform.position - unityRay.origin);
+            if (distanceAlongRay >= 0 && distanceAlongRay <= len)
             {
-                count += CollideWithPoint(rayRay.origin + rayRay.direction * node, contactGeoms);
+                count += CollideWithPoint(unityRay.origin + unityRay.direction * distanceAlongRay, contactGeoms);
             }
 
             // If that point gives no contact, both endpoints are tried instead, so a segment
             // ending inside the sphere still reports contacts, up to two.
             if (count == 0)
             {
-                var rayvec = ray.GetRay();
-                count += CollideWithPoint(rayvec.origin, contactGeoms);
-                count += CollideWithPoint(rayvec.end, contactGeoms);
+                var segment = ray.GetRay();
+                count += CollideWithPoint(segment.origin, contactGeoms);
+                count += CollideWithPoint(segment.end, contactGeoms);
             }
 
             return count;
@@ -170,14 +170,14 @@ namespace Okay.Colliders
                     }
                 }
 
-                var depath = new ODEContactGeom();
-                depath.pos = sphere1.transform.position;
+                var pContact = new ODEContactGeom();
+                pContact.pos = sphere1.transform.position;
                 var normal = Vector3.zero;
                 normal[best] = closestLocal[best] > 0 ? 1 : -1;
-                depath.normal = -R.MultiplyVector(normal);
-                depath.depth = min_depth + sphere1.radius;
+                pContact.normal = -R.MultiplyVector(normal);
+                pContact.depth = min_depth + sphere1.radius;
 
-                contactGeoms.Add(depath);
+                contactGeoms.Add(pContact);
 
                 return 1;
             }
