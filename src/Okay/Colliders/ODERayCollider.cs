@@ -189,8 +189,7 @@ namespace Okay.Colliders
 
             // Flips the face axis by the mirror sign so the normal points against the side that
             // was hit.
-            Vector3 normalTwisted = -Matrix4x4Extension.GetColumn3(R, side) * s[side];
-            pContact.normal = normalTwisted;
+            pContact.normal = -Matrix4x4Extension.GetColumn3(R, side) * s[side];
             pContact.depth = ray.length - beta;
 
             contactGeoms.Add(pContact);
@@ -215,8 +214,7 @@ namespace Okay.Colliders
             var pContact = new ODEContactGeom();
             pContact.pos = ray.transform.position + beta * ray.transform.forward;
 
-            Vector3 normalTwisted = -normalSign * plane.normal;
-            pContact.normal = normalTwisted;
+            pContact.normal = -normalSign * plane.normal;
             pContact.depth = ray.length - beta;
 
             contactGeoms.Add(pContact);
@@ -232,14 +230,14 @@ namespace Okay.Colliders
         static int ray_sphere_helper(ODERayCollider ray, Vector3 sphere_pos, float radius, ODEContactGeomList contactGeoms, int mode)
         {
             // Figure out the distance of the ray contact.
-            Vector3 rb = ray.transform.position - sphere_pos;
-            var v = Vector3.Dot(rb, ray.transform.forward);
-            var c = Vector3.Dot(rb, rb) - radius * radius;
+            Vector3 fromCentre = ray.transform.position - sphere_pos;
+            var v = Vector3.Dot(fromCentre, ray.transform.forward);
+            var c = Vector3.Dot(fromCentre, fromCentre) - radius * radius;
 
             var delta = v * v - c;
 
             // No intersection.
-            if (delta < 0.0)
+            if (delta < 0)
                 return 0;
 
             delta = Mathf.Sqrt(delta);
