@@ -102,7 +102,7 @@ namespace Okay.Colliders
         {
             int count = 0;
 
-            Matrix4x4 a2World = box2.transform.localToWorldMatrix;
+            Matrix4x4 boxToWorld = box2.transform.localToWorldMatrix;
             Plane plane = GetPlane();
 
 
@@ -116,9 +116,9 @@ namespace Okay.Colliders
                     {
                         Vector3 pos =
                         box2.transform.position
-                        + box2.size[0] * a2World.GetColumn3(0) * x 		// With one sided collisions, layers < +- .5f are OK, too
-                        + box2.size[1] * a2World.GetColumn3(1) * y
-                        + box2.size[2] * a2World.GetColumn3(2) * z;
+                        + box2.size[0] * boxToWorld.GetColumn3(0) * x 		// With one sided collisions, layers < +- .5f are OK, too
+                        + box2.size[1] * boxToWorld.GetColumn3(1) * y
+                        + box2.size[2] * boxToWorld.GetColumn3(2) * z;
 
                         count += CollideWithPoint(plane, pos, contactGeoms);
                     }
