@@ -371,9 +371,7 @@ namespace Okay.Colliders
 
             // Unboxes the written copy. For reference types this is the same object that was
             // passed in.
-            combinedSurfaceParameters = (T)asObject;
-
-            return combinedSurfaceParameters;
+            return (T)asObject;
         }
     }
 }
