@@ -117,7 +117,7 @@ namespace Okay.Colliders
         /// Returns true when p lies on the inner side of every edge plane of the polygon, for any
         /// vertex count. The result depends on the vertex winding relative to normal.
         /// </summary>
-        unsafe bool inside(Unity.Mathematics.float3* triangle, int numVertices, Unity.Mathematics.float3 normal, Vector3 p)
+        unsafe bool IsInside(Unity.Mathematics.float3* triangle, int numVertices, Unity.Mathematics.float3 normal, Vector3 p)
         {
             // checks if the projection of p on the plane created from the triangle is within the projection of the triangle on the plane.
             for (var i = 0; i < numVertices; i++)
@@ -150,8 +150,7 @@ namespace Okay.Colliders
             Unity.Mathematics.math.sincos(a, out direction.y, out direction.x);
             bestPointC = direction * r;
 
-            var dist = Unity.Mathematics.math.length(bestPointC - point);
-            return dist;
+            return Unity.Mathematics.math.length(bestPointC - point);
         }
 
         [Unity.Burst.BurstCompile]
@@ -163,8 +162,8 @@ namespace Okay.Colliders
             if (dist < r + s + sphere.radius)
             {
                 // Tube distance is measured in local space, while r and s are used unscaled.
-                var spherePosDeTorused = (Unity.Mathematics.float3)transform.InverseTransformPoint(sphere.transform.position);
-                var sDist = FindTubePosition(spherePosDeTorused, out var pTorus);
+                var sphereLocalPos = (Unity.Mathematics.float3)transform.InverseTransformPoint(sphere.transform.position);
+                var sDist = FindTubePosition(sphereLocalPos, out var pTorus);
                 if (sDist < s + sphere.radius)
                 {
                     // Returning ODE contact.
@@ -200,16 +199,16 @@ namespace Okay.Colliders
             Vector3 p1;
             {
                 // p0/p1 positioned on the last edge of the torus.
-                var last = p0 = transform.position - transform.forward * s;
-                var pp1 = p1 = transform.position + transform.forward * s;
+                var edge0 = p0 = transform.position - transform.forward * s;
+                var edge1 = p1 = transform.position + transform.forward * s;
 
                 // move the plane s meters towards the center (This is to get our last
                 // edge on brick into the equation)
                 plane.distance -= s;
 
                 // intersection points of last edge of the torus with plane.
-                FindIntersectionPlaneRay(new Ray(last, -plane.normal), plane, out p0);
-                FindIntersectionPlaneRay(new Ray(pp1, -plane.normal), plane, out p1);
+                FindIntersectionPlaneRay(new Ray(edge0, -plane.normal), plane, out p0);
+                FindIntersectionPlaneRay(new Ray(edge1, -plane.normal), plane, out p1);
             }
 
             var pd = p0 - p1;
@@ -218,10 +217,10 @@ namespace Okay.Colliders
             if (pd.magnitude < EPSILON)
             {
                 // The two points coincide, try again with a point to the side.
-                var pp1 = p1 = transform.position + transform.right * s;
+                var edge1 = p1 = transform.position + transform.right * s;
 
                 // Find intersection
-                FindIntersectionPlaneRay(new Ray(pp1, -plane.normal), plane, out p1);
+                FindIntersectionPlaneRay(new Ray(edge1, -plane.normal), plane, out p1);
 
                 pd = p0 - p1;
                 Debug.Assert(pd.magnitude >= EPSILON, this); // should not happen that we have invalid geometry.
@@ -253,7 +252,7 @@ namespace Okay.Colliders
                 if (depth > 0)
                 {
                     // When vertices are given, only accept positions within the projected triangle.
-                    if ((dv != null && numVertices != 0) == false || inside(dv, numVertices, plane.normal, pos) == true)
+                    if ((dv != null && numVertices != 0) == false || IsInside(dv, numVertices, plane.normal, pos) == true)
                     {
                         // Two contacts are spread ±half the zone angle around the tube. Each takes
                         // half the depth, so together they carry the full depth.
