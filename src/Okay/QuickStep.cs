@@ -159,7 +159,7 @@ namespace Okay
 
             // Puts the independent rows (findex < 0) first so that their lambda is updated before
             // the friction rows that depend on them. The reshuffle below undoes this ordering
-            // after the first iteration.
+            // before the first iteration.
             int order = 0;
             for (int i = 0; i < m; i++)
             {
@@ -312,7 +312,7 @@ namespace Okay
             // *** WILL BE MULTITHREADED ***
             internal ODEJoint.Info1[] jinfo; // [out] information gotten from joints
             /// <summary>
-            /// This field is not read in the code shown. The solver uses job.binfo instead.
+            /// Only allocated and grown here; the solver uses job.binfo instead.
             /// </summary>
             internal BodyInfo[] binfo;
             internal ODEJoint.Constraint[] J; // [in]
@@ -448,7 +448,7 @@ namespace Okay
                     }
 
                     // add gravity
-                    Vector3 acceleration = ODEEngine_Singleton<ODEEngine>.Instance.gravity;
+                    Vector3 acceleration = ODEEngine.Instance.gravity;
                     foreach (ODERigidbody b in body)
                     {
                         if (!b.noGravity)
@@ -567,7 +567,7 @@ namespace Okay
 
                             // tmp1 is the velocity the body would reach with no constraints,
                             // divided by the step: a/h + v/h.
-                            binfo[j].tmp1l = b.facc * (invMass) + b.velocities.current.linear * stepsize1;
+                            binfo[j].tmp1l = b.facc * invMass + b.velocities.current.linear * stepsize1;
 
                             Vector3 tacc = math.mul(binfo[j].invI, b.tacc);
                             binfo[j].tmp1a = tacc + b.velocities.current.angular * stepsize1;
