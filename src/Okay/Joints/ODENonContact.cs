@@ -48,25 +48,25 @@ namespace Okay.Joints
 			// component destroyed, so only the child registers.
 			if (jointOffset.HasOffset())
 			{
-				GameObject gameObject = new GameObject();
+				GameObject jointObject = new GameObject();
 				// Kept inactive so the copy does not attach before its transform is placed.
-				gameObject.SetActive(false);
-				ODENonContact oDENonContact = GameObjectMoveComponents.CopyComponent(typeof(ODENonContact), base.gameObject, gameObject) as ODENonContact;
-				oDENonContact.jointOffset.ClearOffset();
-				gameObject.name = base.gameObject.GetName("_joint");
-				gameObject.transform.parent = base.transform;
-				gameObject.transform.position = base.transform.position;
-				gameObject.transform.rotation = base.transform.rotation;
-				gameObject.transform.SetSiblingIndex(0);
-				gameObject.transform.localPosition = jointOffset.position;
-				gameObject.transform.localEulerAngles = jointOffset.euler;
+				jointObject.SetActive(false);
+				ODENonContact copy = GameObjectMoveComponents.CopyComponent(typeof(ODENonContact), gameObject, jointObject) as ODENonContact;
+				copy.jointOffset.ClearOffset();
+				jointObject.name = gameObject.GetName("_joint");
+				jointObject.transform.parent = transform;
+				jointObject.transform.position = transform.position;
+				jointObject.transform.rotation = transform.rotation;
+				jointObject.transform.SetSiblingIndex(0);
+				jointObject.transform.localPosition = jointOffset.position;
+				jointObject.transform.localEulerAngles = jointOffset.euler;
 				Object.Destroy(this);
-				gameObject.SetActive(true);
+				jointObject.SetActive(true);
 				// Set so this component, about to be destroyed, never registers itself.
 				_attached = true;
 				return;
 			}
-			ODEEngine_Singleton<ODEEngine>.Instance.RegisterJoint(this);
+			ODEEngine.Instance.RegisterJoint(this);
 			node0.body = body0;
 			node0.bodyIsSet = body0 != null;
 			node1.body = body1;
@@ -86,9 +86,9 @@ namespace Okay.Joints
 			if (_attached)
 			{
 				// The engine may already be gone during shutdown.
-				if (ODEEngine_Singleton<ODEEngine>.Exists)
+				if (ODEEngine.Exists)
 				{
-					ODEEngine_Singleton<ODEEngine>.Instance.UnregisterJoint(this);
+					ODEEngine.Instance.UnregisterJoint(this);
 				}
 				if (node1.bodyIsSet && node1.body != null)
 				{
