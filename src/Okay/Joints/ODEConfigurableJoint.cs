@@ -114,11 +114,11 @@ namespace Okay.Joints {
 
             // World-space separation of the two anchor points, projected onto each local axis
             // below.
-            Vector3 erp = PositionError;
+            Vector3 positionError = PositionError;
 
-            info.m += posX.testLimit(Vector3.Dot(transform.right, erp));
-            info.m += posY.testLimit(Vector3.Dot(transform.up, erp));
-            info.m += posZ.testLimit(Vector3.Dot(transform.forward, erp));
+            info.m += posX.testLimit(Vector3.Dot(transform.right, positionError));
+            info.m += posY.testLimit(Vector3.Dot(transform.up, positionError));
+            info.m += posZ.testLimit(Vector3.Dot(transform.forward, positionError));
 
             info.m += limot0.testLimit(MeasureAngleAxisUp0());
             info.m += limot1.testLimit(MeasureAngleAxisRight1());
