@@ -35,10 +35,7 @@ namespace Okay.Joints
 			// Must match GetInfo1, which added limit rows only for positive length.
 			if (_len01 > 0f)
 			{
-				Vector3 forward = transform.forward;
-				Vector3 anc = A0;
-				Vector3 anc2 = A1;
-				posZ.addLimot(this, J, 0, forward, anc, anc2, maximumForce);
+				posZ.addLimot(this, J, 0, transform.forward, A0, A1, maximumForce);
 			}
 		}
 

@@ -37,9 +37,9 @@ namespace Okay.Joints {
                 }
                 // Angular part so a force along ax1 applied at the anchor also yields its torque
                 // on each body.
-                J.Array[srow].J1a = Vector3.Cross(a1, ax1) * 1f;
+                J.Array[srow].J1a = Vector3.Cross(a1, ax1);
                 if (joint.node0.bodyIsSet) {
-                    J.Array[srow].J2a = Vector3.Cross(-a0, ax1) * 1f;
+                    J.Array[srow].J2a = Vector3.Cross(-a0, ax1);
                 }
                 if (!IsFree) {
                     J.Array[srow].c = -springAndDamping.erp * limit_err;

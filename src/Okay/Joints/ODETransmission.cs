@@ -35,7 +35,7 @@ namespace Okay.Joints
 			}
 			J.Array[0].cfm = springAndDamping.cfm;
 			J.Array[0].c = 0f;
-			J.Array[0].lo = 0f - tmax;
+			J.Array[0].lo = -tmax;
 			J.Array[0].hi = tmax;
 		}
 
