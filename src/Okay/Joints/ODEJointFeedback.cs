@@ -31,10 +31,10 @@ namespace Okay.Joints
 		public void Compute(ODEArraySegment<ODEJoint.Constraint> J)
 		{
 			// Negative means no break; otherwise it is a BreakReason value.
-			int num = state.Compute(J, joint.GetWorldPosition(), breakJointWhenClamped);
-			if (num >= 0)
+			int breakReason = state.Compute(J, joint.GetWorldPosition(), breakJointWhenClamped);
+			if (breakReason >= 0)
 			{
-				Break((IJointFeedback.BreakReason)num);
+				Break((IJointFeedback.BreakReason)breakReason);
 			}
 		}
 

@@ -18,9 +18,9 @@ namespace Okay.Joints
 		/// </summary>
 		private double GetAngle()
 		{
-			double num = Vector3.Dot(transform.GetAxis(thisRight), refRight.GetAxis());
-			double num2 = Vector3.Dot(transform.GetAxis(thisRight), refUp.GetAxis());
-			return (0.0 - System.Math.Atan2(num2, num));
+			double alongRight = Vector3.Dot(transform.GetAxis(thisRight), refRight.GetAxis());
+			double alongUp = Vector3.Dot(transform.GetAxis(thisRight), refUp.GetAxis());
+			return -System.Math.Atan2(alongUp, alongRight);
 		}
 
 		private void Start()
