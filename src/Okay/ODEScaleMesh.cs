@@ -69,7 +69,7 @@ namespace Okay
         }
 
         /// <summary>
-        /// Order 1 puts mesh scaling ahead of mass summing, which uses order 31.
+        /// Order 1 puts mesh scaling ahead of mass summing, which uses order 30.
         /// </summary>
         public int GetInitAfterResetScalesOrder() { return 1; }
     }
