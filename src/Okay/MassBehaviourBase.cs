@@ -36,8 +36,8 @@ public abstract class MassBehaviourBase : MonoBehaviour, IAfterResetScales
     {
         if (computeMassFromCollider)
         {
-            Debug.Assert(ODEEngine_Singleton<ODEEngine>.Exists);
-            ODEEngine_Singleton<ODEEngine>.Instance.Register(this);
+            Debug.Assert(ODEEngine.Exists);
+            ODEEngine.Instance.Register(this);
         }
     }
 
@@ -45,8 +45,8 @@ public abstract class MassBehaviourBase : MonoBehaviour, IAfterResetScales
     {
         if (computeMassFromCollider)
         {
-            if (ODEEngine_Singleton<ODEEngine>.Exists)
-                ODEEngine_Singleton<ODEEngine>.Instance.Unregister(this);
+            if (ODEEngine.Exists)
+                ODEEngine.Instance.Unregister(this);
         }
     }
 

@@ -25,10 +25,10 @@ public class MassBehaviourODE : MassBehaviourBase, IHasUserGuideText
     {
         if (computeMassFromCollider)
         {
-            Debug.Assert(ODEEngine_Singleton<ODEEngine>.Exists);
+            Debug.Assert(ODEEngine.Exists);
             Debug.Assert(Collider, this);
             // The collider is registered before the base registers this behaviour.
-            ODEEngine_Singleton<ODEEngine>.Instance.RegisterCollider(Collider);
+            ODEEngine.Instance.RegisterCollider(Collider);
         }
 
         base.OnEnable();
@@ -38,10 +38,10 @@ public class MassBehaviourODE : MassBehaviourBase, IHasUserGuideText
     {
         if (computeMassFromCollider)
         {
-            if (ODEEngine_Singleton<ODEEngine>.Exists)
+            if (ODEEngine.Exists)
             {
                 Debug.Assert(Collider, this);
-                ODEEngine_Singleton<ODEEngine>.Instance.UnregisterCollider(Collider);
+                ODEEngine.Instance.UnregisterCollider(Collider);
             }
         }
 
