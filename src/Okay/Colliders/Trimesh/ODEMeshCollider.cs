@@ -61,7 +61,7 @@ namespace Okay.Colliders.Trimesh
             {
                 // Static objects get a copy of data with world-space vertices, so the shared asset
                 // keeps its local vertices.
-                var newdata = (ODEMeshData)(Instantiate(data));
+                var newdata = Instantiate(data);
                 newdata.vertices = new Vector3[data.vertices.Length];
                 newdata.triangles = new ODEMeshData.Triangle[data.triangles.Length];
                 newdata.CreateGetTouchedPrimitives();
@@ -1251,7 +1251,7 @@ namespace Okay.Colliders.Trimesh
                             // Edge-edge case: start from the box corner lying on the side of the best normal
                             Vector3 vPntA = m_mHullBoxRot.GetColumn3(3);
                             for (int i = 0; i < 3; ++i) {
-                                Vector3 vBoxAxis = (Vector3)m_mHullBoxRot.GetColumn(i);
+                                Vector3 vBoxAxis = m_mHullBoxRot.GetColumn(i);
                                 // A zero dot product picks the negative side.
                                 float fSign = Vector3.Dot(m_vBestNormal, vBoxAxis) > 0.0f ? 1.0f : -1.0f;
                                 vPntA += fSign * m_vBoxHalfSize[i] * vBoxAxis;
@@ -1400,9 +1400,9 @@ namespace Okay.Colliders.Trimesh
                 var t = triangles[triangleIndex];
                 // Vertices are scaled by worldScale before localToWorldMatrix, the same order used
                 // when static meshes are baked.
-                dv[0] = vertices[(int)t.i0];
-                dv[1] = vertices[(int)t.i1];
-                dv[2] = vertices[(int)t.i2];
+                dv[0] = vertices[t.i0];
+                dv[1] = vertices[t.i1];
+                dv[2] = vertices[t.i2];
 
                 if (!transformBakedIntoVertices)
                 {
@@ -1511,9 +1511,9 @@ namespace Okay.Colliders.Trimesh
             unsafe void FetchTriangle(int triangleIndex, float3* dv)
             {
                 var t = _triangles[triangleIndex];
-                dv[0] = _vertices[(int)t.i0];
-                dv[1] = _vertices[(int)t.i1];
-                dv[2] = _vertices[(int)t.i2];
+                dv[0] = _vertices[t.i0];
+                dv[1] = _vertices[t.i1];
+                dv[2] = _vertices[t.i2];
 
                 if (!transformBakedIntoVertices)
                 {
@@ -1542,7 +1542,7 @@ namespace Okay.Colliders.Trimesh
                     // allows writing by index here. On an early return only side1 is written, and
                     // the other fields keep the slot's prior contents.
                     ODEContactGeom* contactGeomPtr = ((ODEContactGeom*)contactGeomsParallelArray.GetUnsafePtr()) + index;
-                    (*contactGeomPtr).side1 = triIndex; //pass ODEMeshData's triangle index eventually to ODEContactGeom.side1, so we know which triangle the sphere hit in the collision event
+                    contactGeomPtr->side1 = triIndex; //pass ODEMeshData's triangle index eventually to ODEContactGeom.side1, so we know which triangle the sphere hit in the collision event
                     dCollideTriangleSphere(dv, sphereGeom_pos, sphereGeom_radius, contactGeomPtr);
                 }
 
@@ -1858,10 +1858,10 @@ namespace Okay.Colliders.Trimesh
                 }
 
 
-                (*contactGeomPtr).pos = at;
-                (*contactGeomPtr).normal = pp;
-                (*contactGeomPtr).depth = sdist * dcos;
-                (*contactGeomPtr).side2 = -1; // default
+                contactGeomPtr->pos = at;
+                contactGeomPtr->normal = pp;
+                contactGeomPtr->depth = sdist * dcos;
+                contactGeomPtr->side2 = -1; // default
             }
             #endregion
         }
