@@ -348,7 +348,7 @@ namespace Okay.Colliders.Trimesh
         /// only if it is nearer than bestR1 (a fraction of the segment); it then overwrites contactGeom
         /// and returns 1. depth is the segment length past the hit, as in the other ray tests.
         /// </summary>
-        public static int CollideTriangleWithRay(Vector3 A, Vector3 B, Vector3 C, ODERayCollider.ODERay tFRay, ref float bestR1, ref ODEContactGeom contactGeom)
+        public static int CollideTriangleWithRay(Vector3 A, Vector3 B, Vector3 C, ODERayCollider.ODERay ray, ref float bestR1, ref ODEContactGeom contactGeom)
         {
             Vector3 N;
             {
@@ -361,7 +361,7 @@ namespace Okay.Colliders.Trimesh
             // is the plane answering the query?
             {
                 // a well-defined ray-plane intersection test
-                float baseNDotRVec = Vector3.Dot(N, tFRay.end - tFRay.origin);
+                float baseNDotRVec = Vector3.Dot(N, ray.end - ray.origin);
                 // ray is parallel to plane or faces away from it
                 if (baseNDotRVec >= 0.0)
                 {
@@ -369,7 +369,7 @@ namespace Okay.Colliders.Trimesh
                 }
                 // lineA is the segment fraction of the crossing. Example: origin (0, 2, 0), end
                 // (0, -2, 0) and a triangle in y = 0 with normal +y give -2 / -4 = 0.5.
-                float lineA = Vector3.Dot(N, A - tFRay.origin) / baseNDotRVec;
+                float lineA = Vector3.Dot(N, A - ray.origin) / baseNDotRVec;
                 if (lineA < 0.0 || lineA > 1.0)
                 {
                     return 0;
@@ -381,7 +381,7 @@ namespace Okay.Colliders.Trimesh
                     return 0;
                 }
 
-                Vector3 intersectPt = tFRay.origin + (tFRay.end - tFRay.origin) * lineA;
+                Vector3 intersectPt = ray.origin + (ray.end - ray.origin) * lineA;
 
                 // Sub-areas are normalized by the full area. Inside the triangle they sum to 1 and
                 // outside to more, so a tolerance of 1e-4 decides inside.
@@ -410,7 +410,7 @@ namespace Okay.Colliders.Trimesh
                 bestR1 = lineA;
                 contactGeom.pos = intersectPt;
                 contactGeom.normal = N;
-                contactGeom.depth = (1 - lineA) * (tFRay.end - tFRay.origin).magnitude; // length - distance
+                contactGeom.depth = (1 - lineA) * (ray.end - ray.origin).magnitude; // length - distance
 
             }
 
@@ -430,7 +430,7 @@ namespace Okay.Colliders.Trimesh
             {
                 worldSpaceVertices[i] = _transformBakedIntoVertices ? data.vertices[i] : transform.TransformPoint(Vector3.Scale(data.vertices[i], worldScale));
             }
-            ODERayCollider.ODERay tFRay = rayGeom.GetRay();
+            ODERayCollider.ODERay ray = rayGeom.GetRay();
             float bestR1 = float.MaxValue;
             ODEContactGeom contactGeom = new ODEContactGeom();
 
@@ -442,7 +442,7 @@ namespace Okay.Colliders.Trimesh
                 Vector3 C = worldSpaceVertices[tri.i2];
                 // Each nearer hit overwrites contactGeom; numc counts the improvements and is
                 // folded to a single contact below.
-                numc += CollideTriangleWithRay(A, B, C, tFRay, ref bestR1, ref contactGeom);
+                numc += CollideTriangleWithRay(A, B, C, ray, ref bestR1, ref contactGeom);
             }
 
             // only append the triangle face if ray passed through the face
@@ -504,9 +504,9 @@ namespace Okay.Colliders.Trimesh
 
                     // Each worker takes batches of 4 triangles. The merge job depends on the
                     // triangle job, so only the merge handle is registered.
-                    JobHandle mjh = _sphere_job.Schedule(count, 4);
-                    JobHandle madjh = _mergeContacts_job.Schedule(mjh);
-                    engine.fixedUpdate_jobHandles.Add(ref madjh);
+                    JobHandle sphereJobHandle = _sphere_job.Schedule(count, 4);
+                    JobHandle mergeJobHandle = _mergeContacts_job.Schedule(sphereJobHandle);
+                    engine.fixedUpdate_jobHandles.Add(ref mergeJobHandle);
                     engine.OneJobScheduled(0.5f);
 
                     engine.fixedUpdate_collisions.Add(contactGeoms.collision);
@@ -1808,16 +1808,16 @@ namespace Okay.Colliders.Trimesh
                 float3 e2 = dv3 - dv1;
                 
                 // Calculate Surface Normal of Triangle
-                float3 pp = math.cross(e1, e2);
-                float m = math.length(pp);
+                float3 triNormal = math.cross(e1, e2);
+                float m = math.length(triNormal);
 
                 if (m == 0.0f) // degenerate triangle
                     return;
 
-                pp /= m;
+                triNormal /= m;
 
                 // only accept collision with front facing triangles
-                float d = math.dot(pp, sphereCenter) - math.dot(pp, dv1);
+                float d = math.dot(triNormal, sphereCenter) - math.dot(triNormal, dv1);
                 if (d < 0)
                 {
                     return;
@@ -1852,14 +1852,14 @@ namespace Okay.Colliders.Trimesh
                 float nl = math.sqrt(math.dot(diff, diff));
 
                 // is there a collision?
-                float dcos = math.dot(diff, pp) / nl;
+                float dcos = math.dot(diff, triNormal) / nl;
                 if (dcos < 0.0f) {
                     return;
                 }
 
 
                 contactGeomPtr->pos = at;
-                contactGeomPtr->normal = pp;
+                contactGeomPtr->normal = triNormal;
                 contactGeomPtr->depth = sdist * dcos;
                 contactGeomPtr->side2 = -1; // default
             }
