@@ -111,33 +111,33 @@ namespace Okay.Colliders.Terrain
 		{
 			// Create temp data
 			float3* tri = stackalloc float3[2 * 3];
-			float3* quad = tri + 3;
+			float3* tri2 = tri + 3;
 			// Depth starts at zero so a triangle the sphere test leaves untouched is not counted
 			// as a contact below.
-			ODEContactGeom* tris = stackalloc ODEContactGeom[2];
-			tris->depth = 0;
-			tris[1].depth = 0;
+			ODEContactGeom* triContacts = stackalloc ODEContactGeom[2];
+			triContacts->depth = 0;
+			triContacts[1].depth = 0;
 
 			// Get 4 points corresponding to 2 triangles (along descending diagonale)
-			GetTwoTriangles(x, z, tri, quad);
+			GetTwoTriangles(x, z, tri, tri2);
 
 			// Test these two triangles individually
 			ODEMeshCollider.ODEMeshColliderSphere_Job.dCollideTriangleSphere(
 				tri,
 				sphere.transform.position,
 				sphere.radius,
-				tris);
+				triContacts);
 			ODEMeshCollider.ODEMeshColliderSphere_Job.dCollideTriangleSphere(
-				quad,
+				tri2,
 				sphere.transform.position,
 				sphere.radius,
-				tris + 1);
+				triContacts + 1);
 
 			// Merge actual contact points
 			for (int i = 0; i < 2; i++)
-				if (tris[i].depth > 0) {
+				if (triContacts[i].depth > 0) {
 					// Only triangles with positive depth are merged into the shared contact list.
-					ODEMergeContactsJob.TryAdd(contactGeoms.list, tris[i]);
+					ODEMergeContactsJob.TryAdd(contactGeoms.list, triContacts[i]);
 				}
 		}
 
@@ -145,33 +145,33 @@ namespace Okay.Colliders.Terrain
 		/// Returns how many of the cell's two triangles the ray hit. bestR1 and contactGeom are
 		/// shared across all cells so only the nearest hit survives.
 		/// </summary>
-		unsafe int CollideTerrainUnitRay(ODERayCollider.ODERay tFRay, int x, int z, ref float bestR1,
+		unsafe int CollideTerrainUnitRay(ODERayCollider.ODERay ray, int x, int z, ref float bestR1,
 			ref ODEContactGeom contactGeom)
 		{
 			// Create temp data
 			float3* tri = stackalloc float3[2 * 3];
-			float3* quad = tri + 3;
+			float3* tri2 = tri + 3;
 
 			// Get 4 points corresponding to 2 triangles (along descending diagonale)
-			GetTwoTriangles(x, z, tri, quad);
+			GetTwoTriangles(x, z, tri, tri2);
 
 			// Test these two triangles individually
 			int existingContactCount = 0;
 			existingContactCount +=
-				ODEMeshCollider.CollideTriangleWithRay(*tri, *(tri + 1), *(tri + 2), tFRay, ref bestR1, ref contactGeom);
+				ODEMeshCollider.CollideTriangleWithRay(tri[0], tri[1], tri[2], ray, ref bestR1, ref contactGeom);
 			existingContactCount +=
-				ODEMeshCollider.CollideTriangleWithRay(*quad, *(quad + 1), *(quad + 2), tFRay, ref bestR1, ref contactGeom);
+				ODEMeshCollider.CollideTriangleWithRay(tri2[0], tri2[1], tri2[2], ray, ref bestR1, ref contactGeom);
 			return existingContactCount;
 		}
 
 		unsafe private void CollideTerrainUnitBox(int x, int z, ODEMeshCollider.ODEMeshColliderBox_Job cData)
 		{
 			float3* tri = stackalloc float3[2 * 3];
-			float3* quad = tri + 3;
-			GetTwoTriangles(x, z, tri, quad);
+			float3* tri2 = tri + 3;
+			GetTwoTriangles(x, z, tri, tri2);
 
 			cData.TestCollisionForSingleTriangle(tri, 0);
-			cData.TestCollisionForSingleTriangle(quad, 1);
+			cData.TestCollisionForSingleTriangle(tri2, 1);
 		}
 
 		/// <summary>
@@ -211,11 +211,11 @@ namespace Okay.Colliders.Terrain
 			float deltaHeight = terrainData.GetHeight(bounds.center.x, bounds.center.z) - bounds.center.y;
 			if (deltaHeight > 0)
 			{
-				ODEContactGeom wc = new ODEContactGeom();
-				wc.depth = (deltaHeight + bounds.size.y) * 0.5f * _worldScale.y;
-				wc.pos = b.transform.position;
-				wc.normal = base.transform.up;
-				contactGeoms.Add(wc);
+				ODEContactGeom deepContact = new ODEContactGeom();
+				deepContact.depth = (deltaHeight + bounds.size.y) * 0.5f * _worldScale.y;
+				deepContact.pos = b.transform.position;
+				deepContact.normal = base.transform.up;
+				contactGeoms.Add(deepContact);
 				return true;
 			}
 			return false;
@@ -274,7 +274,7 @@ namespace Okay.Colliders.Terrain
 			if (TestDeepPenetration(rayGeom, bounds, contactGeoms))
 				return 1;
 
-			ODERayCollider.ODERay tFRay = rayGeom.GetRay();
+			ODERayCollider.ODERay ray = rayGeom.GetRay();
 			int num_contacts = 0;
 			// Starts at the largest float so the first triangle hit always becomes the best one.
 			float bestR1 = float.MaxValue;
@@ -282,7 +282,7 @@ namespace Okay.Colliders.Terrain
 
 			for (int x = nMinX; x < nMaxX; x++)
 				for (int z = nMinZ; z < nMaxZ; z++) {
-					num_contacts += CollideTerrainUnitRay(tFRay, x, z, ref bestR1, ref bestContact);
+					num_contacts += CollideTerrainUnitRay(ray, x, z, ref bestR1, ref bestContact);
 				}
 
 			// However many triangles were hit, only the nearest contact is added and one is
