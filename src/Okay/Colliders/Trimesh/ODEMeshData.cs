@@ -106,12 +106,10 @@ namespace Okay.Colliders.Trimesh
 
         public class GetTouchedPrimitives_ReturnAllTriangles : GetTouchedPrimitives_Job
         {
-            int _numVertices;
+            int _numTriangles;
             public void Init(ODEMeshData data)
             {
-                // Stores the triangle count, despite the field name, so Execute emits every
-                // triangle index 0..n-1.
-                _numVertices = data.triangles.Length;
+                _numTriangles = data.triangles.Length;
             }
 
             public void Dispose()
@@ -123,7 +121,7 @@ namespace Okay.Colliders.Trimesh
             {
                 _out_list.Clear();
 
-                for (int i = 0; i < _numVertices; i++)
+                for (int i = 0; i < _numTriangles; i++)
                 {
                     _out_list.Add(i);
                 }
@@ -231,24 +229,24 @@ namespace Okay.Colliders.Trimesh
 
             Vector3[] origVertices = vertices;
 
-            List<Vector3> list = new List<Vector3>();
+            List<Vector3> uniqueVertices = new List<Vector3>();
             List<int> oldToNew = new List<int>();
 
             for (int i = 0; i < origVertices.Length; i++)
             {
-                int index = list.Count;
-                for (int j = 0; j < list.Count; j++)
+                int index = uniqueVertices.Count;
+                for (int j = 0; j < uniqueVertices.Count; j++)
                 {
-                    if (origVertices[i] == list[j])
+                    if (origVertices[i] == uniqueVertices[j])
                     {
                         index = j;
                         break;
                     }
                 }
 
-                if (index == list.Count)
+                if (index == uniqueVertices.Count)
                 {
-                    list.Add(origVertices[i]);
+                    uniqueVertices.Add(origVertices[i]);
                 }
 
                 oldToNew.Add(index);
@@ -260,7 +258,7 @@ namespace Okay.Colliders.Trimesh
                 remappedIndices[i] = oldToNew[indices[i]];
             }
 
-            vertices = list.ToArray();
+            vertices = uniqueVertices.ToArray();
 
             return remappedIndices;
         }
