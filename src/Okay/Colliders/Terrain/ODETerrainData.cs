@@ -99,15 +99,14 @@ namespace Okay.Colliders.Terrain
 		{
 			foreach (var l in layers) {
 				Color[] c = l.heightMap.GetPixels(mipLevel);
-				HashSet<Color> hs = new HashSet<Color>();
+				HashSet<Color> distinctColors = new HashSet<Color>();
 				int tW = l.heightMap.width >> mipLevel;
 				int tH = l.heightMap.height >> mipLevel;
 				for (int y = 0; y < tH; y++)
 					for (int x = 0; x < tW; x++) {
-						Color v = c[y * tW + x];
-						hs.Add(v);
+						distinctColors.Add(c[y * tW + x]);
 					}
-				l.differentHeights = hs.Count;
+				l.differentHeights = distinctColors.Count;
 			}
 		}
 
@@ -131,9 +130,9 @@ namespace Okay.Colliders.Terrain
 			// Wraps indices so the terrain tiles. Adding five widths keeps the modulo non-negative
 			// for indices down to minus five widths; example with width 512: x = -1 reads column
 			// 511.
-			uint x2 = (uint)((x + textureWidth * 5) % textureWidth);
-			uint y2 = (uint)((y + textureHeight * 5) % textureHeight);
-			return Heights[y2 * textureWidth + x2];
+			uint wrappedX = (uint)((x + textureWidth * 5) % textureWidth);
+			uint wrappedY = (uint)((y + textureHeight * 5) % textureHeight);
+			return Heights[wrappedY * textureWidth + wrappedX];
 		}
 
 		/// <summary>
@@ -148,15 +147,15 @@ namespace Okay.Colliders.Terrain
 			int iy = Mathf.FloorToInt(z / nodeLength);
 			float fx = (x - ix * nodeLength) / nodeLength;
 			float fz = (z - iy * nodeLength) / nodeLength;
-			float n, a;
+			float height, a;
 			if (fx + fz < 1) {
 				a = GetHeight(ix, iy);
-				n = a + (GetHeight(ix + 1, iy) - a) * fx + (GetHeight(ix, iy + 1) - a) * fz;
+				height = a + (GetHeight(ix + 1, iy) - a) * fx + (GetHeight(ix, iy + 1) - a) * fz;
 			} else {
 				a = GetHeight(ix + 1, iy + 1);
-				n = a + (GetHeight(ix + 1, iy) - a) * (1 - fz) + (GetHeight(ix, iy + 1) - a) * (1 - fx);
+				height = a + (GetHeight(ix + 1, iy) - a) * (1 - fz) + (GetHeight(ix, iy + 1) - a) * (1 - fx);
 			}
-			return n;
+			return height;
 		}
 
 		private string TerrainHeightsResourcesName {
