@@ -229,9 +229,9 @@ namespace Okay.Colliders.Trimesh
             Vector3 minv = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
             Vector3 maxv = new Vector3(float.MinValue, float.MinValue, float.MinValue);
             Bounds bds = data.bounds;
-            // Holds the full size; times ±0.5 below it gives the half extents. Size (2, 4, 6)
+            // The scaled size; times ±0.5 below it gives the half extents. Size (2, 4, 6)
             // gives corner offsets (±1, ±2, ±3).
-            Vector3 half = Vector3.Scale(bds.size, worldScale);
+            Vector3 size = Vector3.Scale(bds.size, worldScale);
             Vector3 pos = mat.MultiplyPoint(Vector3.Scale(bds.center, worldScale));
             // Each loop runs for -0.5 and 0.5 only, giving the eight corners.
             for (float z = -0.5f; z <= 0.5f; z += 1.0f)
@@ -240,7 +240,7 @@ namespace Okay.Colliders.Trimesh
                 {
                     for (float x = -0.5f; x <= 0.5f; x += 1.0f)
                     {
-                        Vector3 rtm_ws_vtx_pos = pos + mat.MultiplyVector(new Vector3(half.x * x, half.y * y, half.z * z));
+                        Vector3 rtm_ws_vtx_pos = pos + mat.MultiplyVector(new Vector3(size.x * x, size.y * y, size.z * z));
                         minv = Vector3.Min(minv, rtm_ws_vtx_pos);
                         maxv = Vector3.Max(maxv, rtm_ws_vtx_pos);
                     }
