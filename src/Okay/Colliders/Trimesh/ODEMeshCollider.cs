@@ -363,14 +363,14 @@ namespace Okay.Colliders.Trimesh
                 // a well-defined ray-plane intersection test
                 float baseNDotRVec = Vector3.Dot(N, ray.end - ray.origin);
                 // ray is parallel to plane or faces away from it
-                if (baseNDotRVec >= 0.0)
+                if (baseNDotRVec >= 0f)
                 {
                     return 0;
                 }
                 // lineA is the segment fraction of the crossing. Example: origin (0, 2, 0), end
                 // (0, -2, 0) and a triangle in y = 0 with normal +y give -2 / -4 = 0.5.
                 float lineA = Vector3.Dot(N, A - ray.origin) / baseNDotRVec;
-                if (lineA < 0.0 || lineA > 1.0)
+                if (lineA < 0f || lineA > 1f)
                 {
                     return 0;
                 }
@@ -857,7 +857,7 @@ namespace Okay.Colliders.Trimesh
                 float fb2 = m_vBoxHalfSize[2];
 
                 // Projections below are measured from the box center.
-                Vector3 vD = v0 - (m_mHullBoxRot.GetColumn3(3));
+                Vector3 vD = v0 - m_mHullBoxRot.GetColumn3(3);
                 Vector3 vN = m_vN;
                 float fNlen = Vector3.Dot(vN, vD);
                 float fp0 = fNlen;
