@@ -61,7 +61,7 @@ namespace Okay.Colliders.Trimesh
             {
                 // Static objects get a copy of data with world-space vertices, so the shared asset
                 // keeps its local vertices.
-                var newdata = (ODEMeshData)(Instantiate(data));
+                var newdata = Instantiate(data);
                 newdata.vertices = new Vector3[data.vertices.Length];
                 newdata.triangles = new ODEMeshData.Triangle[data.triangles.Length];
                 newdata.CreateGetTouchedPrimitives();
@@ -229,9 +229,9 @@ namespace Okay.Colliders.Trimesh
             Vector3 minv = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
             Vector3 maxv = new Vector3(float.MinValue, float.MinValue, float.MinValue);
             Bounds bds = data.bounds;
-            // Holds the full size; times ±0.5 below it gives the half extents. Size (2, 4, 6)
+            // The scaled size; times ±0.5 below it gives the half extents. Size (2, 4, 6)
             // gives corner offsets (±1, ±2, ±3).
-            Vector3 half = Vector3.Scale(bds.size, worldScale);
+            Vector3 size = Vector3.Scale(bds.size, worldScale);
             Vector3 pos = mat.MultiplyPoint(Vector3.Scale(bds.center, worldScale));
             // Each loop runs for -0.5 and 0.5 only, giving the eight corners.
             for (float z = -0.5f; z <= 0.5f; z += 1.0f)
@@ -240,7 +240,7 @@ namespace Okay.Colliders.Trimesh
                 {
                     for (float x = -0.5f; x <= 0.5f; x += 1.0f)
                     {
-                        Vector3 rtm_ws_vtx_pos = pos + mat.MultiplyVector(new Vector3(half.x * x, half.y * y, half.z * z));
+                        Vector3 rtm_ws_vtx_pos = pos + mat.MultiplyVector(new Vector3(size.x * x, size.y * y, size.z * z));
                         minv = Vector3.Min(minv, rtm_ws_vtx_pos);
                         maxv = Vector3.Max(maxv, rtm_ws_vtx_pos);
                     }
@@ -348,7 +348,7 @@ namespace Okay.Colliders.Trimesh
         /// only if it is nearer than bestR1 (a fraction of the segment); it then overwrites contactGeom
         /// and returns 1. depth is the segment length past the hit, as in the other ray tests.
         /// </summary>
-        public static int CollideTriangleWithRay(Vector3 A, Vector3 B, Vector3 C, ODERayCollider.ODERay tFRay, ref float bestR1, ref ODEContactGeom contactGeom)
+        public static int CollideTriangleWithRay(Vector3 A, Vector3 B, Vector3 C, ODERayCollider.ODERay ray, ref float bestR1, ref ODEContactGeom contactGeom)
         {
             Vector3 N;
             {
@@ -361,16 +361,16 @@ namespace Okay.Colliders.Trimesh
             // is the plane answering the query?
             {
                 // a well-defined ray-plane intersection test
-                float baseNDotRVec = Vector3.Dot(N, tFRay.end - tFRay.origin);
+                float baseNDotRVec = Vector3.Dot(N, ray.end - ray.origin);
                 // ray is parallel to plane or faces away from it
-                if (baseNDotRVec >= 0.0)
+                if (baseNDotRVec >= 0f)
                 {
                     return 0;
                 }
                 // lineA is the segment fraction of the crossing. Example: origin (0, 2, 0), end
                 // (0, -2, 0) and a triangle in y = 0 with normal +y give -2 / -4 = 0.5.
-                float lineA = Vector3.Dot(N, A - tFRay.origin) / baseNDotRVec;
-                if (lineA < 0.0 || lineA > 1.0)
+                float lineA = Vector3.Dot(N, A - ray.origin) / baseNDotRVec;
+                if (lineA < 0f || lineA > 1f)
                 {
                     return 0;
                 }
@@ -381,7 +381,7 @@ namespace Okay.Colliders.Trimesh
                     return 0;
                 }
 
-                Vector3 intersectPt = tFRay.origin + (tFRay.end - tFRay.origin) * lineA;
+                Vector3 intersectPt = ray.origin + (ray.end - ray.origin) * lineA;
 
                 // Sub-areas are normalized by the full area. Inside the triangle they sum to 1 and
                 // outside to more, so a tolerance of 1e-4 decides inside.
@@ -410,7 +410,7 @@ namespace Okay.Colliders.Trimesh
                 bestR1 = lineA;
                 contactGeom.pos = intersectPt;
                 contactGeom.normal = N;
-                contactGeom.depth = (1 - lineA) * (tFRay.end - tFRay.origin).magnitude; // length - distance
+                contactGeom.depth = (1 - lineA) * (ray.end - ray.origin).magnitude; // length - distance
 
             }
 
@@ -430,7 +430,7 @@ namespace Okay.Colliders.Trimesh
             {
                 worldSpaceVertices[i] = _transformBakedIntoVertices ? data.vertices[i] : transform.TransformPoint(Vector3.Scale(data.vertices[i], worldScale));
             }
-            ODERayCollider.ODERay tFRay = rayGeom.GetRay();
+            ODERayCollider.ODERay ray = rayGeom.GetRay();
             float bestR1 = float.MaxValue;
             ODEContactGeom contactGeom = new ODEContactGeom();
 
@@ -442,7 +442,7 @@ namespace Okay.Colliders.Trimesh
                 Vector3 C = worldSpaceVertices[tri.i2];
                 // Each nearer hit overwrites contactGeom; numc counts the improvements and is
                 // folded to a single contact below.
-                numc += CollideTriangleWithRay(A, B, C, tFRay, ref bestR1, ref contactGeom);
+                numc += CollideTriangleWithRay(A, B, C, ray, ref bestR1, ref contactGeom);
             }
 
             // only append the triangle face if ray passed through the face
@@ -504,9 +504,9 @@ namespace Okay.Colliders.Trimesh
 
                     // Each worker takes batches of 4 triangles. The merge job depends on the
                     // triangle job, so only the merge handle is registered.
-                    JobHandle mjh = _sphere_job.Schedule(count, 4);
-                    JobHandle madjh = _mergeContacts_job.Schedule(mjh);
-                    engine.fixedUpdate_jobHandles.Add(ref madjh);
+                    JobHandle sphereJobHandle = _sphere_job.Schedule(count, 4);
+                    JobHandle mergeJobHandle = _mergeContacts_job.Schedule(sphereJobHandle);
+                    engine.fixedUpdate_jobHandles.Add(ref mergeJobHandle);
                     engine.OneJobScheduled(0.5f);
 
                     engine.fixedUpdate_collisions.Add(contactGeoms.collision);
@@ -857,7 +857,7 @@ namespace Okay.Colliders.Trimesh
                 float fb2 = m_vBoxHalfSize[2];
 
                 // Projections below are measured from the box center.
-                Vector3 vD = v0 - (m_mHullBoxRot.GetColumn3(3));
+                Vector3 vD = v0 - m_mHullBoxRot.GetColumn3(3);
                 Vector3 vN = m_vN;
                 float fNlen = Vector3.Dot(vN, vD);
                 float fp0 = fNlen;
@@ -1251,7 +1251,7 @@ namespace Okay.Colliders.Trimesh
                             // Edge-edge case: start from the box corner lying on the side of the best normal
                             Vector3 vPntA = m_mHullBoxRot.GetColumn3(3);
                             for (int i = 0; i < 3; ++i) {
-                                Vector3 vBoxAxis = (Vector3)m_mHullBoxRot.GetColumn(i);
+                                Vector3 vBoxAxis = m_mHullBoxRot.GetColumn(i);
                                 // A zero dot product picks the negative side.
                                 float fSign = Vector3.Dot(m_vBestNormal, vBoxAxis) > 0.0f ? 1.0f : -1.0f;
                                 vPntA += fSign * m_vBoxHalfSize[i] * vBoxAxis;
@@ -1400,9 +1400,9 @@ namespace Okay.Colliders.Trimesh
                 var t = triangles[triangleIndex];
                 // Vertices are scaled by worldScale before localToWorldMatrix, the same order used
                 // when static meshes are baked.
-                dv[0] = vertices[(int)t.i0];
-                dv[1] = vertices[(int)t.i1];
-                dv[2] = vertices[(int)t.i2];
+                dv[0] = vertices[t.i0];
+                dv[1] = vertices[t.i1];
+                dv[2] = vertices[t.i2];
 
                 if (!transformBakedIntoVertices)
                 {
@@ -1511,9 +1511,9 @@ namespace Okay.Colliders.Trimesh
             unsafe void FetchTriangle(int triangleIndex, float3* dv)
             {
                 var t = _triangles[triangleIndex];
-                dv[0] = _vertices[(int)t.i0];
-                dv[1] = _vertices[(int)t.i1];
-                dv[2] = _vertices[(int)t.i2];
+                dv[0] = _vertices[t.i0];
+                dv[1] = _vertices[t.i1];
+                dv[2] = _vertices[t.i2];
 
                 if (!transformBakedIntoVertices)
                 {
@@ -1542,7 +1542,7 @@ namespace Okay.Colliders.Trimesh
                     // allows writing by index here. On an early return only side1 is written, and
                     // the other fields keep the slot's prior contents.
                     ODEContactGeom* contactGeomPtr = ((ODEContactGeom*)contactGeomsParallelArray.GetUnsafePtr()) + index;
-                    (*contactGeomPtr).side1 = triIndex; //pass ODEMeshData's triangle index eventually to ODEContactGeom.side1, so we know which triangle the sphere hit in the collision event
+                    contactGeomPtr->side1 = triIndex; //pass ODEMeshData's triangle index eventually to ODEContactGeom.side1, so we know which triangle the sphere hit in the collision event
                     dCollideTriangleSphere(dv, sphereGeom_pos, sphereGeom_radius, contactGeomPtr);
                 }
 
@@ -1808,16 +1808,16 @@ namespace Okay.Colliders.Trimesh
                 float3 e2 = dv3 - dv1;
                 
                 // Calculate Surface Normal of Triangle
-                float3 pp = math.cross(e1, e2);
-                float m = math.length(pp);
+                float3 triNormal = math.cross(e1, e2);
+                float m = math.length(triNormal);
 
                 if (m == 0.0f) // degenerate triangle
                     return;
 
-                pp /= m;
+                triNormal /= m;
 
                 // only accept collision with front facing triangles
-                float d = math.dot(pp, sphereCenter) - math.dot(pp, dv1);
+                float d = math.dot(triNormal, sphereCenter) - math.dot(triNormal, dv1);
                 if (d < 0)
                 {
                     return;
@@ -1852,16 +1852,16 @@ namespace Okay.Colliders.Trimesh
                 float nl = math.sqrt(math.dot(diff, diff));
 
                 // is there a collision?
-                float dcos = math.dot(diff, pp) / nl;
+                float dcos = math.dot(diff, triNormal) / nl;
                 if (dcos < 0.0f) {
                     return;
                 }
 
 
-                (*contactGeomPtr).pos = at;
-                (*contactGeomPtr).normal = pp;
-                (*contactGeomPtr).depth = sdist * dcos;
-                (*contactGeomPtr).side2 = -1; // default
+                contactGeomPtr->pos = at;
+                contactGeomPtr->normal = triNormal;
+                contactGeomPtr->depth = sdist * dcos;
+                contactGeomPtr->side2 = -1; // default
             }
             #endregion
         }
