@@ -15,7 +15,7 @@ namespace Okay.Joints
 		public override void GetInfo1(ref Info1 info)
 		{
 			Debug.Assert(_attached, this);
-			Debug.Assert(base.enabled,this);
+			Debug.Assert(enabled,this);
 			// Runs each step: the joint faces the end point and only the length along forward is
 			// limited.
 			Vector3 a = WorldPos1 - WorldPos0;

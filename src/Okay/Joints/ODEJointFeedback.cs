@@ -17,7 +17,7 @@ namespace Okay.Joints
 
 		protected void Awake()
 		{
-			joint = base.gameObject.GetComponent<ODEJoint>();
+			joint = gameObject.GetComponent<ODEJoint>();
 		}
 
 		int IJointFeedback.index { get; set; }

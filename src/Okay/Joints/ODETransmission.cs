@@ -26,12 +26,12 @@ namespace Okay.Joints
 		public override unsafe void GetInfo2(ODEArraySegment<Constraint> J, out bool doFeedback)
 		{
 			doFeedback = feedback != null;
-			J.Array[0].J1a = base.transform.GetAxis(axis);
+			J.Array[0].J1a = transform.GetAxis(axis);
 			if (node0.bodyIsSet)
 			{
 				// Row gives w1 - gearRatio * w0 = 0, e.g. ratio 2 with body 0 at 3 gives body 1 at
 				// 6.
-				J.Array[0].J2a = -base.transform.GetAxis(axis) * gearRatio;
+				J.Array[0].J2a = -transform.GetAxis(axis) * gearRatio;
 			}
 			J.Array[0].cfm = springAndDamping.cfm;
 			J.Array[0].c = 0f;
@@ -57,12 +57,12 @@ namespace Okay.Joints
 		public float GetBody0RotationalVelocity()
 		{
 			// Needs body0; throws when the joint is attached to the static environment.
-			return Vector3.Dot(base.transform.GetAxis(axis), body0.velocities.current.angular);
+			return Vector3.Dot(transform.GetAxis(axis), body0.velocities.current.angular);
 		}
 
 		public float GetBody1RotationalVelocity()
 		{
-			return Vector3.Dot(base.transform.GetAxis(axis), body1.velocities.current.angular);
+			return Vector3.Dot(transform.GetAxis(axis), body1.velocities.current.angular);
 		}
 
 		public float GetBody0TheoreticalRotationalVelocity()

@@ -71,10 +71,10 @@ namespace Okay.Colliders.Terrain
 			float nl = terrainData.nodeLength;
 
 			// Get 4 points corresponding to 2 triangles (along descending diagonale)
-			a = base.transform.TransformPoint(Vector3.Scale(new Vector3(x * nl, terrainData.GetHeight(x, z), z * nl), _worldScale));
-			b = base.transform.TransformPoint(Vector3.Scale(new Vector3((x + 1) * nl, terrainData.GetHeight(x + 1, z), z * nl), _worldScale));
-			c = base.transform.TransformPoint(Vector3.Scale(new Vector3(x * nl, terrainData.GetHeight(x, z + 1), (z + 1) * nl), _worldScale));
-			d = base.transform.TransformPoint(Vector3.Scale(new Vector3((x + 1) * nl, terrainData.GetHeight(x + 1, z + 1), (z + 1) * nl), _worldScale));
+			a = transform.TransformPoint(Vector3.Scale(new Vector3(x * nl, terrainData.GetHeight(x, z), z * nl), _worldScale));
+			b = transform.TransformPoint(Vector3.Scale(new Vector3((x + 1) * nl, terrainData.GetHeight(x + 1, z), z * nl), _worldScale));
+			c = transform.TransformPoint(Vector3.Scale(new Vector3(x * nl, terrainData.GetHeight(x, z + 1), (z + 1) * nl), _worldScale));
+			d = transform.TransformPoint(Vector3.Scale(new Vector3((x + 1) * nl, terrainData.GetHeight(x + 1, z + 1), (z + 1) * nl), _worldScale));
 
 			// Give them to caller
 			*(dvl) = a;
@@ -95,10 +95,10 @@ namespace Okay.Colliders.Terrain
 			float nl = terrainData.nodeLength;
 
 			// Get 4 points corresponding to 2 triangles (along descending diagonale)
-			a = base.transform.TransformPoint(Vector3.Scale(new Vector3(x * nl, terrainData.GetHeight(x, z), z * nl), _worldScale));
-			b = base.transform.TransformPoint(Vector3.Scale(new Vector3((x + 1) * nl, terrainData.GetHeight(x + 1, z), z * nl), _worldScale));
-			c = base.transform.TransformPoint(Vector3.Scale(new Vector3(x * nl, terrainData.GetHeight(x, z + 1), (z + 1) * nl), _worldScale));
-			d = base.transform.TransformPoint(Vector3.Scale(new Vector3((x + 1) * nl, terrainData.GetHeight(x + 1, z + 1), (z + 1) * nl), _worldScale));
+			a = transform.TransformPoint(Vector3.Scale(new Vector3(x * nl, terrainData.GetHeight(x, z), z * nl), _worldScale));
+			b = transform.TransformPoint(Vector3.Scale(new Vector3((x + 1) * nl, terrainData.GetHeight(x + 1, z), z * nl), _worldScale));
+			c = transform.TransformPoint(Vector3.Scale(new Vector3(x * nl, terrainData.GetHeight(x, z + 1), (z + 1) * nl), _worldScale));
+			d = transform.TransformPoint(Vector3.Scale(new Vector3((x + 1) * nl, terrainData.GetHeight(x + 1, z + 1), (z + 1) * nl), _worldScale));
 
 			// Give them to caller
 			*(quad) = a;
@@ -182,7 +182,7 @@ namespace Okay.Colliders.Terrain
 		/// </summary>
 		void GetMinMax(ODECollider b, out ODEBounds bounds, out int nMinX, out int nMaxX, out int nMinZ, out int nMaxZ)
 		{
-			bounds = b.GetBounds(base.transform.worldToLocalMatrix, _inverseWorldScale);
+			bounds = b.GetBounds(transform.worldToLocalMatrix, _inverseWorldScale);
 			float nl = terrainData.nodeLength;
 			nMinX = Mathf.FloorToInt(bounds.min.x / nl);
 			nMaxX = Mathf.FloorToInt(bounds.max.x / nl) + 1;
@@ -196,9 +196,9 @@ namespace Okay.Colliders.Terrain
 		/// </summary>
 		public float GetHeight(float x, float z)
 		{
-			x -= base.transform.position.x;
-			z -= base.transform.position.z;
-			return terrainData.GetHeight(x, z) + base.transform.position.y;
+			x -= transform.position.x;
+			z -= transform.position.z;
+			return terrainData.GetHeight(x, z) + transform.position.y;
 		}
 
 		/// <summary>
@@ -214,7 +214,7 @@ namespace Okay.Colliders.Terrain
 				ODEContactGeom deepContact = new ODEContactGeom();
 				deepContact.depth = (deltaHeight + bounds.size.y) * 0.5f * _worldScale.y;
 				deepContact.pos = b.transform.position;
-				deepContact.normal = base.transform.up;
+				deepContact.normal = transform.up;
 				contactGeoms.Add(deepContact);
 				return true;
 			}
